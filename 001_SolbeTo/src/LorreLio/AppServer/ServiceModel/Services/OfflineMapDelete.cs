@@ -1,0 +1,21 @@
+using ServiceStack;
+using LorreLio.AppServer.ServiceModel.Util;
+
+namespace LorreLio.AppServer.ServiceModel.Services
+{
+	/// <summary>
+	/// Deletes one offline map, found by MapUuid under the customer.
+	/// </summary>
+	[Route("/offlinemaplist")]
+	public class OfflineMapDelete : IReturn<OfflineMapDeleteResponse>
+	{
+		public int CustomerId { get; set; }
+		public string MapUuid { get; set; }
+		public string PersInit { get; set; }
+	}
+
+	public class OfflineMapDeleteResponse
+	{
+		public bool Result { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics;
+
+namespace TellaZo.DataLayer2.Model
+{
+	/// <summary>
+	/// Lookup keyed by a text code with a display name.
+	/// </summary>
+	[DebuggerDisplay("{name}")]
+	public class IdentificationVerificationStatus
+	{
+		public string identificationVerificationStatusCode { get; set; }
+		public string name { get; set; }
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Diagnostics;
+
+namespace TellaZo.DataLayer2.Model
+{
+	/// <summary>
+	/// Guid-keyed lookup with a short code and a display name.
+	/// </summary>
+	[DebuggerDisplay("{name}")]
+	public class LifeStage
+	{
+		public Guid lifeStageUuid { get; set; }
+		public string shortCode { get; set; }
+		public string name { get; set; }
+	}
+}

@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+using Iris.Dal;
+
+namespace Iris.Synchronizer
+{
+    public class DataSynchronizer : IIrisSynchronizeDialog
+    {
+        #region IIrisSynchronizeDialog Members
+
+        public bool Synchronize(IWin32Window parentWindow, string userInit, int collectionID, out int inboxJobID)
+        {
+            // ShowDialog does not dispose the form, so the using block releases it.
+            using (SynchronizeDlg sych = new SynchronizeDlg())
+            {
+                return sych.Synchronize(parentWindow, userInit, collectionID, out inboxJobID);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using LorreLio.DataLayer.Model;
+using Microsoft.EntityFrameworkCore;
+
+namespace LorreLio.DataLayer.Context
+{
+    /// <summary>
+    /// Context over the ItemStatus table only.
+    /// </summary>
+    public class ItemStatusContext : DbContext
+    {
+        public ItemStatusContext(DbContextOptions<ItemStatusContext> options)
+            :base(options) { }
+
+        public DbSet<ItemStatus> ItemStatus { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using LorreLio.DataLayer.Model;
+using Microsoft.EntityFrameworkCore;
+
+namespace LorreLio.DataLayer.Context
+{
+    /// <summary>
+    /// Context over the Personnel table only.
+    /// </summary>
+    public class PersonnelContext : DbContext
+    {
+        public PersonnelContext(DbContextOptions<PersonnelContext> options)
+            : base(options) { }
+
+        public DbSet<Personnel> Personnel { get; set; }
+    }
+}

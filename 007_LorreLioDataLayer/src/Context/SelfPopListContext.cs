@@ -1,0 +1,16 @@
+using LorreLio.DataLayer.Model;
+using Microsoft.EntityFrameworkCore;
+
+namespace LorreLio.DataLayer.Context
+{
+    /// <summary>
+    /// Context over the SelfPopList table only.
+    /// </summary>
+    public class SelfPopListContext : DbContext
+    {
+        public SelfPopListContext(DbContextOptions<SelfPopListContext> options)
+            :base(options) { }
+
+        public DbSet<SelfPopList> SelfPopList { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using LorreLio.DataLayer.Model;
+using Microsoft.EntityFrameworkCore;
+
+namespace LorreLio.DataLayer.Context
+{
+    /// <summary>
+    /// Context over the SysConfig table only.
+    /// </summary>
+    public class SysConfigContext : DbContext
+    {
+        public SysConfigContext(DbContextOptions<SysConfigContext> options)
+            :base(options) { }
+
+        public DbSet<SysConfig> SysConfig { get; set; }
+    }
+}
