@@ -202,7 +202,7 @@ namespace TellaZo.DataLayer2.Context
 
             // A space counts as a wildcard as well as whatever ContainsWildCard detects. The
             // caller uses this flag to decide whether an exact-prefix lookup can return at once.
-            searchHasWildCard = options.MaterialNumber.ContainsWildCard() || options.MaterialNumber.Any(c => c == ' ');
+            searchHasWildCard = options.MaterialNumber.ContainsWildCard() != WildCardUsage.None || options.MaterialNumber.Any(c => c == ' ');
             var orPredicate = PredicateBuilder.New<AccessionAppSearchView01>();
 
             if (searchHasWildCard)
@@ -275,7 +275,7 @@ namespace TellaZo.DataLayer2.Context
             }
             if (!string.IsNullOrWhiteSpace(options.TaxonName))
             {
-                predicate = options.TaxonName.ContainsWildCard() ?
+                predicate = options.TaxonName.ContainsWildCard() != WildCardUsage.None ?
                     predicate.And(i => i.scientificName.ToUpper().Contains(options.TaxonName.ToUpper().WithoutWildCard())) :
                     predicate.And(i => i.scientificName.ToUpper().StartsWith(options.TaxonName.ToUpper()));
             }
@@ -469,13 +469,13 @@ namespace TellaZo.DataLayer2.Context
                 if (entryType == EventEntryKind.Item)
                 {
                     entriesQuery = context.AccessionAppSearchView01
-                        .FromSql("SELECT se.* FROM AccessionAppSearchView01 AS se INNER JOIN TicketEntry AS ee ON se.materialUuid = ee.materialUuid WHERE ee.ticketUuid = {0}",
+                        .FromSqlRaw("SELECT se.* FROM AccessionAppSearchView01 AS se INNER JOIN TicketEntry AS ee ON se.materialUuid = ee.materialUuid WHERE ee.ticketUuid = {0}",
                             options.Ticket.ticketUuid).AsNoTracking();
                 }
                 else
                 {
                     entriesQuery = context.AccessionAppSearchView01.
-                        FromSql("select * from AccessionAppSearchView01 where accessionUuid in (select accessionUuid from TicketEntry WHERE ticketUuid = {0})",
+                        FromSqlRaw("select * from AccessionAppSearchView01 where accessionUuid in (select accessionUuid from TicketEntry WHERE ticketUuid = {0})",
                             options.Ticket.ticketUuid).AsNoTracking();
 
                 }
@@ -501,7 +501,7 @@ namespace TellaZo.DataLayer2.Context
         {
 
             var entriesQuery = context.AccessionAppSearchView01
-                .FromSql("SELECT se.* FROM AccessionAppSearchView01 AS se INNER JOIN AssessmentEntry AS ee ON se.materialUuid = ee.materialUuid WHERE ee.assessmentUuid = {0}",
+                .FromSqlRaw("SELECT se.* FROM AccessionAppSearchView01 AS se INNER JOIN AssessmentEntry AS ee ON se.materialUuid = ee.materialUuid WHERE ee.assessmentUuid = {0}",
                     options.Assessment.assessmentUuid).AsNoTracking();
 
             if (predicate.IsStarted)

@@ -1,6 +1,5 @@
 using ServiceStack;
 using LorreLio.AppServer.ServiceModel.DataLayer;
-using LorreLio.AppServer.ServiceModel.Util;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

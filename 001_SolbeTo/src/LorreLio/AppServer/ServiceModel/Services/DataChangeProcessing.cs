@@ -1,6 +1,5 @@
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using ServiceStack;
-using LorreLio.AppServer.ServiceModel.Util;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

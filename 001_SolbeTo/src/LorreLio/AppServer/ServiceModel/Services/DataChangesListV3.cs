@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using ServiceStack;
 using LorreLio.AppServer.ServiceModel.DataLayer;
-using LorreLio.AppServer.ServiceModel.Util;
-using TellaZo.DataLayer;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LorreLio.AppServer.ServiceModel.DataDtos;
-using LorreLio.AppServer.ServiceModel.Util;
 using ServiceStack;
-using TellaZo.DataLayer;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LorreLio.AppServer.ServiceModel.DataLayer;
-using LorreLio.AppServer.ServiceModel.Util;
 using ServiceStack;
 
 namespace LorreLio.AppServer.ServiceModel.Services

@@ -1,6 +1,5 @@
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using ServiceStack;
-using TellaZo.DataLayer;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

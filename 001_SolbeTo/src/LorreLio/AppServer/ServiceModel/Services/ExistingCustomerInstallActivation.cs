@@ -1,7 +1,5 @@
 using ServiceStack;
 using LorreLio.AppServer.ServiceModel.DataLayer;
-using LorreLio.AppServer.ServiceModel.Util;
-using TellaZo.DataLayer;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

@@ -1,7 +1,5 @@
 using LorreLio.AppServer.ServiceModel.DataLayer;
-using LorreLio.AppServer.ServiceModel.DataDtos;
 using ServiceStack;
-using LorreLio.AppServer.ServiceModel.Util;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

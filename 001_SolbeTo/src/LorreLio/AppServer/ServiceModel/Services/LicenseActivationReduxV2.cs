@@ -1,4 +1,3 @@
-using TellaZo.DataLayer;
 using System;
 
 namespace LorreLio.AppServer.ServiceModel.Services

@@ -1,4 +1,3 @@
-using LorreLio.AppServer.ServiceModel.Util;
 using ServiceStack;
 
 namespace LorreLio.AppServer.ServiceModel.Services

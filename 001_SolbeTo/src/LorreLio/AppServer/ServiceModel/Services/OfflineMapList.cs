@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using ServiceStack;
-using LorreLio.AppServer.ServiceModel.Util;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

@@ -1,5 +1,4 @@
 using ServiceStack;
-using LorreLio.AppServer.ServiceModel.Util;
 
 namespace LorreLio.AppServer.ServiceModel.Services
 {

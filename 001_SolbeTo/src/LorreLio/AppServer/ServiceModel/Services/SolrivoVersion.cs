@@ -1,5 +1,4 @@
 using System;
-using LorreLio.AppServer.ServiceModel.Util;
 using ServiceStack;
 
 namespace LorreLio.AppServer.ServiceModel.Services
