@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer
+namespace TellaZo.DataLayer
 {
     /// <summary>
     /// Values 0 to 3 pair a year or global series with automatic or manual numbering.
@@ -46,6 +46,12 @@ namespace LorreLio.DataLayer
         /// 0xF sets all four bits, so Admin contains every other level.
         /// </summary>
         Admin  = 0xF,  //all
+
+        /// <summary>
+        /// Second names the App Manager's role checks use.
+        /// </summary>
+        Level03Write = Update,
+        Level15System = Admin,
     }
 
     public enum AttributeType
@@ -195,7 +201,19 @@ namespace LorreLio.DataLayer
     {
         Unknown,
         Local,
-        DataService
+        DataService,
+        /// <summary>
+        /// The Iris database ("SERVER"). The repositories test it under each of the names below,
+        /// so they are all this one value.
+        /// </summary>
+        Service,
+        SqlServer = Service,
+        STANDARD = Service,
+        OrmLite = Service,
+        /// <summary>
+        /// A handheld file ("LOCAL").
+        /// </summary>
+        SQLCompact = Local
     }
 
     /// <summary>
@@ -288,6 +306,13 @@ namespace LorreLio.DataLayer
         [Living] Inspection = 4,
         [Living] Funding = 5,
         [Living] Trail = 6,
+
+        /// <summary>
+        /// Names the handheld (V5) model uses: a checklist ("ticket") is a task, an assessment is
+        /// an inspection.
+        /// </summary>
+        Ticket = Task,
+        Assessment = Inspection,
     }
 
     public enum EventPriority
@@ -379,7 +404,42 @@ namespace LorreLio.DataLayer
         Fair = 2,
         Normal = -2,
         Good = 3,
+        Excellent = 4,
+
+        /// <summary>
+        /// Further entries of the condition list offered for barcode entry. Their numbers lie
+        /// outside both condition scales (ItemConditionTypeOld and ItemConditionTypeNew).
+        /// </summary>
+        ProperName = -3,
+        ConditionCheckNeeded = -4,
+        ConditionCheckUnderway = -5,
+        Deceased = -6
+    }
+
+    /// <summary>
+    /// Item condition as older Iris databases store it in CollItem.Condition (those for which
+    /// IrisDatabaseVersions.UseOldItemCondition holds): four levels.
+    /// </summary>
+    public enum ItemConditionTypeOld
+    {
+        Poor = 1,
+        Fair = 2,
+        Good = 3,
         Excellent = 4
+    }
+
+    /// <summary>
+    /// Item condition as newer Iris databases store it in CollItem.Condition: six levels, the
+    /// same numbers as TellaZo.DataLayer2.ItemConditionType.
+    /// </summary>
+    public enum ItemConditionTypeNew
+    {
+        Critical = 1,
+        Poor = 2,
+        Fair = 3,
+        Normal = 4,
+        Good = 5,
+        Excellent = 6
     }
 
     /// <summary>
@@ -404,7 +464,12 @@ namespace LorreLio.DataLayer
     public enum ItemStatusContext
     {
         Propagation = 1,
-        Dormant = 2
+        Dormant = 2,
+
+        /// <summary>
+        /// Second name of Propagation: a treatment status (statusContext 1 on the handheld).
+        /// </summary>
+        Treatment = Propagation
     }
 
     public enum ItemStatusType
@@ -412,7 +477,16 @@ namespace LorreLio.DataLayer
         NotExisting,
         Existing,
         Unknown,
-        Procedure
+        Procedure,
+
+        /// <summary>
+        /// Second names, after the handheld collection statuses they become: D(ispersed, absent),
+        /// C(ollection, present), O(ff site, unknown) and S(tored, transitional).
+        /// </summary>
+        Dispersed = NotExisting,
+        Collection = Existing,
+        OffSite = Unknown,
+        Stored = Procedure
     }
 
     public enum LocationCategory
@@ -427,14 +501,26 @@ namespace LorreLio.DataLayer
         [Living] SurveyPoint = 1,
         [Living] InfoPoint = 2,
         [Living] Feature = 3,
-        [Living, Preserved] Miscellaneous = 9
+        [Living, Preserved] Miscellaneous = 9,
+
+        /// <summary>
+        /// Second names the briefcase code uses: an ordinary location, and a photo location that
+        /// goes to the handheld as a survey-point feature.
+        /// </summary>
+        cTypeLocation = Collection,
+        cTypePhotoLocation = SurveyPoint
     }
 
     public enum LocationPublishType
     {
         Full = 0,
         Partial = 1,
-        No = 2
+        No = 2,
+
+        /// <summary>
+        /// Second name of Full.
+        /// </summary>
+        Show = Full
     }
 
     /// <summary>
@@ -450,7 +536,15 @@ namespace LorreLio.DataLayer
         ExpiredLicence,
         InvalidApp,
         InvalidLicence,
-        InvalidUserOrPassword = 9
+        InvalidUserOrPassword = 9,
+
+        /// <summary>
+        /// Second names the licence check uses: a request from another app, a request that lacks
+        /// a value or names no known licence, and a valid licence.
+        /// </summary>
+        ClientVersionMismatch = InvalidApp,
+        InvalidSubmission = InvalidLicence,
+        RequestedSeedInfoOK = Ok
     }
 
     public enum LogonStatusType
@@ -569,7 +663,12 @@ namespace LorreLio.DataLayer
     {
         Allowed = 0,
         Limited = 1,
-        Prohibited = 2
+        Prohibited = 2,
+
+        /// <summary>
+        /// Second name of Allowed.
+        /// </summary>
+        ShowAll = Allowed
     }
 
     public enum RiskOfDamage
@@ -594,7 +693,13 @@ namespace LorreLio.DataLayer
         All = 0,
         Active = 1,
         NotExisting = 2,
-        Unknown = 3
+        Unknown = 3,
+
+        /// <summary>
+        /// Second names: items whose status type is NotExisting (0), or Unknown (2).
+        /// </summary>
+        NotActive = NotExisting,
+        Missing = Unknown
     }
 
     /// <summary>
@@ -621,7 +726,15 @@ namespace LorreLio.DataLayer
         Taxa = 200,
         TaxonomicGroups = 201,
         Tasks = 508,
-        Inspections = 509
+        Inspections = 509,
+
+        /// <summary>
+        /// Program modules, units 1000 to 1099 (module 00 is 1000); the App Manager checks a
+        /// user's roles on them.
+        /// </summary>
+        Module00General = 1000,
+        Module05AppManager = 1005,
+        Module82ExcelAndCsv = 1082
     }
 
     public enum TaxRankType

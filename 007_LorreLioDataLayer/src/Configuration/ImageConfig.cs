@@ -1,8 +1,8 @@
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
-namespace LorreLio.DataLayer.Configuration
+namespace TellaZo.DataLayer.Configuration
 {
     /// <summary>
     /// ImageDate is stored as its DateString alone, in a column named ImageDate.

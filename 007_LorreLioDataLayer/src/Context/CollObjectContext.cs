@@ -1,8 +1,9 @@
-using LorreLio.DataLayer.Configuration;
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer2.Model;
+using TellaZo.DataLayer.Configuration;
+using TellaZo.DataLayer.Model;
 using Microsoft.EntityFrameworkCore;
 
-namespace LorreLio.DataLayer.Context
+namespace TellaZo.DataLayer.Context
 {
   /// <summary>
   /// Abstract so that Get picks the concrete schema by database version.

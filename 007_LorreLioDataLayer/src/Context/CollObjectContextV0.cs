@@ -1,7 +1,7 @@
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer.Model;
 using Microsoft.EntityFrameworkCore;
 
-namespace LorreLio.DataLayer.Context
+namespace TellaZo.DataLayer.Context
 {
   /// <summary>
   /// Model for databases below version 11.

@@ -1,9 +1,10 @@
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer2.Model;
+using TellaZo.DataLayer.Model;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
 
-namespace LorreLio.DataLayer.Context
+namespace TellaZo.DataLayer.Context
 {
     /// <summary>
     /// Opens its own SqliteConnection in the static checks, so they can run before any DbContext or

@@ -1,7 +1,8 @@
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer2.Model;
+using TellaZo.DataLayer.Model;
 using Microsoft.EntityFrameworkCore;
 
-namespace LorreLio.DataLayer.Context
+namespace TellaZo.DataLayer.Context
 {
     public abstract class EventContext : DbContext
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace LorreLio.DataLayer.Helpers
+namespace TellaZo.DataLayer.Helpers
 {
   /// <summary>
   /// Marker attribute; CustomName is an optional override name.

@@ -1,6 +1,6 @@
 using System;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Value 1 is not used; the numbers must not be renumbered to close the gap.
@@ -51,6 +51,17 @@ namespace LorreLio.DataLayer.Model
         None = 0,
         Locations = 1,
         TaxonAccessionItem = 2,
+
+        /// <summary>
+        /// Second names the briefcase code uses: specific locations only; specific taxa,
+        /// accessions and items (their coordinates are cleared); and both. OnlyTraitsAndFotos,
+        /// for exported datasets, applies all of them.
+        /// </summary>
+        LocationOnly = Locations,
+        SpeciesAndCoordinates = TaxonAccessionItem,
+        SpeciesAndLocation = All,
+        OnlyTraitsAndFotos = All,
+
         All = 3
     }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Row of up to twelve images plus modification details for one CollID, kept as plain

@@ -1,4 +1,5 @@
-using LorreLio.DataLayer.Helpers;
+using TellaZo.DataLayer2;
+using TellaZo.DataLayer.Helpers;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -7,7 +8,7 @@ using System.Reflection;
 
 #nullable enable
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     public class CollInsp : NotifiedEntityBase, IBriefcaseData, IRecordedByInfo, IModifiedByInfo
     {

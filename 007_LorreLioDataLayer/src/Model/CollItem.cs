@@ -1,10 +1,12 @@
-using LorreLio.DataLayer.Helpers;
+using TellaZo.DataLayer2;
+using TellaZo.DataLayer2.Utils;
+using TellaZo.DataLayer.Helpers;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Field-recorded collection item held on the handheld. Setters go through SetProperty so
@@ -875,13 +877,13 @@ namespace LorreLio.DataLayer.Model
         {
             // A Locked update kind is what marks an item that was inserted and has already been
             // uploaded.
-            return (this.UpdateKind == LorreLio.DataLayer.UpdateKind.Locked);
+            return (this.UpdateKind == TellaZo.DataLayer.UpdateKind.Locked);
         }
 
         public bool IsNew()
         {
             // Counts as new both before upload (Insert) and after it (Locked).
-            return (this.UpdateKind == LorreLio.DataLayer.UpdateKind.Insert) || this.IsUploadedNewItem();
+            return (this.UpdateKind == TellaZo.DataLayer.UpdateKind.Insert) || this.IsUploadedNewItem();
         }
 
         private string _comment;

@@ -1,8 +1,8 @@
-using LorreLio.DataLayer;
+using TellaZo.DataLayer;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Read-only search row mapped to the table named here. Its ObjectID key differs from CollItem,

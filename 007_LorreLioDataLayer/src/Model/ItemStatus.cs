@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable InconsistentNaming
 
-namespace LorreLio.DataLayer.Model {
+namespace TellaZo.DataLayer.Model {
 	/// <summary>
 	/// Equal only by StatusID, so two unsaved statuses that both still hold 0 compare equal.
 	/// </summary>

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 // ReSharper disable LocalizableElement
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable UnusedMember.Global
-namespace LorreLio.DataLayer.Model {
+namespace TellaZo.DataLayer.Model {
     public class ItemType : EntityBase, IDeepCloneable<ItemType> {
 		[Key]
 		public int ItemTypeID { get; set; }

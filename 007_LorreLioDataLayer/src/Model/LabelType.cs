@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer.Model {
+namespace TellaZo.DataLayer.Model {
     /// <summary>
     /// Identity is LabelTypeID alone. The other fields play no part in Equals or the hash.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Entity for a locality record; every property setter goes through SetProperty, so changes raise

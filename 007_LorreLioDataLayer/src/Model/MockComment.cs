@@ -1,4 +1,4 @@
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Carries a single comment text; no key or mapping is declared here.

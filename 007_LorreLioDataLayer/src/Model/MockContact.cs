@@ -1,4 +1,4 @@
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Pairs a contact id with a display name; nothing here enforces uniqueness.

@@ -1,4 +1,4 @@
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Person record without persistence mapping; FirstAndLastName joins the names with one space.

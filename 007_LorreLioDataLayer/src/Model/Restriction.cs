@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Equality and hash use only RestrictID; unsaved records still at the default 0 all compare

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   ///     This is for auto-populating lists like countries, dynasties, sample preparation, etc.

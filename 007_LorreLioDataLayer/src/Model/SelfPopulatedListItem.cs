@@ -1,4 +1,4 @@
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     public class SelfPopulatedListItem
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   public class SysConfig : EntityBase
   {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Holds the next id per table key; no key attribute is declared here.

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     /// <summary>
     /// Equality and hash use only TaxonID; the other fields, including the group IDs, play no part.

@@ -1,4 +1,4 @@
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Carries only the initials of the user logged on for an upload.

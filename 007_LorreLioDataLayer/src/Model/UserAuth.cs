@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
   /// <summary>
   /// Login record keyed by the person's initials and tied to one collection.

@@ -1,12 +1,13 @@
+using TellaZo.DataLayer2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using LorreLio.DataLayer.Helpers;
+using TellaZo.DataLayer.Helpers;
 
-namespace LorreLio.DataLayer.Model
+namespace TellaZo.DataLayer.Model
 {
     public class CollEvent : NotifiedEntityBase, IBriefcaseData, IRecordedByInfo, IModifiedByInfo
     {
