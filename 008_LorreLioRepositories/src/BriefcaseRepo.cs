@@ -1,5 +1,5 @@
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -1,6 +1,6 @@
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -143,9 +143,9 @@ namespace LorreLio.Repositories
                         CollEvent c;
                         if (!lookup.TryGetValue(e.EventID, out c)) { lookup.Add(e.EventID, c = e); }
                         if (c.InspEntries == null) { c.InspEntries = new List<CollInsp>(); }
-                        // Unlike the entry lookups, a null inspection from the LEFT JOIN is added,
-                        // so an event without inspections gets a list holding one null.
-                        c.InspEntries.Add(i);
+                        // A null inspection comes from the LEFT JOIN on an event without
+                        // inspections; skipping it leaves an empty list, as for the entries.
+                        if (i != null) { c.InspEntries.Add(i); }
                         return c;
                     }, new { EventID = eventID }, splitOn: "EventID,InspID").AsQueryable();
 
@@ -228,8 +228,8 @@ namespace LorreLio.Repositories
                         CollEvent c;
                         if (!lookup.TryGetValue(e.EventID, out c)) { lookup.Add(e.EventID, c = e); }
                         if (c.InspEntries == null) { c.InspEntries = new List<CollInsp>(); }
-                        // A null inspection is kept in the list here too, as in GetInspectionByID.
-                        c.InspEntries.Add(i);
+                        // A null inspection is skipped here too, as in GetInspectionByID.
+                        if (i != null) { c.InspEntries.Add(i); }
                         return c;
                     }, param, splitOn: "EventID,InspID").AsQueryable();
 

@@ -1,8 +1,8 @@
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Collections.Generic;
 using System.Linq;
-using DynamicParameters = ServiceStack.OrmLite.Dapper.DynamicParameters;
+using DynamicParameters = Dapper.DynamicParameters;
 
 namespace LorreLio.Repositories
 {

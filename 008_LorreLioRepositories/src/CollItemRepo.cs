@@ -3,7 +3,7 @@ using System.Linq;
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 namespace LorreLio.Repositories
 {

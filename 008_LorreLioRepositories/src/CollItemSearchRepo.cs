@@ -1,11 +1,11 @@
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DynamicParameters = ServiceStack.OrmLite.Dapper.DynamicParameters;
+using DynamicParameters = Dapper.DynamicParameters;
 
 namespace LorreLio.Repositories
 {

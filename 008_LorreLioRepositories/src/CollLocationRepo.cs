@@ -2,7 +2,7 @@ namespace LorreLio.Repositories
 {
     using TellaZo.DataLayer;
     using TellaZo.DataLayer.Model;
-    using ServiceStack.OrmLite.Dapper;
+    using Dapper;
     using System;
     using System.Collections.Generic;
     using System.Data;

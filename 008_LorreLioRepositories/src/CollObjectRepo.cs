@@ -6,7 +6,7 @@ using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using ServiceStack.OrmLite;
 
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 namespace LorreLio.Repositories
 {

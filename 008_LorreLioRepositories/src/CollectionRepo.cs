@@ -1,7 +1,7 @@
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,4 @@
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;

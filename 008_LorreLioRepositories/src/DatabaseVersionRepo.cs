@@ -1,6 +1,6 @@
 using TellaZo.DataLayer2.Model;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Linq;
 using System.Threading.Tasks;
 

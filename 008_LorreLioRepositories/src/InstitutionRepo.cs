@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Data;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;

@@ -1,5 +1,4 @@
 using TellaZo.DataLayer;
-using TellaZo.DataLayer.Repositories;
 using LorreLio.Repositories.SolrivoV2;
 using ServiceStack.OrmLite;
 
@@ -22,6 +21,15 @@ namespace LorreLio.Repositories.SolrivoV2
     public enum DataSetModelEnum
     {
         IrisVersion,
-        SolrivoVersion
+        SolrivoVersion,
+        /// <summary>
+        /// The names the callers use: the Iris schema (V1, V4) and the Solrivo schema (V5).
+        /// </summary>
+        IRIS = IrisVersion,
+        V1 = IrisVersion,
+        V4 = IrisVersion,
+        Default = V4,
+        V5 = SolrivoVersion,
+        ClassSolrivo2 = SolrivoVersion
     }
 }

@@ -1,7 +1,7 @@
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using System.Collections.Generic;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System.Linq;
 
 namespace LorreLio.Repositories

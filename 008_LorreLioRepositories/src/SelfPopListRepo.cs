@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using System;
 
 namespace LorreLio.Repositories

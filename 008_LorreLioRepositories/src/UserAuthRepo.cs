@@ -2,7 +2,7 @@ using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using System.Collections.Generic;
 using System.Linq;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 
 namespace LorreLio.Repositories
 {

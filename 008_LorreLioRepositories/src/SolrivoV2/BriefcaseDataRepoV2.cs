@@ -8,7 +8,6 @@ using TellaZo.DataLayer.Model;
 using TellaZo.DataLayer2.Helpers;
 using TellaZo.DataLayer2.Model;
 using TellaZo.DataLayer2.Utils;
-using LorreLio.Repositories.Solrivo;
 using Newtonsoft.Json;
 using ServiceStack.OrmLite;
 
@@ -323,8 +322,8 @@ namespace LorreLio.Repositories.SolrivoV2
 					userRoleUuid = Guid.NewGuid(),
 					personUuid = person?.personUuid ?? IntUuIdConverter.ZeroGuid,
 					collectionSiteUuid = IntUuIdConverter.ToUuId(role.CollID),
-					module = role.Module,
-					accessLevel = role.AccLevel,
+					module = (TellaZo.DataLayer2.SysModule)role.Module,
+					accessLevel = (TellaZo.DataLayer2.AccessLevel)role.AccLevel,
 					validFrom = role.ValidFrom, 
 					validTo = role.ValidTo,
 				};

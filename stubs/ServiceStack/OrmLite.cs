@@ -1,0 +1,342 @@
+// Stand-in for ServiceStack.OrmLite, which no registry here serves: the connection factory, the
+// dialect providers that open SQL Server and SQLite connections, and the IDbConnection extensions
+// that the code calls. SQL is made from the class (the [Alias] of the class or its name as the table,
+// its public read-write properties of simple types as columns, [Ignore] skipped) and run through Dapper.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Dapper;
+using ServiceStack.DataAnnotations;
+
+namespace ServiceStack.OrmLite
+{
+    /// <summary>Opens the connections of one database kind.</summary>
+    public interface IOrmLiteDialectProvider
+    {
+        IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options);
+    }
+
+    public abstract class OrmLiteDialectProviderBase : IOrmLiteDialectProvider
+    {
+        public abstract IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options);
+    }
+
+    public static class OrmLiteConfig
+    {
+        /// <summary>The provider used where no other is named.</summary>
+        public static IOrmLiteDialectProvider DialectProvider { get; set; }
+    }
+
+    /// <summary>
+    /// Opens connections through a dialect provider: the default one given to the constructor, or
+    /// one registered under a name.
+    /// </summary>
+    public class OrmLiteConnectionFactory
+    {
+        private readonly Dictionary<string, (string ConnectionString, IOrmLiteDialectProvider Provider)> _named =
+            new Dictionary<string, (string, IOrmLiteDialectProvider)>();
+
+        public OrmLiteConnectionFactory()
+        {
+        }
+
+        public OrmLiteConnectionFactory(string connectionString, IOrmLiteDialectProvider dialectProvider)
+        {
+            ConnectionString = connectionString;
+            DialectProvider = dialectProvider;
+        }
+
+        public string ConnectionString { get; }
+
+        public IOrmLiteDialectProvider DialectProvider { get; }
+
+        public void RegisterConnection(string namedConnection, string connectionString, IOrmLiteDialectProvider dialectProvider)
+        {
+            _named[namedConnection] = (connectionString, dialectProvider);
+        }
+
+        public bool IsRegistered(string namedConnection) => _named.ContainsKey(namedConnection);
+
+        public IDbConnection Open() => OpenDbConnection();
+
+        public IDbConnection OpenDbConnection()
+        {
+            return OpenConnection(ConnectionString, DialectProvider ?? OrmLiteConfig.DialectProvider);
+        }
+
+        public IDbConnection OpenDbConnection(string namedConnection)
+        {
+            if (!_named.TryGetValue(namedConnection, out var named))
+            {
+                throw new KeyNotFoundException($"No connection is registered under the name '{namedConnection}'.");
+            }
+
+            return OpenConnection(named.ConnectionString, named.Provider);
+        }
+
+        private static IDbConnection OpenConnection(string connectionString, IOrmLiteDialectProvider provider)
+        {
+            if (provider == null)
+            {
+                throw new InvalidOperationException("No dialect provider is set.");
+            }
+
+            var connection = provider.CreateConnection(connectionString, null)
+                             ?? throw new InvalidOperationException("The dialect provider gave no connection.");
+            if (connection.State != ConnectionState.Open)
+            {
+                connection.Open();
+            }
+
+            return connection;
+        }
+    }
+
+    /// <summary>
+    /// The OrmLite calls on a connection. A transaction opened with OpenTransaction is passed to
+    /// every later call on that connection until it is committed or rolled back.
+    /// </summary>
+    public static class OrmLiteConnectionExtensions
+    {
+        private static readonly ConditionalWeakTable<IDbConnection, IDbTransaction> Transactions =
+            new ConditionalWeakTable<IDbConnection, IDbTransaction>();
+
+        private static readonly ConcurrentDictionary<Type, TableInfo> Tables = new ConcurrentDictionary<Type, TableInfo>();
+
+        public static IDbTransaction OpenTransaction(this IDbConnection db)
+        {
+            var transaction = db.BeginTransaction();
+            Transactions.Remove(db);
+            Transactions.Add(db, transaction);
+            return transaction;
+        }
+
+        /// <summary>
+        /// Inserts every column of the row. With selectIdentity the id the database gave the row is
+        /// returned, else the number of rows written.
+        /// </summary>
+        public static long Insert<T>(this IDbConnection db, T obj, bool selectIdentity = false)
+        {
+            var table = TableOf(typeof(T));
+            var parameters = new DynamicParameters();
+            for (var i = 0; i < table.Columns.Length; i++)
+            {
+                parameters.Add("p" + i, table.Columns[i].Property.GetValue(obj));
+            }
+
+            var sql = $"INSERT INTO {Quote(table.Name)} ({string.Join(", ", table.Columns.Select(c => Quote(c.Name)))}) " +
+                      $"VALUES ({string.Join(", ", table.Columns.Select((c, i) => "@p" + i))})";
+            if (!selectIdentity)
+            {
+                return db.Execute(sql, parameters, TransactionOf(db));
+            }
+
+            if (db is SqlConnection)
+            {
+                return Convert.ToInt64(db.ExecuteScalar(sql + "; SELECT SCOPE_IDENTITY()", parameters, TransactionOf(db)));
+            }
+
+            db.Execute(sql, parameters, TransactionOf(db));
+            return db.ExecuteScalar<long>("SELECT last_insert_rowid()", transaction: TransactionOf(db));
+        }
+
+        public static List<T> Select<T>(this IDbConnection db)
+        {
+            return db.Query<T>($"SELECT * FROM {Quote(TableOf(typeof(T)).Name)}", transaction: TransactionOf(db)).ToList();
+        }
+
+        /// <summary>
+        /// The equality tests joined by && in the predicate narrow the rows in SQL; the predicate
+        /// itself then decides which of them are returned.
+        /// </summary>
+        public static List<T> Select<T>(this IDbConnection db, Expression<Func<T, bool>> predicate)
+        {
+            var table = TableOf(typeof(T));
+            var parameters = new DynamicParameters();
+            var conditions = new List<string>();
+            CollectEqualities(predicate.Body, predicate.Parameters[0], table, conditions, parameters);
+
+            var sql = $"SELECT * FROM {Quote(table.Name)}";
+            if (conditions.Count > 0)
+            {
+                sql += " WHERE " + string.Join(" AND ", conditions);
+            }
+
+            var test = predicate.Compile();
+            return db.Query<T>(sql, parameters, TransactionOf(db)).Where(test).ToList();
+        }
+
+        /// <summary>The first row the predicate accepts, or null.</summary>
+        public static T Single<T>(this IDbConnection db, Expression<Func<T, bool>> predicate)
+        {
+            return db.Select(predicate).FirstOrDefault();
+        }
+
+        public static long Count<T>(this IDbConnection db, Expression<Func<T, bool>> predicate)
+        {
+            return db.Select(predicate).Count;
+        }
+
+        public static int ExecuteSql(this IDbConnection db, string sql)
+        {
+            return db.Execute(sql, transaction: TransactionOf(db));
+        }
+
+        public static T Scalar<T>(this IDbConnection db, string sql)
+        {
+            return db.ExecuteScalar<T>(sql, transaction: TransactionOf(db));
+        }
+
+        private static IDbTransaction TransactionOf(IDbConnection db)
+        {
+            // A committed or rolled back transaction no longer has a connection.
+            return Transactions.TryGetValue(db, out var transaction) && transaction.Connection != null ? transaction : null;
+        }
+
+        private static string Quote(string name) => "\"" + name + "\"";
+
+        private static void CollectEqualities(Expression body, ParameterExpression row, TableInfo table, List<string> conditions, DynamicParameters parameters)
+        {
+            if (body.NodeType == ExpressionType.AndAlso)
+            {
+                var and = (BinaryExpression) body;
+                CollectEqualities(and.Left, row, table, conditions, parameters);
+                CollectEqualities(and.Right, row, table, conditions, parameters);
+                return;
+            }
+
+            if (body.NodeType != ExpressionType.Equal)
+            {
+                return;
+            }
+
+            var equal = (BinaryExpression) body;
+            var column = ColumnOf(equal.Left, row, table) ?? ColumnOf(equal.Right, row, table);
+            var other = ColumnOf(equal.Left, row, table) != null ? equal.Right : equal.Left;
+            if (column == null || !IsFreeOf(other, row))
+            {
+                return;
+            }
+
+            var value = Expression.Lambda(Expression.Convert(other, typeof(object))).Compile().DynamicInvoke();
+            if (value == null)
+            {
+                conditions.Add($"{Quote(column.Name)} IS NULL");
+                return;
+            }
+
+            var name = "w" + conditions.Count;
+            parameters.Add(name, value is Enum ? Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType())) : value);
+            conditions.Add($"{Quote(column.Name)} = @{name}");
+        }
+
+        private static ColumnInfo ColumnOf(Expression expression, ParameterExpression row, TableInfo table)
+        {
+            while (expression.NodeType == ExpressionType.Convert)
+            {
+                expression = ((UnaryExpression) expression).Operand;
+            }
+
+            return expression is MemberExpression member && member.Expression == row
+                ? table.Columns.FirstOrDefault(c => c.Property.Name == member.Member.Name)
+                : null;
+        }
+
+        private static bool IsFreeOf(Expression expression, ParameterExpression row)
+        {
+            var finder = new ParameterFinder(row);
+            finder.Visit(expression);
+            return !finder.Found;
+        }
+
+        private static TableInfo TableOf(Type type) => Tables.GetOrAdd(type, t => new TableInfo(t));
+
+        private sealed class ParameterFinder : ExpressionVisitor
+        {
+            private readonly ParameterExpression _row;
+
+            public ParameterFinder(ParameterExpression row)
+            {
+                _row = row;
+            }
+
+            public bool Found { get; private set; }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                Found |= node == _row;
+                return node;
+            }
+        }
+
+        private sealed class ColumnInfo
+        {
+            public PropertyInfo Property;
+            public string Name;
+        }
+
+        private sealed class TableInfo
+        {
+            public TableInfo(Type type)
+            {
+                Name = type.GetCustomAttribute<AliasAttribute>()?.Name ?? type.Name;
+                Columns = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)
+                                && p.GetCustomAttribute<IgnoreAttribute>() == null)
+                    .Select(p => new ColumnInfo { Property = p, Name = p.GetCustomAttribute<AliasAttribute>()?.Name ?? p.Name })
+                    .ToArray();
+            }
+
+            public string Name { get; }
+
+            public ColumnInfo[] Columns { get; }
+
+            private static bool IsSimple(Type type)
+            {
+                type = Nullable.GetUnderlyingType(type) ?? type;
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                       || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(byte[]);
+            }
+        }
+    }
+}
+
+namespace ServiceStack.OrmLite.Sqlite
+{
+    /// <summary>Opens System.Data.SQLite connections.</summary>
+    public class SqliteOrmLiteDialectProvider : OrmLiteDialectProviderBase
+    {
+        public override IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options)
+        {
+            return new System.Data.SQLite.SQLiteConnection(connectionString);
+        }
+    }
+
+    public static class SqliteDialect
+    {
+        public static IOrmLiteDialectProvider Provider { get; } = new SqliteOrmLiteDialectProvider();
+    }
+}
+
+namespace ServiceStack.OrmLite.SqlServer
+{
+    /// <summary>Opens SQL Server connections.</summary>
+    public class SqlServerOrmLiteDialectProvider : OrmLiteDialectProviderBase
+    {
+        public override IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options)
+        {
+            return new SqlConnection(connectionString);
+        }
+    }
+
+    public static class SqlServerDialect
+    {
+        public static IOrmLiteDialectProvider Provider { get; } = new SqlServerOrmLiteDialectProvider();
+    }
+}
