@@ -188,7 +188,14 @@ namespace TellaZo.DataLayer
         [ItemCode]
         StorageContainer = 81,
         [ItemCode]
-        StorageMedium = 82
+        StorageMedium = 82,
+
+        /// <summary>
+        /// The names the handheld conversion uses for DetType, Provenance and DetLevel.
+        /// </summary>
+        IdentificationQualifier = DetType,
+        ProvenanceCategory = Provenance,
+        IdentificationVerificationStatusLevel = DetLevel
     }
 
     public enum CollType

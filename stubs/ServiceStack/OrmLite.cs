@@ -114,7 +114,7 @@ namespace ServiceStack.OrmLite
             var transaction = db.BeginTransaction();
             Transactions.Remove(db);
             Transactions.Add(db, transaction);
-            return transaction;
+            return new OpenedTransaction(db, transaction);
         }
 
         /// <summary>
@@ -195,8 +195,7 @@ namespace ServiceStack.OrmLite
 
         private static IDbTransaction TransactionOf(IDbConnection db)
         {
-            // A committed or rolled back transaction no longer has a connection.
-            return Transactions.TryGetValue(db, out var transaction) && transaction.Connection != null ? transaction : null;
+            return Transactions.TryGetValue(db, out var transaction) ? transaction : null;
         }
 
         private static string Quote(string name) => "\"" + name + "\"";
@@ -257,6 +256,43 @@ namespace ServiceStack.OrmLite
 
         private static TableInfo TableOf(Type type) => Tables.GetOrAdd(type, t => new TableInfo(t));
 
+        /// <summary>
+        /// The transaction handed to the caller: once it is committed, rolled back or disposed,
+        /// later calls on the connection run without it.
+        /// </summary>
+        private sealed class OpenedTransaction : IDbTransaction
+        {
+            private readonly IDbTransaction _transaction;
+
+            public OpenedTransaction(IDbConnection connection, IDbTransaction transaction)
+            {
+                Connection = connection;
+                _transaction = transaction;
+            }
+
+            public IDbConnection Connection { get; }
+
+            public IsolationLevel IsolationLevel => _transaction.IsolationLevel;
+
+            public void Commit()
+            {
+                _transaction.Commit();
+                Transactions.Remove(Connection);
+            }
+
+            public void Rollback()
+            {
+                _transaction.Rollback();
+                Transactions.Remove(Connection);
+            }
+
+            public void Dispose()
+            {
+                Transactions.Remove(Connection);
+                _transaction.Dispose();
+            }
+        }
+
         private sealed class ParameterFinder : ExpressionVisitor
         {
             private readonly ParameterExpression _row;
@@ -287,7 +323,7 @@ namespace ServiceStack.OrmLite
             {
                 Name = type.GetCustomAttribute<AliasAttribute>()?.Name ?? type.Name;
                 Columns = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)
+                    .Where(p => p.CanRead && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)
                                 && p.GetCustomAttribute<IgnoreAttribute>() == null)
                     .Select(p => new ColumnInfo { Property = p, Name = p.GetCustomAttribute<AliasAttribute>()?.Name ?? p.Name })
                     .ToArray();

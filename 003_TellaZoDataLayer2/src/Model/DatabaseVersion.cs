@@ -47,6 +47,14 @@ namespace TellaZo.DataLayer2.Model
 			return SchemaVersion != "1.0" && SchemaVersion != "0.0";
 		}
 
+		/// <summary>
+		/// The handheld writes ItemConditionText on the six-level scale from schema 1.1 on.
+		/// </summary>
+		public bool HandheldSupportsNewItemCondition()
+		{
+			return IsVersion11OrHigher();
+		}
+
 		public bool IsVersion2()
 		{
 			if (string.IsNullOrEmpty(SchemaVersion))

@@ -7,14 +7,14 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using ServiceStack.OrmLite;
-using Pocos;
+using LorreLio.BusinessLayer.Post.Pocos;
 using TellaZo.DataLayer;
 using TellaZo.DataLayer.Model;
 using TellaZo.DataLayer2.Model;
-using TellaZo.DataLayer2.Repositories.Solrivo;
 using TellaZo.DataLayer2.Utils;
+using Image = TellaZo.DataLayer.Model.Image;
 using ServiceStack;
-using ServiceStack.OrmLite.Dapper;
+using Dapper;
 using ServiceStack.Text;
 
 namespace LorreLio.BusinessLayer.Post
@@ -105,10 +105,9 @@ namespace LorreLio.BusinessLayer.Post
 
                 if (!string.IsNullOrEmpty(source.collectionProperties))
                 {
-                    // Anything other than AccessionCollectionProperties comes back as null from
-                    // the "as" cast. In that case Aspect, Slope and CollDescr keep whatever value
-                    // the target already had.
-                    var props = JSON.parse(source.collectionProperties) as AccessionCollectionProperties;
+                    // JSON that reads as no object gives null; then Aspect, Slope and CollDescr
+                    // keep whatever value the target already had.
+                    var props = source.collectionProperties.FromJson<AccessionCollectionProperties>();
                     if (props != null)
                     {
                         target.Aspect = props.Aspect;

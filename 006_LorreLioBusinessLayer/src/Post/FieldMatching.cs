@@ -1,5 +1,9 @@
-using LorreLio.DataLayer.Model;
-using Pocos;
+using TellaZo.DataLayer2.Model;
+using ExCollEvent = TellaZo.DataLayer.Model.ExCollEvent;
+using ExCollItem = TellaZo.DataLayer.Model.ExCollItem;
+using ExCollObject = TellaZo.DataLayer.Model.ExCollObject;
+using ExImage = TellaZo.DataLayer.Model.ExImage;
+using LorreLio.BusinessLayer.Post.Pocos;
 using System.Collections.Generic;
 using System.Data;
 

@@ -1,4 +1,4 @@
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer2.Model;
 using System;
 using System.Data;
 

@@ -8,11 +8,9 @@ namespace LorreLio.BusinessLayer.Post
   /// Container for the record types. Every nested class is a plain property bag. OrmLite maps each
   /// public property to a column of the same name, unless the property is marked [Ignore].
   /// </summary>
-  public class Pocos
+  namespace Pocos
   {
     #region Poco definition
-
-    public Pocos() { }
 
     #region Tables
 
@@ -70,6 +68,11 @@ namespace LorreLio.BusinessLayer.Post
       public string IndividualId { get; set; }
       public int? RestrictID { get; set; }
       public string AccUuid { get; set; }
+      public string ExternalDupl { get; set; }
+      public int? AgeID { get; set; }
+      public string CollDateEnd { get; set; }
+      public int? CollMethodID { get; set; }
+      public string IncomingNo { get; set; }
     }
 
     /// <summary>
@@ -543,6 +546,8 @@ namespace LorreLio.BusinessLayer.Post
       public string PropQuantity { get; set; }
       public string PropFailure { get; set; }
       public string PropComment { get; set; }
+      public string Content { get; set; }
+      public string ItemConsNo2 { get; set; }
     }
 
     /// <summary>
@@ -787,6 +792,9 @@ namespace LorreLio.BusinessLayer.Post
       public int EventEntryKind { get; set; }
       public byte[] ImageFull { get; set; }
       public int? UseRoute { get; set; }
+      public int? ConditionID { get; set; }
+      public int? Contact2ID { get; set; }
+      public string Note { get; set; }
     }
 
     /// <summary>

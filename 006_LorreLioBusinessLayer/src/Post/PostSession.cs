@@ -3,8 +3,16 @@ namespace LorreLio.BusinessLayer.Post
     using LorreLio.BusinessLayer.Helpers;
     using LorreLio.BusinessLayer.Properties;
     using LorreLio.BusinessLayer.Services;
-    using LorreLio.DataLayer;
-    using LorreLio.DataLayer.Model;
+    using TellaZo.DataLayer;
+    using TellaZo.DataLayer2.Utils;
+    using DatabaseVersion = TellaZo.DataLayer2.Model.DatabaseVersion;
+    using ExCollEvent = TellaZo.DataLayer.Model.ExCollEvent;
+    using ExCollItem = TellaZo.DataLayer.Model.ExCollItem;
+    using ExCollObject = TellaZo.DataLayer.Model.ExCollObject;
+    using ExImage = TellaZo.DataLayer.Model.ExImage;
+    using ExJob = TellaZo.DataLayer.Model.ExJob;
+    using ExtContact = TellaZo.DataLayer.Model.ExtContact;
+    using TableNextId = TellaZo.DataLayer.Model.TableNextId;
     using Pocos;
     using ServiceStack.OrmLite;
     using System;
@@ -14,7 +22,7 @@ namespace LorreLio.BusinessLayer.Post
     using System.Drawing;
     using System.Linq;
     using System.Threading;
-    using ExCollEventEntry = LorreLio.DataLayer.Model.ExCollEventEntry;
+    using ExCollEventEntry = LorreLio.BusinessLayer.Post.Pocos.ExCollEventEntry;
 
     public class PostSession
     {
@@ -643,8 +651,9 @@ namespace LorreLio.BusinessLayer.Post
 
                 if (item.Condition.HasValue)
                 {
-                    // Stores the enum name; a value with no enum member is stored as its number.
-                    item.ConditionText = ((ItemConditionType)item.Condition).ToString();
+                    // Condition is on the six-level scale here (see FieldMatching.Items). Stores
+                    // the enum name; a value with no enum member is stored as its number.
+                    item.ConditionText = ((ItemConditionTypeNew)item.Condition).ToString();
                 }
 
                 if (item.RestrictID.HasValue)

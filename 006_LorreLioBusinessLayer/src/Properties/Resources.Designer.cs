@@ -48,7 +48,7 @@ namespace LorreLio.BusinessLayer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Image props: {0}.
+        ///   Looks up a localized string similar to Image props: {0} x {1} pixels, {2} x {3} dpi, {4}{5}.
         /// </summary>
         internal static string ImagePropsFormat {
             get {
@@ -129,7 +129,7 @@ namespace LorreLio.BusinessLayer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Loading {0} {1}: {2}.
+        ///   Looks up a localized string similar to Loading the handheld data....
         /// </summary>
         internal static string VerboseLoading {
             get {
@@ -138,7 +138,7 @@ namespace LorreLio.BusinessLayer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Posting {0} {1}: {2}.
+        ///   Looks up a localized string similar to Posting to the inbox....
         /// </summary>
         internal static string VerbosePosting {
             get {
