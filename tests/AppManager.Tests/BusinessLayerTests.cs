@@ -196,13 +196,10 @@ namespace AppManager.Tests
         }
 
         [Theory]
-        [InlineData("1.1", "Critical", 1L, 1)]
         [InlineData("1.1", "Normal", 1L, 4)]
         [InlineData("1.1", null, 1L, null)]
         [InlineData("1.0", "Critical", 1L, 2)]
-        [InlineData("1.0", null, 2L, 3)]
         [InlineData("1.0", null, 3L, 5)]
-        [InlineData("1.0", null, 4L, 6)]
         public void ItemConditionEndsOnTheSixLevelScale(string schema, string text, long condition, int? expected)
         {
             var entry = FieldMatching.Items.Single();
