@@ -119,6 +119,7 @@ namespace LorreLio.Repositories
         private int InsertRows(IEnumerable<object> rows, bool withDetails, IDbTransaction outer)
         {
             var sql = SQLStatement(SQLUpdateType.Insert);
+            var names = Regex.Matches(sql, @"@(\w+)").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().ToList();
             var own = outer != null && outer.Connection == Db ? null : Db.BeginTransaction();
             var transaction = own ?? outer;
             var count = 0;
@@ -126,7 +127,7 @@ namespace LorreLio.Repositories
             {
                 foreach (var row in rows)
                 {
-                    count += Db.Execute(sql, ParametersFor(sql, row), transaction);
+                    count += Db.Execute(sql, ParametersFor(names, row), transaction);
                     if (withDetails && row is EntityBase entity)
                     {
                         for (var i = 0; i < entity.DetailCount; i++)
@@ -155,10 +156,10 @@ namespace LorreLio.Repositories
         /// parameter names case-sensitively, and the statements do not always spell a column as its
         /// property. A name the row has no property for is bound to null.
         /// </summary>
-        private static DynamicParameters ParametersFor(string sql, object row)
+        private static DynamicParameters ParametersFor(IEnumerable<string> names, object row)
         {
             var parameters = new DynamicParameters();
-            foreach (var name in Regex.Matches(sql, @"@(\w+)").Cast<Match>().Select(m => m.Groups[1].Value).Distinct())
+            foreach (var name in names)
             {
                 var property = row.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 parameters.Add(name, property?.GetValue(row));

@@ -216,8 +216,9 @@ namespace ServiceStack.OrmLite
             }
 
             var equal = (BinaryExpression) body;
-            var column = ColumnOf(equal.Left, row, table) ?? ColumnOf(equal.Right, row, table);
-            var other = ColumnOf(equal.Left, row, table) != null ? equal.Right : equal.Left;
+            var leftColumn = ColumnOf(equal.Left, row, table);
+            var column = leftColumn ?? ColumnOf(equal.Right, row, table);
+            var other = leftColumn != null ? equal.Right : equal.Left;
             if (column == null || !IsFreeOf(other, row))
             {
                 return;
