@@ -84,8 +84,6 @@ namespace AppManager.Tests
             db.Insert(new Pocos.ItemStatus { StatusID = 21, StatusCode = "A", StatusText = "Alive" });
             return db;
         }
-
-        public static long Count(IDbConnection db, string table) => db.ExecuteScalar<long>($"SELECT COUNT(*) FROM {table}");
     }
 
     [Collection("LOCAL connection")]
@@ -97,14 +95,7 @@ namespace AppManager.Tests
         /// </summary>
         private static string MakeUpload(string schemaVersion)
         {
-            var path = SampleBriefcase.NewFilePath();
-            DbUtils.CreateLocalDatabase(path, DataSetModelEnum.V4);
-            SampleBriefcase.UseLocalFile(path);
-            using (var repo = new BriefcaseDataRepo("LOCAL"))
-            {
-                repo.CreateBriefcaseDatabase(SampleBriefcase.Create());
-            }
-
+            var path = SampleBriefcase.NewV4File();
             using (var db = DbUtils.GetSqliteConnection(path))
             using (var picture = new Bitmap(4, 3))
             using (var png = new MemoryStream())
@@ -153,7 +144,7 @@ namespace AppManager.Tests
                 {
                     foreach (var table in IrisTestDatabase.Counters)
                     {
-                        inbox[table] = IrisTestDatabase.Count(server, table);
+                        inbox[table] = SampleBriefcase.Count(server, table);
                     }
 
                     inbox["NextExJob"] = server.ExecuteScalar<long>("SELECT NextId FROM TableNextId WHERE TabKey = 'ExJob'");
@@ -177,7 +168,7 @@ namespace AppManager.Tests
                 Assert.Equal("png", session.Images.Single().ImageType);
 
                 // Nothing of the failed job stays, the id counters included.
-                Assert.Equal(0, IrisTestDatabase.Count(server, "ExJob"));
+                Assert.Equal(0, SampleBriefcase.Count(server, "ExJob"));
                 Assert.Equal(40, session.GetLastJobId() + 1);
             }
 

@@ -18,14 +18,7 @@ namespace AppManager.Tests
         [Fact]
         public void V4DatasetHoldsTheBriefcaseAndItsVersion()
         {
-            var path = SampleBriefcase.NewFilePath();
-            DbUtils.CreateLocalDatabase(path, DataSetModelEnum.Default);
-            SampleBriefcase.UseLocalFile(path);
-
-            using (var localRepo = new BriefcaseDataRepo("LOCAL"))
-            {
-                localRepo.CreateBriefcaseDatabase(SampleBriefcase.Create());
-            }
+            var path = SampleBriefcase.NewV4File();
 
             using (var db = DbUtils.GetSqliteConnection(path))
             {

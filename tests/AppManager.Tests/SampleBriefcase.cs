@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using Dapper;
 using LorreLio.Repositories;
 using ServiceStack.OrmLite;
 using ServiceStack.OrmLite.Sqlite;
@@ -114,9 +115,23 @@ namespace AppManager.Tests
             ConnectionFactory.RegisterFactory(factory);
         }
 
-        public static long Count(IDbConnection db, string table)
+        public static long Count(IDbConnection db, string table) => db.ExecuteScalar<long>($"SELECT COUNT(*) FROM {table}");
+
+        /// <summary>
+        /// A V4 handheld file of the sample, written as the App Manager writes it: the file is
+        /// created, "LOCAL" pointed at it, and the briefcase written by a "LOCAL" repository.
+        /// </summary>
+        public static string NewV4File()
         {
-            return Convert.ToInt64(new SQLiteCommand($"SELECT COUNT(*) FROM {table}", (SQLiteConnection) db).ExecuteScalar());
+            var path = NewFilePath();
+            DbUtils.CreateLocalDatabase(path, LorreLio.Repositories.SolrivoV2.DataSetModelEnum.Default);
+            UseLocalFile(path);
+            using (var localRepo = new BriefcaseDataRepo("LOCAL"))
+            {
+                localRepo.CreateBriefcaseDatabase(Create());
+            }
+
+            return path;
         }
 
         private class SingleFileProvider : SqliteOrmLiteDialectProvider
