@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using WinApp.Forms;
-using IrisAppMan.Services;
+using SolbeTo.Services;
 
 namespace IrisAppManTerm
 {
@@ -29,8 +29,8 @@ namespace IrisAppManTerm
 
         private static async Task Synch(string[] args)
         {
-            Pellavo.Data.Rules.DbConfig.InitDbConn();
-            var credRules = new Pellavo.Data.Rules.UserCredDataSetRules();
+            Corema.Data.Rules.DbConfig.InitDbConn();
+            var credRules = new Corema.Data.Rules.UserCredDataSetRules();
             
             _loggingService.Info($"Try Single sign-on");
             // Single sign-on is tried first, and args[2] and args[3] are read only if it fails.
@@ -44,7 +44,7 @@ namespace IrisAppManTerm
                 return;
             }
             // This runs after either sign-on path succeeds.
-            GlobalsService.CredRules.LogonOk(Pellavo.Data.Rules.UserCredDataSetRules.UserInit);
+            GlobalsService.CredRules.LogonOk(Corema.Data.Rules.UserCredDataSetRules.UserInit);
             var _sync = new SyncService(new LoggingService());
             await _sync.SendToInbox(args[1], new Progress<string>(s => { _loggingService.Info($"IrisAppManTerm: {s}");}));
             // The exit code carries the job number only when SendToInbox completes; a failed login

@@ -294,7 +294,7 @@ namespace SolbeTo.Services
         /// <summary>
         /// Creates the target under a random GUID name with no extension in the company folder.
         /// </summary>
-        public (bool success, string path, string message) Convert(string sourcePath, bool isExport)
+        public (bool result, string filename, string errors) Convert(string sourcePath, bool isExport)
         {
             var companyFolder = FileHelpers.GetCompanyFolder();
             var fileName = Guid.NewGuid().ToString();

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using ServiceStack;
 using LorreLio.AppServer.ServiceModel.Services;
-using SolbeTo.Models;
 
 namespace SolbeTo.Services
 {

@@ -2,15 +2,14 @@ using System;
 using System.Collections.Generic;
 using SolbeTo.ViewModels;
 using TellaZo.DataLayer.Model;
-using LorreLio.Repositories.HandHeld;
 
 namespace SolbeTo.Services
 {
     public interface IDataChangesConversionService
     {
-        (bool Result, string Path, string NewAccessions) Convert(string path, bool isExport);
-        (bool Result, string Path, string TargetPath) Convert(string path, string targetPath, bool isExport);
-        (bool result, string accFull, string path, string message) SplitNewAcessionsOut(string sourcePath);
+        (bool result, string filename, string errors) Convert(string path, bool isExport);
+        (bool success, string path, string message) Convert(string path, string targetPath, bool isExport);
+        (bool success, string newAccessionsPath, string restPath, string message) SplitNewAcessionsOut(string sourcePath);
         int GetCollectionId(string path);
         /// <summary>
         /// Lets callers branch on the data change schema version before converting.

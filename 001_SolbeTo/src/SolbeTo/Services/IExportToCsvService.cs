@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using TellaZo.DataLayer;
-using TellaZo.DataLayer.Extensions;
 using TellaZo.DataLayer.Model;
-using LorreLio.Repositories.SolrivoV2.Plugins;
 using Image = TellaZo.DataLayer.Model.Image;
 
 namespace SolbeTo.Services

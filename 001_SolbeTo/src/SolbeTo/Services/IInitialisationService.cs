@@ -13,8 +13,8 @@ namespace SolbeTo.Services
         Task<CustomerStatus> ProcessNewCustomerOrNewInstall(string deviceId);
         Task<CustomerStatus> GetNewCustomerStatus();
         /// <summary>
-        /// accepted and message let the caller tell a pending request from a failure.
+        /// Installed is false when the keys were not saved; Message then tells why.
         /// </summary>
-        Task<(bool result, bool accepted, string message)> SaveNewCustomerKeys(string requestId, string deviceId);
+        Task<(bool Installed, bool hasConnectionString, string Message)> SaveNewCustomerKeys(string requestId, string deviceId);
     }
 }

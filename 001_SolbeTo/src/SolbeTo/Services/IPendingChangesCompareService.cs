@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using TellaZo.DataLayer2.Model;
 using SolbeTo.Comparison;
 using TellaZo.DataLayer.Model;
-using ServiceStack.Common;
 
 namespace SolbeTo.Services
 {

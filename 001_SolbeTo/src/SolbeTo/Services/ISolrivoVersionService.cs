@@ -14,6 +14,6 @@ namespace SolbeTo.Services
         /// The caller acts on the response flags, and StopAppWithCriticalError should end the app.
         /// </summary>
         Task<VersionCheckResponse> CanRunThisVersion();
-        Task<(bool updateFound, string updateInformation)> CheckForUpdate();
+        Task<(bool IsBehindTheServer, string VersionStatusMessage)> CheckForUpdate();
     }
 }

@@ -163,7 +163,7 @@ namespace SolbeTo.Services
             return CustomerStatus.None;
         }
 
-        public async Task<(bool succeeded, bool hasConnectionString, string message)> SaveNewCustomerKeys(string requestId, string deviceId)
+        public async Task<(bool Installed, bool hasConnectionString, string Message)> SaveNewCustomerKeys(string requestId, string deviceId)
         {
             _globalsService.InitializeWebServer();
             using (var p = new PolicyServiceClient(_globalsService.WebServer.AbsoluteUri))

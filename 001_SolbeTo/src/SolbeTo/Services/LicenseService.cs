@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using SolbeTo.WebClients;
 using LorreLio.AppServer.ServiceModel.Services;
 using LorreLio.BusinessLayer.Services;
-using LorreLio.DataLayer.DomainModels;
 using ServiceStack;
 
 namespace SolbeTo.Services

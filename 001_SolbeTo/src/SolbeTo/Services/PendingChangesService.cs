@@ -13,7 +13,6 @@ using LorreLio.AppServer.ServiceModel.Transfer;
 using LorreLio.BusinessLayer.Services;
 using LorreLio.Repositories;
 using Newtonsoft.Json;
-using Prism.Services;
 using SolbeTo.Properties;
 
 namespace SolbeTo.Services

@@ -13,7 +13,7 @@ using LorreLio;
 using LorreLio.BusinessLayer.Post;
 using LorreLio.BusinessLayer.Post.Pocos;
 using LorreLio.BusinessLayer.Services;
-using LorreLio.DataLayer;
+using TellaZo.DataLayer;
 using LorreLio.Repositories;
 
 namespace SolbeTo.Services

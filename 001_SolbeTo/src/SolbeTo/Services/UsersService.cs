@@ -6,7 +6,6 @@ using LorreLio.AppServer.ServiceModel.DataLayer;
 using LorreLio.BusinessLayer.Post.Pocos;
 using LorreLio.BusinessLayer.Services;
 using LorreLio.Repositories;
-using ServiceStack.Data;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using SolbeTo.Commands;
 using SolbeTo.Internal;
 using SolbeTo.Messages;
 using SolbeTo.Services;

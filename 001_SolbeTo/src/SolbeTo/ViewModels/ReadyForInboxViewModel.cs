@@ -11,13 +11,12 @@ using SolbeTo.Properties;
 using SolbeTo.Services;
 using LorreLio.BusinessLayer.Post;
 using LorreLio.BusinessLayer.Services;
-using LorreLio.DataLayer.Model;
+using TellaZo.DataLayer.Model;
 using LorreLio.Repositories;
 using Microsoft.WindowsAzure.Storage;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
-using ServiceStack.Data;
 using ServiceStack.OrmLite;
 
 namespace SolbeTo.ViewModels
@@ -450,11 +449,11 @@ namespace SolbeTo.ViewModels
                 // synchronously.
                 if (Settings.Default.VerboseInboxProcessingStatus)
                 {
-                    Pellavo.Data.Rules.DbConfig.InitDbConn();
+                    Corema.Data.Rules.DbConfig.InitDbConn();
 
                     return Task.Run(() =>
                     {
-                        using (var db = new OrmLiteConnectionFactory(Pellavo.Data.Rules.DbConfig.DbSettings.ConnString, SqlServerDialect.Provider).Open())
+                        using (var db = new OrmLiteConnectionFactory(Corema.Data.Rules.DbConfig.DbSettings.ConnString, SqlServerDialect.Provider).Open())
                         {
                             var postSession = new PostSession(db, _loggingService);
 

@@ -1,5 +1,4 @@
 using SolbeTo.Internal;
-using SolbeTo.Internal.Rules;
 using SolbeTo.Properties;
 using TellaZo.DataLayer.Model;
 using System;

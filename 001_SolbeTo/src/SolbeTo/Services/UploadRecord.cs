@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using LorreLio.AppServer.ServiceModel.Services;
 
-namespace LorreLio.AppServer.ServiceModel.Transfer
+namespace SolbeTo.Services
 {
 	/// <summary>
 	/// One handheld upload as the App Manager lists it: the client side of a DataChanges row.
