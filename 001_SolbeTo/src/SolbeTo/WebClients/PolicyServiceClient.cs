@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Xml;
 using NLog;
 using ServiceStack;
+using Serialization = ServiceStack.Serialization;
+using Web = ServiceStack.Web;
 
 namespace SolbeTo.WebClients
 {
