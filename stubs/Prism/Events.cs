@@ -1,7 +1,10 @@
 // Stand-in for Prism.Events (not served): one event object per event class, whose subscribers are
-// called on the thread that publishes.
+// called on the thread that publishes and are held weakly, so a subscription keeps no subscriber alive.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace Prism.Events
 {
@@ -33,55 +36,70 @@ namespace Prism.Events
     /// <summary>An event without payload.</summary>
     public class PubSubEvent
     {
-        private readonly List<Action> _subscribers = new List<Action>();
+        private readonly Subscriptions _subscribers = new Subscriptions();
 
         public void Subscribe(Action action)
         {
-            lock (_subscribers)
-            {
-                _subscribers.Add(action);
-            }
+            _subscribers.Add(action);
         }
 
         public void Publish()
         {
-            Action[] subscribers;
-            lock (_subscribers)
-            {
-                subscribers = _subscribers.ToArray();
-            }
-
-            foreach (var subscriber in subscribers)
-            {
-                subscriber();
-            }
+            _subscribers.Invoke();
         }
     }
 
     /// <summary>An event that hands a payload of type T to its subscribers.</summary>
     public class PubSubEvent<TPayload>
     {
-        private readonly List<Action<TPayload>> _subscribers = new List<Action<TPayload>>();
+        private readonly Subscriptions _subscribers = new Subscriptions();
 
         public void Subscribe(Action<TPayload> action)
         {
-            lock (_subscribers)
-            {
-                _subscribers.Add(action);
-            }
+            _subscribers.Add(action);
         }
 
         public void Publish(TPayload payload)
         {
-            Action<TPayload>[] subscribers;
-            lock (_subscribers)
+            _subscribers.Invoke(payload);
+        }
+    }
+
+    /// <summary>
+    /// The subscribers of one event: each delegate's target is held by a weak reference, and a
+    /// subscription whose target was collected is dropped at the next publish.
+    /// </summary>
+    internal class Subscriptions
+    {
+        private readonly List<(WeakReference Target, MethodInfo Method)> _items = new List<(WeakReference, MethodInfo)>();
+
+        public void Add(Delegate action)
+        {
+            lock (_items)
             {
-                subscribers = _subscribers.ToArray();
+                _items.Add((action.Target == null ? null : new WeakReference(action.Target), action.Method));
+            }
+        }
+
+        public void Invoke(params object[] arguments)
+        {
+            var calls = new List<(object Target, MethodInfo Method)>();
+            lock (_items)
+            {
+                _items.RemoveAll(i => i.Target != null && !i.Target.IsAlive);
+                calls.AddRange(_items.Select(i => (i.Target?.Target, i.Method)));
             }
 
-            foreach (var subscriber in subscribers)
+            foreach (var call in calls.Where(c => c.Target != null || c.Method.IsStatic))
             {
-                subscriber(payload);
+                try
+                {
+                    call.Method.Invoke(call.Target, arguments);
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
             }
         }
     }
