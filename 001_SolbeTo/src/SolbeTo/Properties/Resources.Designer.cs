@@ -1,4 +1,4 @@
-namespace IrisAppMan.Properties {
+namespace SolbeTo.Properties {
     using System;
     
     
@@ -29,7 +29,7 @@ namespace IrisAppMan.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("IrisAppMan.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SolbeTo.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -65,6 +65,24 @@ namespace IrisAppMan.Properties {
         public static string AboutTitle {
             get {
                 return ResourceManager.GetString("AboutTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accession.
+        /// </summary>
+        public static string Accession {
+            get {
+                return ResourceManager.GetString("Accession", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to accessions.
+        /// </summary>
+        public static string Accessions {
+            get {
+                return ResourceManager.GetString("Accessions", resourceCulture);
             }
         }
         
@@ -188,6 +206,33 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Assessment.
+        /// </summary>
+        public static string Assessment {
+            get {
+                return ResourceManager.GetString("Assessment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to assessment entries.
+        /// </summary>
+        public static string AssessmentEntries {
+            get {
+                return ResourceManager.GetString("AssessmentEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to assessments.
+        /// </summary>
+        public static string Assessments {
+            get {
+                return ResourceManager.GetString("Assessments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Asset Name.
         /// </summary>
         public static string AssetName {
@@ -251,6 +296,15 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The uploaded change file could not be found on the server..
+        /// </summary>
+        public static string BlobNotFoundError {
+            get {
+                return ResourceManager.GetString("BlobNotFoundError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         public static string Cancel {
@@ -278,6 +332,24 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to {0} changes.
+        /// </summary>
+        public static string ChangeCountFormat {
+            get {
+                return ResourceManager.GetString("ChangeCountFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The PIN code could not be changed. Please check your current PIN code and try again..
+        /// </summary>
+        public static string ChangePinCodeError {
+            get {
+                return ResourceManager.GetString("ChangePinCodeError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Changes.
         /// </summary>
         public static string Changes {
@@ -296,6 +368,33 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Checklist.
+        /// </summary>
+        public static string Checklist {
+            get {
+                return ResourceManager.GetString("Checklist", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to checklist entries.
+        /// </summary>
+        public static string ChecklistEntries {
+            get {
+                return ResourceManager.GetString("ChecklistEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to checklists.
+        /// </summary>
+        public static string Checklists {
+            get {
+                return ResourceManager.GetString("Checklists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Close.
         /// </summary>
         public static string Close {
@@ -305,7 +404,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string describing the location of a cloud-stored image.
+        ///   Looks up a localized string similar to Collection Site.
         /// </summary>
         public static string ClouDatasetCollectionSite {
             get {
@@ -332,7 +431,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Deleting {0} of {1}.
+        ///   Looks up a localized string similar to Deleting {0}....
         /// </summary>
         public static string CloudDatasetDeleteFormat {
             get {
@@ -341,7 +440,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Processing {0} of {1}.
+        ///   Looks up a localized string similar to Processing {0}....
         /// </summary>
         public static string CloudDatasetProcessingFormat {
             get {
@@ -386,6 +485,24 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The uploaded changes could not be converted for export. See the log file for details..
+        /// </summary>
+        public static string ConversionErrorMessageForExport {
+            get {
+                return ResourceManager.GetString("ConversionErrorMessageForExport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conversion Error.
+        /// </summary>
+        public static string ConversionErrorTitle {
+            get {
+                return ResourceManager.GetString("ConversionErrorTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Could not contact the router, please check your connection and try again..
         /// </summary>
         public static string CouldNotContactRouterException {
@@ -404,7 +521,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating new Dataset in {0}/{1} databases....
+        ///   Looks up a localized string similar to Creating new Dataset for {0}....
         /// </summary>
         public static string CreateDataset1Format {
             get {
@@ -503,6 +620,33 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Solrivo 4 and Solrivo 5.
+        /// </summary>
+        public static string DatasetVersionBoth {
+            get {
+                return ResourceManager.GetString("DatasetVersionBoth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Solrivo 4.
+        /// </summary>
+        public static string DatasetVersionSolrivo4 {
+            get {
+                return ResourceManager.GetString("DatasetVersionSolrivo4", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Solrivo 5.
+        /// </summary>
+        public static string DatasetVersionSolrivo5 {
+            get {
+                return ResourceManager.GetString("DatasetVersionSolrivo5", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Deactivate....
         /// </summary>
         public static string DeactivateButton {
@@ -530,6 +674,33 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Accession {0} no longer exists in the database..
+        /// </summary>
+        public static string DeletedAccessionFormat {
+            get {
+                return ResourceManager.GetString("DeletedAccessionFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The change file no longer exists on the server. Please refresh the list..
+        /// </summary>
+        public static string DeletedChangeFileMessage {
+            get {
+                return ResourceManager.GetString("DeletedChangeFileMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The uploaded change file no longer exists on the server. Please refresh the list of changes..
+        /// </summary>
+        public static string DeletedChangeFileMessage2 {
+            get {
+                return ResourceManager.GetString("DeletedChangeFileMessage2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Device.
         /// </summary>
         public static string Device {
@@ -553,6 +724,24 @@ namespace IrisAppMan.Properties {
         public static string DownloadInboxFile {
             get {
                 return ResourceManager.GetString("DownloadInboxFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Downloading the upload summary....
+        /// </summary>
+        public static string DownloadInboxSummary {
+            get {
+                return ResourceManager.GetString("DownloadInboxSummary", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Downloading the list of changes....
+        /// </summary>
+        public static string DownloadingChangeList {
+            get {
+                return ResourceManager.GetString("DownloadingChangeList", resourceCulture);
             }
         }
         
@@ -611,6 +800,69 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Entry.
+        /// </summary>
+        public static string Entry {
+            get {
+                return ResourceManager.GetString("Entry", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} errors.
+        /// </summary>
+        public static string ErrorCountFormat {
+            get {
+                return ResourceManager.GetString("ErrorCountFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to #ERROR.
+        /// </summary>
+        public static string ErrorValue {
+            get {
+                return ResourceManager.GetString("ErrorValue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        public static string EventStatusAll {
+            get {
+                return ResourceManager.GetString("EventStatusAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open only.
+        /// </summary>
+        public static string EventStatusOpen {
+            get {
+                return ResourceManager.GetString("EventStatusOpen", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The activation code or email address is not valid. The application will now close..
+        /// </summary>
+        public static string ExistingCustomerInstallationFailed {
+            get {
+                return ResourceManager.GetString("ExistingCustomerInstallationFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activation Failed.
+        /// </summary>
+        public static string ExistingCustomerInstallationTitle {
+            get {
+                return ResourceManager.GetString("ExistingCustomerInstallationTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Exit.
         /// </summary>
         public static string Exit {
@@ -665,11 +917,120 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The following errors occurred while exporting:
+        ///{0}.
+        /// </summary>
+        public static string ExportToCsvErrorsFormat {
+            get {
+                return ResourceManager.GetString("ExportToCsvErrorsFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export Errors.
+        /// </summary>
+        public static string ExportToCsvErrorsTitle {
+            get {
+                return ResourceManager.GetString("ExportToCsvErrorsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Export To CSV Error.
         /// </summary>
         public static string ExportToCsvErrorTitle {
             get {
                 return ResourceManager.GetString("ExportToCsvErrorTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select at least one kind of record to export..
+        /// </summary>
+        public static string ExportToCsvSelectionError {
+            get {
+                return ResourceManager.GetString("ExportToCsvSelectionError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Collection {0}, uploaded by {1} on {2}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat01 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat01", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accessions: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat02 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat02", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Materials: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat03 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat03", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Images: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat04 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat04", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Errors: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat05 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat05", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checklists: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat06 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat06", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checklist entries: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat07 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat07", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assessments: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat08 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat08", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assessment entries: {0}.
+        /// </summary>
+        public static string ExportToCsvSummaryFormat09 {
+            get {
+                return ResourceManager.GetString("ExportToCsvSummaryFormat09", resourceCulture);
             }
         }
         
@@ -688,6 +1049,15 @@ namespace IrisAppMan.Properties {
         public static string FileExists {
             get {
                 return ResourceManager.GetString("FileExists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The path to the Iris import program is not set. Please fill it in under Settings..
+        /// </summary>
+        public static string FillSettingsMessage {
+            get {
+                return ResourceManager.GetString("FillSettingsMessage", resourceCulture);
             }
         }
         
@@ -820,6 +1190,15 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to IrisAppManager Network Error.
+        /// </summary>
+        public static string GlobalExceptionTitleNetwork {
+            get {
+                return ResourceManager.GetString("GlobalExceptionTitleNetwork", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Your upload settings are filled in and could be uploaded right away, but you need LOGIN ID and PASSWORD that you would use to log in to IrisAppManagerBatchProcessing to enqueue your request. Do you want to log in and send your upload dataset?.
         /// </summary>
         public static string HasUploadDatasetSettingsMessage {
@@ -843,6 +1222,24 @@ namespace IrisAppMan.Properties {
         public static string Help {
             get {
                 return ResourceManager.GetString("Help", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Identifier.
+        /// </summary>
+        public static string Identifier {
+            get {
+                return ResourceManager.GetString("Identifier", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to images.
+        /// </summary>
+        public static string Images {
+            get {
+                return ResourceManager.GetString("Images", resourceCulture);
             }
         }
         
@@ -874,7 +1271,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string describing the legal agreement between the user and the institution.
+        ///   Looks up a localized string similar to Your use of this application is governed by the agreement between you and your institution..
         /// </summary>
         public static string InitialDescription {
             get {
@@ -946,6 +1343,15 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Please enter your current PIN code..
+        /// </summary>
+        public static string InvalidPincode {
+            get {
+                return ResourceManager.GetString("InvalidPincode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The server returned an unrecognized identity..
         /// </summary>
         public static string InvalidServerIdentity {
@@ -961,6 +1367,15 @@ namespace IrisAppMan.Properties {
         public static string InvalidSoftwareVersion {
             get {
                 return ResourceManager.GetString("InvalidSoftwareVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Iris is not installed on this computer. Changes can only be submitted where Iris is installed..
+        /// </summary>
+        public static string IrisBgMissingMessage {
+            get {
+                return ResourceManager.GetString("IrisBgMissingMessage", resourceCulture);
             }
         }
         
@@ -1019,7 +1434,7 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string asking the user to update the application.
+        ///   Looks up a localized string similar to The licence check failed. Please update the application to the latest version..
         /// </summary>
         public static string LicenceCheckFailedMessage {
             get {
@@ -1100,6 +1515,51 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The status could not be changed. Please try again..
+        /// </summary>
+        public static string ManualSetError {
+            get {
+                return ResourceManager.GetString("ManualSetError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set to processed manually by {0}.
+        /// </summary>
+        public static string ManualSetFormat {
+            get {
+                return ResourceManager.GetString("ManualSetFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Setting the status to processed....
+        /// </summary>
+        public static string ManualSetMessage {
+            get {
+                return ResourceManager.GetString("ManualSetMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The status was set to processed..
+        /// </summary>
+        public static string ManualSetSuccess {
+            get {
+                return ResourceManager.GetString("ManualSetSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set Status.
+        /// </summary>
+        public static string ManualSetTitle {
+            get {
+                return ResourceManager.GetString("ManualSetTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Offline map assets are public by default..
         /// </summary>
         public static string MapIsPublic {
@@ -1114,6 +1574,33 @@ namespace IrisAppMan.Properties {
         public static string MapUploadGenericError {
             get {
                 return ResourceManager.GetString("MapUploadGenericError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Material.
+        /// </summary>
+        public static string Material {
+            get {
+                return ResourceManager.GetString("Material", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to materials.
+        /// </summary>
+        public static string Materials {
+            get {
+                return ResourceManager.GetString("Materials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Missing.
+        /// </summary>
+        public static string Missing {
+            get {
+                return ResourceManager.GetString("Missing", resourceCulture);
             }
         }
         
@@ -1136,11 +1623,110 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to New.
+        /// </summary>
+        public static string New {
+            get {
+                return ResourceManager.GetString("New", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to new accessions.
+        /// </summary>
+        public static string NewAccessions {
+            get {
+                return ResourceManager.GetString("NewAccessions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A registration with these details already exists. We will contact you..
+        /// </summary>
+        public static string NewCustomerDuplicated {
+            get {
+                return ResourceManager.GetString("NewCustomerDuplicated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your registration could not be sent. Please try again later or contact support..
+        /// </summary>
+        public static string NewCustomerFailed {
+            get {
+                return ResourceManager.GetString("NewCustomerFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The registered email address {0} was not found. Please contact support. The application will now close..
+        /// </summary>
+        public static string NewCustomerFailedEmailNotFoundFormat {
+            get {
+                return ResourceManager.GetString("NewCustomerFailedEmailNotFoundFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Registration Failed.
+        /// </summary>
+        public static string NewCustomerFailedTitle {
+            get {
+                return ResourceManager.GetString("NewCustomerFailedTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The customer was not found..
+        /// </summary>
+        public static string NewCustomerNotFound {
+            get {
+                return ResourceManager.GetString("NewCustomerNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The registration was not found..
+        /// </summary>
+        public static string NewCustomerRegistrationNotFound {
+            get {
+                return ResourceManager.GetString("NewCustomerRegistrationNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The registration has not been accepted yet..
+        /// </summary>
+        public static string NewCustomerStatusNotAccepted {
+            get {
+                return ResourceManager.GetString("NewCustomerStatusNotAccepted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to new materials.
+        /// </summary>
+        public static string NewMaterials {
+            get {
+                return ResourceManager.GetString("NewMaterials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No.
         /// </summary>
         public static string No {
             get {
                 return ResourceManager.GetString("No", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No changes.
+        /// </summary>
+        public static string NoChanges {
+            get {
+                return ResourceManager.GetString("NoChanges", resourceCulture);
             }
         }
         
@@ -1307,6 +1893,231 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Partial submissions.
+        /// </summary>
+        public static string PartialSubmissions {
+            get {
+                return ResourceManager.GetString("PartialSubmissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accepted.
+        /// </summary>
+        public static string PendingChangesAccepted {
+            get {
+                return ResourceManager.GetString("PendingChangesAccepted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accessions, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesAccessionResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesAccessionResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Analyzing {0} change(s) from {1} ({2} of {3})....
+        /// </summary>
+        public static string PendingChangesAnalyzeDownload {
+            get {
+                return ResourceManager.GetString("PendingChangesAnalyzeDownload", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Authenticating....
+        /// </summary>
+        public static string PendingChangesAuthenticating {
+            get {
+                return ResourceManager.GetString("PendingChangesAuthenticating", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Downloading the changes....
+        /// </summary>
+        public static string PendingChangesDownloadingChange {
+            get {
+                return ResourceManager.GetString("PendingChangesDownloadingChange", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Images, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesImagesResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesImagesResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assessment entries, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesInspectionEntriesResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesInspectionEntriesResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assessments, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesInspectionsResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesInspectionsResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Materials, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesItemsResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesItemsResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Job Summary.
+        /// </summary>
+        public static string PendingChangesJobSummaryTitle {
+            get {
+                return ResourceManager.GetString("PendingChangesJobSummaryTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading indexes....
+        /// </summary>
+        public static string PendingChangesLoadingIndexes {
+            get {
+                return ResourceManager.GetString("PendingChangesLoadingIndexes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Looking for missing records....
+        /// </summary>
+        public static string PendingChangesMissing {
+            get {
+                return ResourceManager.GetString("PendingChangesMissing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New accessions, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewAccessionResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewAccessionResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New assessment entries, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewInspectionEntriesResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewInspectionEntriesResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New assessments, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewInspectionsResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewInspectionsResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New materials, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewItemsResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewItemsResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New checklist entries, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewTaskEntriesResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewTaskEntriesResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New checklists, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesNewTasksResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesNewTasksResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No changes.
+        /// </summary>
+        public static string PendingChangesNoChanges {
+            get {
+                return ResourceManager.GetString("PendingChangesNoChanges", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Not processed.
+        /// </summary>
+        public static string PendingChangesNone {
+            get {
+                return ResourceManager.GetString("PendingChangesNone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Starting up, please wait....
+        /// </summary>
+        public static string PendingChangesStartingUp {
+            get {
+                return ResourceManager.GetString("PendingChangesStartingUp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checklist entries, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesTaskEntriesResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesTaskEntriesResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checklists, job {0}: {1}{3}{2}{3}.
+        /// </summary>
+        public static string PendingChangesTasksResultFormat {
+            get {
+                return ResourceManager.GetString("PendingChangesTasksResultFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upload Summary.
+        /// </summary>
+        public static string PendingChangesUploadSummaryTitle {
+            get {
+                return ResourceManager.GetString("PendingChangesUploadSummaryTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Database updates are available for this application. Please close any active record edit windows and update the database. Your application may restart during update.
         ///Do you want to update now?.
         /// </summary>
@@ -1322,6 +2133,78 @@ namespace IrisAppMan.Properties {
         public static string PendingDBUpdatesTitle {
             get {
                 return ResourceManager.GetString("PendingDBUpdatesTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your PIN code has been changed..
+        /// </summary>
+        public static string PincodeChangeSuccess {
+            get {
+                return ResourceManager.GetString("PincodeChangeSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PIN Code Changed.
+        /// </summary>
+        public static string PincodeChangeSuccessTitle {
+            get {
+                return ResourceManager.GetString("PincodeChangeSuccessTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The new PIN code cannot be blank..
+        /// </summary>
+        public static string PincodesCannotBeBlank {
+            get {
+                return ResourceManager.GetString("PincodesCannotBeBlank", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The new PIN codes do not match..
+        /// </summary>
+        public static string PincodesDontMatch {
+            get {
+                return ResourceManager.GetString("PincodesDontMatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processed.
+        /// </summary>
+        public static string Processed {
+            get {
+                return ResourceManager.GetString("Processed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing.
+        /// </summary>
+        public static string Processing {
+            get {
+                return ResourceManager.GetString("Processing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing ended..
+        /// </summary>
+        public static string ProcessingEnded {
+            get {
+                return ResourceManager.GetString("ProcessingEnded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing image {0} of {1}....
+        /// </summary>
+        public static string ProcessingImageFormat {
+            get {
+                return ResourceManager.GetString("ProcessingImageFormat", resourceCulture);
             }
         }
         
@@ -1389,6 +2272,15 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Ready.
+        /// </summary>
+        public static string Ready {
+            get {
+                return ResourceManager.GetString("Ready", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to This action will result in permanent deletion of the file. Continue?.
         /// </summary>
         public static string ReadyForInboxDeleteQuestion {
@@ -1403,6 +2295,15 @@ namespace IrisAppMan.Properties {
         public static string ReadyForInboxDeleteTitle {
             get {
                 return ResourceManager.GetString("ReadyForInboxDeleteTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Record Type.
+        /// </summary>
+        public static string RecordType {
+            get {
+                return ResourceManager.GetString("RecordType", resourceCulture);
             }
         }
         
@@ -1479,6 +2380,24 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to One or more of the selected uploads have already been sent to the Inbox. Send them again?.
+        /// </summary>
+        public static string ResendProcessedToInbox {
+            get {
+                return ResourceManager.GetString("ResendProcessedToInbox", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Send Again.
+        /// </summary>
+        public static string ResendProcessedToInboxTitle {
+            get {
+                return ResourceManager.GetString("ResendProcessedToInboxTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please select at least one item..
         /// </summary>
         public static string SelectAtLeastOneItemErrorMessage {
@@ -1502,6 +2421,24 @@ namespace IrisAppMan.Properties {
         public static string SelectOnlyOneItemErrorMessage {
             get {
                 return ResourceManager.GetString("SelectOnlyOneItemErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please describe what you were doing when the problem occurred. The log file {0} is attached..
+        /// </summary>
+        public static string SendEmailPromptFormat {
+            get {
+                return ResourceManager.GetString("SendEmailPromptFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IrisAppManager Problem Report.
+        /// </summary>
+        public static string SendEmailPromptTitle {
+            get {
+                return ResourceManager.GetString("SendEmailPromptTitle", resourceCulture);
             }
         }
         
@@ -1547,6 +2484,15 @@ namespace IrisAppMan.Properties {
         public static string SetupIssueRestartApplication {
             get {
                 return ResourceManager.GetString("SetupIssueRestartApplication", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show All.
+        /// </summary>
+        public static string ShowAll {
+            get {
+                return ResourceManager.GetString("ShowAll", resourceCulture);
             }
         }
         
@@ -1641,6 +2587,24 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to 1 change.
+        /// </summary>
+        public static string SingleChangeCount {
+            get {
+                return ResourceManager.GetString("SingleChangeCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 1 error.
+        /// </summary>
+        public static string SingleErrorCount {
+            get {
+                return ResourceManager.GetString("SingleErrorCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Error retrieving database info from server. Using previous information. You will not be able to upload changes ..
         /// </summary>
         public static string StatisticsErrorMessage {
@@ -1659,11 +2623,317 @@ namespace IrisAppMan.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The submission was cancelled..
+        /// </summary>
+        public static string SubmitCancellationMessage {
+            get {
+                return ResourceManager.GetString("SubmitCancellationMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submission Cancelled.
+        /// </summary>
+        public static string SubmitCancellationTitle {
+            get {
+                return ResourceManager.GetString("SubmitCancellationTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The changes were submitted to Iris..
+        /// </summary>
+        public static string SubmitChangesDoneMessage {
+            get {
+                return ResourceManager.GetString("SubmitChangesDoneMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changes Submitted.
+        /// </summary>
+        public static string SubmitChangesDoneTitle {
+            get {
+                return ResourceManager.GetString("SubmitChangesDoneTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The changes could not be loaded. See the log file for details..
+        /// </summary>
+        public static string SubmitChangesErrorsFailed {
+            get {
+                return ResourceManager.GetString("SubmitChangesErrorsFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submit Errors.
+        /// </summary>
+        public static string SubmitChangesErrorsTitle {
+            get {
+                return ResourceManager.GetString("SubmitChangesErrorsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submitting changes ({0} of {1})....
+        /// </summary>
+        public static string SubmitChangesOngoing2Format {
+            get {
+                return ResourceManager.GetString("SubmitChangesOngoing2Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submitting {0}....
+        /// </summary>
+        public static string SubmitChangesOngoingFormat {
+            get {
+                return ResourceManager.GetString("SubmitChangesOngoingFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing the changes....
+        /// </summary>
+        public static string SubmitChangesProcessing {
+            get {
+                return ResourceManager.GetString("SubmitChangesProcessing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Waiting for Iris to finish the import....
+        /// </summary>
+        public static string SubmitChangesWaitingToFinish {
+            get {
+                return ResourceManager.GetString("SubmitChangesWaitingToFinish", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All the selected changes have already been processed..
+        /// </summary>
+        public static string SubmitErrorAllProcessedMessage {
+            get {
+                return ResourceManager.GetString("SubmitErrorAllProcessedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while submitting the changes. See the log file for details..
+        /// </summary>
+        public static string SubmitErrorMessage {
+            get {
+                return ResourceManager.GetString("SubmitErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select at least one change to submit..
+        /// </summary>
+        public static string SubmitErrorNothingSelectedMessage {
+            get {
+                return ResourceManager.GetString("SubmitErrorNothingSelectedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Some of the selected changes have already been processed and will be skipped. Continue?.
+        /// </summary>
+        public static string SubmitErrorReProcessMessage {
+            get {
+                return ResourceManager.GetString("SubmitErrorReProcessMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submit Changes.
+        /// </summary>
+        public static string SubmitErrorTitle {
+            get {
+                return ResourceManager.GetString("SubmitErrorTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You do not have permission to import data into collection {0}..
+        /// </summary>
+        public static string SubmitPendingChangesAccessError {
+            get {
+                return ResourceManager.GetString("SubmitPendingChangesAccessError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed accessions:.
+        /// </summary>
+        public static string SummaryChangedAccessions {
+            get {
+                return ResourceManager.GetString("SummaryChangedAccessions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed assessments:.
+        /// </summary>
+        public static string SummaryChangedAssessments {
+            get {
+                return ResourceManager.GetString("SummaryChangedAssessments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed assessment entries:.
+        /// </summary>
+        public static string SummaryChangedAssessmentsEntries {
+            get {
+                return ResourceManager.GetString("SummaryChangedAssessmentsEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed checklist entries:.
+        /// </summary>
+        public static string SummaryChangedChecklistEntries {
+            get {
+                return ResourceManager.GetString("SummaryChangedChecklistEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed checklists:.
+        /// </summary>
+        public static string SummaryChangedChecklists {
+            get {
+                return ResourceManager.GetString("SummaryChangedChecklists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed materials:.
+        /// </summary>
+        public static string SummaryChangedMaterials {
+            get {
+                return ResourceManager.GetString("SummaryChangedMaterials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to There is no summary for this upload..
+        /// </summary>
+        public static string SummaryEmpty {
+            get {
+                return ResourceManager.GetString("SummaryEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submitted with Errors.
+        /// </summary>
+        public static string SummaryErrorTitle {
+            get {
+                return ResourceManager.GetString("SummaryErrorTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New accessions:.
+        /// </summary>
+        public static string SummaryNewAccessions {
+            get {
+                return ResourceManager.GetString("SummaryNewAccessions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New assessments:.
+        /// </summary>
+        public static string SummaryNewAssessments {
+            get {
+                return ResourceManager.GetString("SummaryNewAssessments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New assessment entries:.
+        /// </summary>
+        public static string SummaryNewAssessmentsEntries {
+            get {
+                return ResourceManager.GetString("SummaryNewAssessmentsEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New checklists:.
+        /// </summary>
+        public static string SummaryNewChecklists {
+            get {
+                return ResourceManager.GetString("SummaryNewChecklists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New checklist entries:.
+        /// </summary>
+        public static string SummaryNewChecklistsEntries {
+            get {
+                return ResourceManager.GetString("SummaryNewChecklistsEntries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New images:.
+        /// </summary>
+        public static string SummaryNewImages {
+            get {
+                return ResourceManager.GetString("SummaryNewImages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New materials:.
+        /// </summary>
+        public static string SummaryNewMaterials {
+            get {
+                return ResourceManager.GetString("SummaryNewMaterials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Summary.
+        /// </summary>
+        public static string SummaryTitle {
+            get {
+                return ResourceManager.GetString("SummaryTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Sync.
         /// </summary>
         public static string SyncButton {
             get {
                 return ResourceManager.GetString("SyncButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synced By.
+        /// </summary>
+        public static string SyncedBy {
+            get {
+                return ResourceManager.GetString("SyncedBy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synced (UTC).
+        /// </summary>
+        public static string SyncedUtc {
+            get {
+                return ResourceManager.GetString("SyncedUtc", resourceCulture);
             }
         }
         
@@ -1727,6 +2997,15 @@ namespace IrisAppMan.Properties {
         public static string TypeInitializationExceptionMessage {
             get {
                 return ResourceManager.GetString("TypeInitializationExceptionMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update.
+        /// </summary>
+        public static string Update {
+            get {
+                return ResourceManager.GetString("Update", resourceCulture);
             }
         }
         
@@ -1853,6 +3132,33 @@ namespace IrisAppMan.Properties {
         public static string UploadedDateTime {
             get {
                 return ResourceManager.GetString("UploadedDateTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uploaded Records.
+        /// </summary>
+        public static string UploadedRecords {
+            get {
+                return ResourceManager.GetString("UploadedRecords", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uploaded Records ({0}).
+        /// </summary>
+        public static string UploadedRecordsFormat {
+            get {
+                return ResourceManager.GetString("UploadedRecordsFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uploaded Records ({0}, {1} missing).
+        /// </summary>
+        public static string UploadedRecordsMissingFormat {
+            get {
+                return ResourceManager.GetString("UploadedRecordsMissingFormat", resourceCulture);
             }
         }
         
@@ -2033,6 +3339,60 @@ namespace IrisAppMan.Properties {
         public static string Version {
             get {
                 return ResourceManager.GetString("Version", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version of IrisAppManager can no longer be used. Press OK to download the latest version..
+        /// </summary>
+        public static string VersionCheckCriticalMessage {
+            get {
+                return ResourceManager.GetString("VersionCheckCriticalMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update Required.
+        /// </summary>
+        public static string VersionCheckCriticalTitle {
+            get {
+                return ResourceManager.GetString("VersionCheckCriticalTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version of IrisAppManager is out of date and some functions are limited. Do you want to download the latest version now?.
+        /// </summary>
+        public static string VersionUpgradeLimitFuncWarningMessage {
+            get {
+                return ResourceManager.GetString("VersionUpgradeLimitFuncWarningMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Limited Functions.
+        /// </summary>
+        public static string VersionUpgradeLimitFuncWarningTitle {
+            get {
+                return ResourceManager.GetString("VersionUpgradeLimitFuncWarningTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new version of IrisAppManager is available. Do you want to download it now?.
+        /// </summary>
+        public static string VersionUpgradeWarningMessage {
+            get {
+                return ResourceManager.GetString("VersionUpgradeWarningMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New Version Available.
+        /// </summary>
+        public static string VersionUpgradeWarningTitle {
+            get {
+                return ResourceManager.GetString("VersionUpgradeWarningTitle", resourceCulture);
             }
         }
         
