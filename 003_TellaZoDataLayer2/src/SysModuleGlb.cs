@@ -37,7 +37,12 @@ namespace TellaZo.DataLayer2
         /// </summary>
         ParentNone = 25, //A modified object exists within a unmodified aggregate.
         InsertSaved = 50, //Confirmation that a new child object,/alone/, is saved.
-        Locked = 100
+        Locked = 100,
+
+        /// <summary>
+        /// The name the App Manager's conversion uses for a record added on the handheld.
+        /// </summary>
+        ObjectAdded = Insert
     }
 
     public enum ToggleResultEnum

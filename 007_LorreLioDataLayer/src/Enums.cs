@@ -320,6 +320,7 @@ namespace TellaZo.DataLayer
         /// </summary>
         Ticket = Task,
         Assessment = Inspection,
+        Checklist = Task,
     }
 
     public enum EventPriority

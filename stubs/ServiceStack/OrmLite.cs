@@ -33,6 +33,16 @@ namespace ServiceStack.OrmLite
         public static IOrmLiteDialectProvider DialectProvider { get; set; }
     }
 
+    public static class SqliteDialect
+    {
+        public static IOrmLiteDialectProvider Provider { get; } = new Sqlite.SqliteOrmLiteDialectProvider();
+    }
+
+    public static class SqlServerDialect
+    {
+        public static IOrmLiteDialectProvider Provider => SqlServer.SqlServerOrmLiteDialectProvider.Instance;
+    }
+
     /// <summary>
     /// Opens connections through a dialect provider: the default one given to the constructor, or
     /// one registered under a name.
@@ -193,6 +203,76 @@ namespace ServiceStack.OrmLite
             return db.ExecuteScalar<T>(sql, transaction: TransactionOf(db));
         }
 
+        public static int ExecuteSql(this IDbConnection db, string sql, object parameters)
+        {
+            return db.Execute(sql, parameters, TransactionOf(db));
+        }
+
+        /// <summary>The first row of a query of the caller's own SQL, or the default of T.</summary>
+        public static T Single<T>(this IDbConnection db, string sql, object parameters)
+        {
+            return db.QueryFirstOrDefault<T>(sql, parameters, TransactionOf(db));
+        }
+
+        /// <summary>
+        /// Writes every column of the row to the row with the same primary key (the [PrimaryKey]
+        /// property, else Id, else the first column).
+        /// </summary>
+        public static int Update<T>(this IDbConnection db, T obj)
+        {
+            var table = TableOf(typeof(T));
+            var key = table.PrimaryKey;
+            var parameters = new DynamicParameters();
+            for (var i = 0; i < table.Columns.Length; i++)
+            {
+                parameters.Add("p" + i, table.Columns[i].Property.GetValue(obj));
+            }
+
+            var sql = $"UPDATE {Quote(table.Name)} SET " +
+                      string.Join(", ", table.Columns.Select((c, i) => c == key ? null : $"{Quote(c.Name)} = @p{i}").Where(c => c != null)) +
+                      $" WHERE {Quote(key.Name)} = @p{Array.IndexOf(table.Columns, key)}";
+            return db.Execute(sql, parameters, TransactionOf(db));
+        }
+
+        /// <summary>Updates the row with the same primary key, or inserts it when there is none; true when inserted.</summary>
+        public static bool Save<T>(this IDbConnection db, T obj)
+        {
+            if (db.Update(obj) > 0)
+            {
+                return false;
+            }
+
+            db.Insert(obj);
+            return true;
+        }
+
+        /// <summary>Saves each row; the number of rows inserted.</summary>
+        public static int SaveAll<T>(this IDbConnection db, IEnumerable<T> objs)
+        {
+            return objs.Count(obj => db.Save(obj));
+        }
+
+        public static bool TableExists<T>(this IDbConnection db)
+        {
+            var name = TableOf(typeof(T)).Name;
+            var sql = db is SqlConnection
+                ? "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @name"
+                : "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @name COLLATE NOCASE";
+            return db.ExecuteScalar<long>(sql, new { name }, TransactionOf(db)) > 0;
+        }
+
+        public static bool ColumnExists(this IDbConnection db, string columnName, string tableName)
+        {
+            if (db is SqlConnection)
+            {
+                return db.ExecuteScalar<long>("SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @tableName AND COLUMN_NAME = @columnName",
+                    new { tableName, columnName }, TransactionOf(db)) > 0;
+            }
+
+            return db.Query<(long Cid, string Name)>($"SELECT cid, name FROM pragma_table_info({Quote(tableName)})", transaction: TransactionOf(db))
+                .Any(c => string.Equals(c.Name, columnName, StringComparison.OrdinalIgnoreCase));
+        }
+
         private static IDbTransaction TransactionOf(IDbConnection db)
         {
             return Transactions.TryGetValue(db, out var transaction) ? transaction : null;
@@ -334,6 +414,10 @@ namespace ServiceStack.OrmLite
 
             public ColumnInfo[] Columns { get; }
 
+            public ColumnInfo PrimaryKey =>
+                Columns.FirstOrDefault(c => c.Property.GetCustomAttribute<PrimaryKeyAttribute>() != null)
+                ?? Columns.FirstOrDefault(c => c.Property.Name == "Id") ?? Columns[0];
+
             private static bool IsSimple(Type type)
             {
                 type = Nullable.GetUnderlyingType(type) ?? type;
@@ -355,10 +439,6 @@ namespace ServiceStack.OrmLite.Sqlite
         }
     }
 
-    public static class SqliteDialect
-    {
-        public static IOrmLiteDialectProvider Provider { get; } = new SqliteOrmLiteDialectProvider();
-    }
 }
 
 namespace ServiceStack.OrmLite.SqlServer
@@ -366,14 +446,12 @@ namespace ServiceStack.OrmLite.SqlServer
     /// <summary>Opens SQL Server connections.</summary>
     public class SqlServerOrmLiteDialectProvider : OrmLiteDialectProviderBase
     {
+        public static SqlServerOrmLiteDialectProvider Instance { get; } = new SqlServerOrmLiteDialectProvider();
+
         public override IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options)
         {
             return new SqlConnection(connectionString);
         }
     }
 
-    public static class SqlServerDialect
-    {
-        public static IOrmLiteDialectProvider Provider { get; } = new SqlServerOrmLiteDialectProvider();
-    }
 }

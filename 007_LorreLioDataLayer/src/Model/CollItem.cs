@@ -71,6 +71,12 @@ namespace TellaZo.DataLayer.Model
             set { SetProperty(ref _itemAccNoFull, value); }
         }
 
+        /// <summary>
+        /// The handheld's material uuid of an item in a converted upload file; null for an item
+        /// read from the Iris database.
+        /// </summary>
+        public string ItemUuid { get; set; }
+
         public int PlaceID
         {
             get { return _placeID; }

@@ -298,5 +298,41 @@ namespace SolbeTo.Properties {
                 this["VerboseInboxProcessingStatus"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UploadMapAttributionName {
+            get {
+                return ((string)(this["UploadMapAttributionName"]));
+            }
+            set {
+                this["UploadMapAttributionName"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UploadMapAttributionNameExtended {
+            get {
+                return ((string)(this["UploadMapAttributionNameExtended"]));
+            }
+            set {
+                this["UploadMapAttributionNameExtended"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UploadMapAttributionUrl {
+            get {
+                return ((string)(this["UploadMapAttributionUrl"]));
+            }
+            set {
+                this["UploadMapAttributionUrl"] = value;
+            }
+        }
     }
 }

@@ -21,6 +21,10 @@ using CollItem = TellaZo.DataLayer.Model.CollItem;
 using CollEvent = TellaZo.DataLayer.Model.CollEvent;
 using CollEventEntry = TellaZo.DataLayer.Model.CollEventEntry;
 using CollInsp = TellaZo.DataLayer.Model.CollInsp;
+using Collection = TellaZo.DataLayer.Model.Collection;
+using UploadInfo = TellaZo.DataLayer2.Model.UploadInfo;
+using UpdateKindEnum = TellaZo.DataLayer2.UpdateKind;
+using CollEventKindEnum = TellaZo.DataLayer.EventKind;
 
 namespace SolbeTo.Services
 {

@@ -23,6 +23,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.WindowsAzure.Storage.Core.Util;
 using ServiceStack;
 using ServiceStack.OrmLite;
+using SysConfig = TellaZo.DataLayer.Model.SysConfig;
 
 namespace SolbeTo.Services
 {

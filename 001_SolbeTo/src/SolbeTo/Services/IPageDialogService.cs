@@ -39,7 +39,7 @@ namespace SolbeTo.Services
         void ShowAboutPage();
         void ShowActivation(string code);
         bool ShowSettingsDialog();
-        (bool Cancelled, bool NewEvents, bool Changes, bool DataChanges, bool Images, bool NewInspectionsOnly) ShowExportToCsvDialog();
+        (bool result, bool accessions, bool items, bool images, bool tasks, bool inspections) ShowExportToCsvDialog();
         void ShowExportToCsvSummary(string text, string outputFolder);
         void ShowChangePincode();
         /// <summary>

@@ -90,7 +90,7 @@ namespace SolbeTo.Services
 
             var logger = new LoggingService();
             var gs = new GlobalsService(logger);
-            Task.Run(async () => await gs.Initialize());
+            Task.Run(async () => await gs.Initialize()).Wait();
             var exportToCsvService = new ExportToCsvService(logger, gs);
 
             // exporting db to csv files
@@ -114,7 +114,7 @@ namespace SolbeTo.Services
 
             var logger = new LoggingService();
             var gs = new GlobalsService(logger);
-            Task.Run(async () => await gs.Initialize());
+            Task.Run(async () => await gs.Initialize()).Wait();
             var exportToCsvService = new ExportToCsvService(logger, gs);
             exportToCsvService.WriteInspectionEntriesForSubmitChanges(sqliteDbPath, workFolder, fileName, identifier, true, Convert.ToInt32(collectionId), Convert.ToInt32(eventIdFromServer));
         }
@@ -134,7 +134,7 @@ namespace SolbeTo.Services
 
             var logger = new LoggingService();
             var gs = new GlobalsService(logger);
-            Task.Run(async () => await gs.Initialize());
+            Task.Run(async () => await gs.Initialize()).Wait();
             var exportToCsvService = new ExportToCsvService(logger, gs);
             exportToCsvService.WriteTasksEntriesForSubmitChanges(sqliteDbPath, workFolder, fileName, identifier, true, Convert.ToInt32(collectionId), Convert.ToInt32(eventIdFromServer));
         }
@@ -155,7 +155,7 @@ namespace SolbeTo.Services
 
             var logger = new LoggingService();
             var gs = new GlobalsService(logger);
-            Task.Run(async () => await gs.Initialize());
+            Task.Run(async () => await gs.Initialize()).Wait();
             var exportToCsvService = new ExportToCsvService(logger, gs);
 
             // exporting db to csv files

@@ -444,7 +444,7 @@ namespace SolbeTo.ViewModels
                     return;
                 }
 
-                (bool result, bool accessions, bool items, bool images, bool tasks, bool inspections) = exportDialogResult;
+                (bool _, bool accessions, bool items, bool images, bool tasks, bool inspections) = exportDialogResult;
 
                 // Falls back to the user's Documents folder when no export folder has been saved
                 // yet.
