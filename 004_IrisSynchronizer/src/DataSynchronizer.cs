@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Iris.Dal;
 
 namespace Iris.Synchronizer
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Iris.Dal;
 
 namespace Iris.Synchronizer
 {
