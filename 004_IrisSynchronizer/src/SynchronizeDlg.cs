@@ -180,7 +180,8 @@ namespace Iris.Synchronizer
             // reported as cancelled.
             _cancelled = true;
             this.bgw.CancelAsync();
-            p.Kill();
+            // p is null until the first run has started it, and Kill throws once the helper has exited.
+            try { p?.Kill(); } catch (InvalidOperationException) { }
             SetIdleState();
         }
 
