@@ -769,7 +769,15 @@ namespace TellaZo.DataLayer
         Insert = 1,
         Update = 2,
         Delete = 3,
-        Locked = 100
+        Locked = 100,
+
+        /// <summary>
+        /// Names of the handheld (V4) file that the inbox synchronisation reads: a new record, a
+        /// record sent without edits, and a record the handheld imported.
+        /// </summary>
+        New = Insert,
+        NoEdits = None,
+        Imported = 4
     }
 
     public enum UploadStatus

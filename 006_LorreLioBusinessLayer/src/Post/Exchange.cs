@@ -20,5 +20,10 @@ namespace LorreLio.BusinessLayer.Post
         Add,
         Update,
         Delete,
+        /// <summary>
+        /// A record the handheld imported; New is the name the inbox synchronisation uses for Add.
+        /// </summary>
+        Import,
+        New = Add,
     }
 }

@@ -278,6 +278,7 @@ namespace LorreLio.BusinessLayer.Post
     public class ExportImage : Image
     {
       public string Action { get; set; } 
+      public int Repeat { get; set; } = 1;
       public string ItemNoString { get; set; }
       public string ImageFile { get; set; }
       public string ImageFileName { get; set; }
@@ -292,6 +293,7 @@ namespace LorreLio.BusinessLayer.Post
     public class ExportCollEvent : CollEvent
     {
       public string Action { get; set; }
+      public int Repeat { get; set; } = 1;
       public short UpdateKind { get; set; }
       public string ChangeUuId { get; set; }
     }
@@ -303,6 +305,7 @@ namespace LorreLio.BusinessLayer.Post
     public class ExportCollEventEntry : CollEventEntry
     {
       public string Action { get; set; }
+      public int Repeat { get; set; } = 1;
       public short UpdateKind { get; set; }
       public string EventName { get; set; }
       public string ChangeUuId { get; set; }

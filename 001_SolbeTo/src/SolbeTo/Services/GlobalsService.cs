@@ -25,6 +25,11 @@ namespace SolbeTo.Services
 
         public static string Password { get; set; }
 
+        /// <summary>
+        /// The Iris desktop's sign-on rules that the inbox synchronisation works with.
+        /// </summary>
+        public static Corema.Data.Rules.UserCredDataSetRules CredRules { get; set; } = new Corema.Data.Rules.UserCredDataSetRules();
+
         public GlobalsService(ILoggingService loggingService)
         {
             _loggingService = loggingService;

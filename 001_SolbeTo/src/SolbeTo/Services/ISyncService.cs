@@ -13,6 +13,6 @@ namespace SolbeTo.Services
         /// <summary>
         /// Progress is reported as text messages, and the token lets the caller stop the upload.
         /// </summary>
-        Task<int> SendToInbox(string path, IProgress<string> progress, CancellationToken cancellationToken);
+        Task<int> SendToInbox(string path, IProgress<string> progress, CancellationToken cancellationToken = default);
     }
 }

@@ -26,7 +26,7 @@ namespace SolbeTo.Services
     {
         public CollPropagationItemMap()
         {
-            CollItemMap.BuildMap(this);
+            ExportMaps.CollItemMap.BuildMap(this);
 
             Map(m => m.PropMaterial).Name("ItemPropagule");
             Map(m => m.PropQuantity).Name("PropQuantity");
@@ -140,7 +140,7 @@ namespace SolbeTo.Services
         /// Exceptions are logged and swallowed here, so callers only ever see 0. JobId holds the
         /// stored job's id on success and is set to 0 when StoreData returns false.
         /// </summary>
-        public async Task<int> SendToInbox(string path, IProgress<string> progress, CancellationToken cancellationToken)
+        public async Task<int> SendToInbox(string path, IProgress<string> progress, CancellationToken cancellationToken = default)
         {
             try
             {
@@ -236,9 +236,7 @@ namespace SolbeTo.Services
                 // Unlike the other tables, SetExItemData runs here before ExUpdKind is written, so
                 // it does not see the update kind.
                 inboxRules.SetExItemData(collObjectRowServer);
-                // The unboxing cast to short throws if UpdateKind was read as any other type, such
-                // as Int64.
-                collObjectRowServer["ExUpdKind"] = GetKind((short)collObjectRowHandheld["UpdateKind"]);
+                collObjectRowServer["ExUpdKind"] = GetKind(Convert.ToInt16(collObjectRowHandheld["UpdateKind"]));
 
                 progressCounter++;
             }
@@ -277,7 +275,7 @@ namespace SolbeTo.Services
                     MatchFieldsWithDifferentNames(collItemHandheld.Columns, entry, newCollItemEntry, collItemRowHandheld, "CollItem");
                 }
 
-                newCollItemEntry["ExUpdKind"] = GetKind((short)collItemRowHandheld["UpdateKind"]);
+                newCollItemEntry["ExUpdKind"] = GetKind(Convert.ToInt16(collItemRowHandheld["UpdateKind"]));
 
                 inboxRules.SetExItemData(newCollItemEntry);
 
@@ -346,7 +344,7 @@ namespace SolbeTo.Services
                         }
                         // This is set again for every matched column, and it is only set when at
                         // least one column name matches.
-                        newImageTableRow["ExUpdKind"] = GetKind((short)imghndRow["UpdateKind"]);
+                        newImageTableRow["ExUpdKind"] = GetKind(Convert.ToInt16(imghndRow["UpdateKind"]));
                     }
                 }
 
@@ -440,7 +438,7 @@ namespace SolbeTo.Services
                     MatchFieldsWithDifferentNames(collInspectionsHandheld.Columns, entry, collInspectionServer, collInspectionHandheld, "CollInsp");
                 }
 
-                collInspectionServer["ExUpdKind"] = GetKind((short)collInspectionHandheld["UpdateKind"]);
+                collInspectionServer["ExUpdKind"] = GetKind(Convert.ToInt16(collInspectionHandheld["UpdateKind"]));
 
                 inboxRules.SetExItemData(collInspectionServer);
 
@@ -507,7 +505,7 @@ namespace SolbeTo.Services
                     MatchFieldsWithDifferentNames(collEventHandheld.Columns, entry, collEventServer, collEventRowHandheld, "CollEvent");
                 }
 
-                collEventServer["ExUpdKind"] = GetKind((short)collEventRowHandheld["UpdateKind"]);
+                collEventServer["ExUpdKind"] = GetKind(Convert.ToInt16(collEventRowHandheld["UpdateKind"]));
                 inboxRules.SetExItemData(collEventServer);
                 progressCounter++;
             }
@@ -548,7 +546,7 @@ namespace SolbeTo.Services
                     MatchFieldsWithDifferentNames(collEventEntriesHandheld.Columns, entry, collEventEntryServer, collEventEntryRowHandheld, "CollEventEntry");
                 }
 
-                collEventEntryServer["ExUpdKind"] = GetKind((short)collEventEntryRowHandheld["UpdateKind"]);
+                collEventEntryServer["ExUpdKind"] = GetKind(Convert.ToInt16(collEventEntryRowHandheld["UpdateKind"]));
                 inboxRules.SetExItemData(collEventEntryServer);
 
                 progressCounter++;
