@@ -93,7 +93,7 @@ namespace AppManager.Tests
         /// A V4 handheld file of the sample briefcase with the edits a handheld makes: changed
         /// rows get an UpdateKind, a new item has a negative id.
         /// </summary>
-        private static string MakeUpload(string schemaVersion)
+        internal static string MakeUpload(string schemaVersion)
         {
             var path = SampleBriefcase.NewV4File();
             using (var db = DbUtils.GetSqliteConnection(path))

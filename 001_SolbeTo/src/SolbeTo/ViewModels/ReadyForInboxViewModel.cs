@@ -821,7 +821,7 @@ namespace SolbeTo.ViewModels
 
             try
             {
-                var (ok, accessions, items, images, tasks) = _pageDialogService.ShowExportToCsvDialog();
+                var (ok, accessions, items, images, tasks, _) = _pageDialogService.ShowExportToCsvDialog();
 
                 if (!ok)
                 {
