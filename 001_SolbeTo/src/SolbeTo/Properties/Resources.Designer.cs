@@ -1515,6 +1515,24 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to This account has been deactivated. Please contact your administrator..
+        /// </summary>
+        public static string LogonDeactivatedAccount {
+            get {
+                return ResourceManager.GetString("LogonDeactivatedAccount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The user name or PIN code is not correct..
+        /// </summary>
+        public static string LogonFailed {
+            get {
+                return ResourceManager.GetString("LogonFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The status could not be changed. Please try again..
         /// </summary>
         public static string ManualSetError {
@@ -2394,6 +2412,24 @@ namespace SolbeTo.Properties {
         public static string ResendProcessedToInboxTitle {
             get {
                 return ResourceManager.GetString("ResendProcessedToInboxTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new PIN code could not be sent. Please check the user name and try again..
+        /// </summary>
+        public static string ResetPinCodeFailed {
+            get {
+                return ResourceManager.GetString("ResetPinCodeFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new PIN code could not be sent, because no valid email address is set up for this user. Please contact your administrator..
+        /// </summary>
+        public static string ResetPinCodeInvalidEmail {
+            get {
+                return ResourceManager.GetString("ResetPinCodeInvalidEmail", resourceCulture);
             }
         }
         
@@ -3339,6 +3375,15 @@ namespace SolbeTo.Properties {
         public static string Version {
             get {
                 return ResourceManager.GetString("Version", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new version of IrisAppManager is available ({1}; this is {0}). Do you want to download it now?.
+        /// </summary>
+        public static string VersionBehindServerFormat {
+            get {
+                return ResourceManager.GetString("VersionBehindServerFormat", resourceCulture);
             }
         }
         

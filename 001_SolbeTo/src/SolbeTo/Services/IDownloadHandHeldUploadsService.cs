@@ -24,6 +24,10 @@ namespace SolbeTo.Services
         /// details are sent.
         /// </summary>
         Task<bool> SendProcessingResult(UploadRecord selection, int collectionId, string jobDetails, bool changeStatusToSynced);
+        /// <summary>
+        /// Marks the upload Synced once it has been posted to the inbox of the given collection.
+        /// </summary>
+        Task<bool> SetStatusToSynced(UploadRecord record, int collectionId);
 
         /// <summary>
         /// Moves the selected uploads to Processing so they are not handled twice.

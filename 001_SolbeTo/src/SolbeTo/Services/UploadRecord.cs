@@ -20,6 +20,13 @@ namespace SolbeTo.Services
 
 		public DateTime SyncedUtc { get; set; }
 
+		public string SyncedBy { get; set; }
+
+		/// <summary>
+		/// The number of changes the upload holds.
+		/// </summary>
+		public int Changes { get; set; }
+
 		public string ModInit { get; set; }
 
 		public string ModInitFullName { get; set; }
