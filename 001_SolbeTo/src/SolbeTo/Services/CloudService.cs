@@ -29,7 +29,8 @@ namespace SolbeTo.Services
 
         /// <summary>
         /// A dataset file whose version row says schema 2.x is a V5 (Solrivo) dataset and goes to the
-        /// V5 storage; every other file is a V4 dataset. An empty result means storage refused it.
+        /// V5 storage; every other file is a V4 dataset. An empty result means storage refused it or
+        /// the upload was cancelled.
         /// </summary>
         public async Task<string> SendFileToCloud(string path, bool isPublic, IProgress<StorageProgress> progress, CancellationToken token)
         {
@@ -39,7 +40,7 @@ namespace SolbeTo.Services
             var name = await UploadFile(_globalsService, path, requestType, isPublic, progress, token);
             if (string.IsNullOrEmpty(name))
             {
-                _loggingService.Info("SendFileToCloud: storage credentials not allowed");
+                _loggingService.Info("SendFileToCloud: not uploaded (not allowed or cancelled)");
             }
 
             return name;
@@ -57,7 +58,8 @@ namespace SolbeTo.Services
 
         /// <summary>
         /// Asks the server for the blob name and its SAS credentials, then uploads the file to that
-        /// blob. Returns the blob name, or an empty string when the server does not allow it.
+        /// blob. Returns the blob name, or an empty string when the server does not allow it or the
+        /// upload is cancelled.
         /// </summary>
         internal static async Task<string> UploadFile(IGlobalsService globalsService, string path,
             FileStorageCredentialsTypeEnum requestType, bool isPublic, IProgress<StorageProgress> progress, CancellationToken token)
@@ -82,8 +84,15 @@ namespace SolbeTo.Services
                 return string.Empty;
             }
 
-            var blob = GetBlob(credentials);
-            await blob.UploadFromFileAsync(path, null, null, null, progress, token);
+            try
+            {
+                await GetBlob(credentials).UploadFromFileAsync(path, null, null, null, progress, token);
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                return string.Empty;
+            }
+
             return credentials.Name;
         }
 

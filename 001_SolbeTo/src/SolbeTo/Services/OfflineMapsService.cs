@@ -48,7 +48,7 @@ namespace SolbeTo.Services
 
         /// <summary>
         /// A customer on version 2 (V5) gets its maps in the V5 storage. Returns the cloud file
-        /// name, or an empty string when storage refuses the upload.
+        /// name, or an empty string when storage refuses the upload or it is cancelled.
         /// </summary>
         public async Task<string> SendMapToCloud(string path, bool isPublicData, IProgress<StorageProgress> progress, CancellationToken token)
         {
@@ -60,7 +60,7 @@ namespace SolbeTo.Services
             var name = await CloudService.UploadFile(_globalsService, path, requestType, isPublicData, progress, token);
             if (string.IsNullOrEmpty(name))
             {
-                _loggingService.Info("SendMapToCloud: storage credentials not allowed");
+                _loggingService.Info("SendMapToCloud: not uploaded (not allowed or cancelled)");
             }
 
             return name;
