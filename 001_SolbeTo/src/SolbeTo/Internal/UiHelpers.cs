@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Media;
 using SolbeTo.ViewModels;
 
 namespace SolbeTo.Internal
@@ -21,6 +22,25 @@ namespace SolbeTo.Internal
 		public static void RunOnUi(Action action)
 		{
 			Application.Current.Dispatcher.Invoke(action);
+		}
+
+		/// <summary>
+		/// The first element of type T below parent in the visual tree, depth first; null when the
+		/// tree holds none (or is not built yet).
+		/// </summary>
+		public static T FindVisualChild<T>(this DependencyObject parent) where T : DependencyObject
+		{
+			for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+			{
+				var child = VisualTreeHelper.GetChild(parent, i);
+				var found = child as T ?? child.FindVisualChild<T>();
+				if (found != null)
+				{
+					return found;
+				}
+			}
+
+			return null;
 		}
 	}
 }

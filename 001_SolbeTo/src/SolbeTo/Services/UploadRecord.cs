@@ -24,6 +24,11 @@ namespace SolbeTo.Services
 
 		public string ModInitFullName { get; set; }
 
+		/// <summary>
+		/// The number of changed records the upload holds (ChangeCount of the DataChanges row).
+		/// </summary>
+		public int Changes { get; set; }
+
 		public bool IsSelected { get; set; }
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using SolbeTo.Comparison;
 using SolbeTo.Internal;
 using SolbeTo.Messages;
 using SolbeTo.Services;
@@ -275,7 +276,7 @@ namespace SolbeTo.ViewModels
 			}
 		}
 
-		private bool CanSubmit
+		public bool CanSubmit
 		{
 			get => _canSubmit;
 			set => SetProperty(ref _canSubmit, value);
@@ -477,6 +478,8 @@ namespace SolbeTo.ViewModels
 				RecordUuid = Guid.NewGuid().ToString(),
 				Processed = new List<LorreLio.AppServer.ServiceModel.Services.ProcessedRecord>(),
 			};
+			_uploadRecords = new List<UploadRecord> { localUploadRecord };
+			_workingFolder = FileHelpers.CreateWorkingTempFolder();
 			var changes = await _pendingChangesCompareService.GetRecords(navigationContext.Parameters["FilePath"].ToString(), localUploadRecord);
 			_allChanges = new List<PendingChangeType>();
 			_allChanges.AddRange(changes.OrderBy(r => r.Identifier));
@@ -961,8 +964,7 @@ namespace SolbeTo.ViewModels
 						await _pendingChangesCompareService.DeleteRecords(unselected.FilePath, unselected.RecordType, unselected.Id.ToString());
 					}
 
-					// _uploadRecords is set only in Azure mode, so this loop expects a downloaded
-					// upload list.
+					// In LocalFile mode _uploadRecords holds the placeholder record of the file.
 					foreach (var uploadRecord in _uploadRecords)
 					{
 						var change = Changes.FirstOrDefault(c => c.Record.RecordUuid == uploadRecord.RecordUuid);
