@@ -701,6 +701,15 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to {0} {1} no longer exists in the database..
+        /// </summary>
+        public static string DeletedRecordFormat {
+            get {
+                return ResourceManager.GetString("DeletedRecordFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Device.
         /// </summary>
         public static string Device {
@@ -1231,6 +1240,15 @@ namespace SolbeTo.Properties {
         public static string Identifier {
             get {
                 return ResourceManager.GetString("Identifier", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Image.
+        /// </summary>
+        public static string Image {
+            get {
+                return ResourceManager.GetString("Image", resourceCulture);
             }
         }
         
