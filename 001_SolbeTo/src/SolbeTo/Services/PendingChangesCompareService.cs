@@ -204,6 +204,8 @@ namespace SolbeTo.Services
         {
             return await Task.Run(() =>
             {
+                // Read from the file as uploaded: a converted file keeps the version of its source.
+                var collectionId = _dataChangesConversionService.GetCollectionId(sourceDbFilePath);
                 var filePath = sourceDbFilePath;
                 if (_dataChangesConversionService.IsVersion5DataChange(sourceDbFilePath))
                 {
@@ -216,7 +218,6 @@ namespace SolbeTo.Services
                     filePath = conversion.filename;
                 }
 
-                var collectionId = _dataChangesConversionService.GetCollectionId(filePath);
                 var changes = new List<PendingChangeType>();
                 using (var upload = DbUtils.GetSqliteConnection(filePath))
                 {
@@ -288,7 +289,8 @@ namespace SolbeTo.Services
                 {
                     var name = value == null ? null : (oldCondition ? OldConditionScale : NewConditionScale)[Convert.ToInt32(value)];
                     // The upload holds the condition as text from schema 1.1 on, else on the old scale.
-                    return (name, field.FieldName == "ItemConditionText" ? name : (object) (name == null ? (int?) null : Array.IndexOf(OldConditionScale, name)));
+                    var oldNumber = Array.IndexOf(OldConditionScale, name);
+                    return (name, field.FieldName == "ItemConditionText" ? name : oldNumber > 0 ? (object) oldNumber : null);
                 }
 
                 return (Display(field.Name, value), value);
@@ -318,7 +320,7 @@ namespace SolbeTo.Services
                     {
                         // A text or number off the scale is unreadable.
                         var name = value == null ? null : field.FieldName == "ItemConditionText"
-                            ? NewConditionScale.Skip(1).Single(c => c == (string) value)
+                            ? NewConditionScale.Skip(1).Single(c => string.Equals(c, (string) value, StringComparison.OrdinalIgnoreCase))
                             : OldConditionScale[Convert.ToInt32(value)];
                         return (name, value);
                     }
