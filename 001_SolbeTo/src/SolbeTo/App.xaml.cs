@@ -151,6 +151,7 @@ namespace SolbeTo
                 {
                     SendSupportEmail();
                 }
+                return;
             }
             // Marking network errors handled keeps the app running after the notice. Exceptions
             // that reach the general prompt below stay unhandled, so WPF ends the app after it.

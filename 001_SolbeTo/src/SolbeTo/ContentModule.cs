@@ -31,7 +31,7 @@ namespace SolbeTo
         public void Initialize()
         {
             // Register views (Dry style for views)
-            DryIocExtensions.RegisterTypeForNavigation<CloudDataset>(_container);
+            DryIocExtensions.RegisterTypeForNavigation<Views.CloudDataset>(_container);
             DryIocExtensions.RegisterTypeForNavigation<PendingChanges>(_container);
             DryIocExtensions.RegisterTypeForNavigation<OfflineMaps>(_container);
             DryIocExtensions.RegisterTypeForNavigation<Licenses>(_container);
@@ -40,7 +40,7 @@ namespace SolbeTo
             DryIocExtensions.RegisterTypeForNavigation<PendingChangesCompare>(_container);
 
             // Dialogs
-            _container.Register<LogonViewModel>();
+            _container.Register<LogonDialogViewModel>();
             // Dialog types are registered as plain transients, so each resolve creates a new
             // dialog.
             _container.Register<UploadDatasetDialog>();

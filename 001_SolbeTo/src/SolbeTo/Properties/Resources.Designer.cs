@@ -773,6 +773,15 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit Group.
+        /// </summary>
+        public static string EditGroupTitle {
+            get {
+                return ResourceManager.GetString("EditGroupTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rename Offline Map.
         /// </summary>
         public static string EditNameButton {
@@ -1343,6 +1352,15 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The login ID or password is not valid..
+        /// </summary>
+        public static string InvalidLoginMessage {
+            get {
+                return ResourceManager.GetString("InvalidLoginMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please enter your current PIN code..
         /// </summary>
         public static string InvalidPincode {
@@ -1511,6 +1529,15 @@ namespace SolbeTo.Properties {
         public static string LoadingPleaseWait {
             get {
                 return ResourceManager.GetString("LoadingPleaseWait", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter your user name..
+        /// </summary>
+        public static string LogonUserRequired {
+            get {
+                return ResourceManager.GetString("LogonUserRequired", resourceCulture);
             }
         }
         
@@ -1709,6 +1736,15 @@ namespace SolbeTo.Properties {
         public static string NewMaterials {
             get {
                 return ResourceManager.GetString("NewMaterials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new PIN code has been sent to your e-mail address..
+        /// </summary>
+        public static string NewPincodeSent {
+            get {
+                return ResourceManager.GetString("NewPincodeSent", resourceCulture);
             }
         }
         

@@ -334,5 +334,41 @@ namespace SolbeTo.Properties {
                 this["UploadMapAttributionUrl"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool LogonRememberMe {
+            get {
+                return ((bool)(this["LogonRememberMe"]));
+            }
+            set {
+                this["LogonRememberMe"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LogonToken1 {
+            get {
+                return ((string)(this["LogonToken1"]));
+            }
+            set {
+                this["LogonToken1"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LogonToken2 {
+            get {
+                return ((string)(this["LogonToken2"]));
+            }
+            set {
+                this["LogonToken2"] = value;
+            }
+        }
     }
 }

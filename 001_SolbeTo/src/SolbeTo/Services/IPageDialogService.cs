@@ -31,6 +31,7 @@ namespace SolbeTo.Services
         void ShowWindow(string message, string title);
         string SelectMapFile();
         string SelectUploadFile();
+        string SelectInboxFile();
         string SelectExportFolder(string folder);
         /// <summary>
         /// Returns the number of licences requested.
@@ -42,11 +43,12 @@ namespace SolbeTo.Services
         (bool result, bool accessions, bool items, bool images, bool tasks, bool inspections) ShowExportToCsvDialog();
         void ShowExportToCsvSummary(string text, string outputFolder);
         void ShowChangePincode();
+        void ShowBatchProcessingDialog();
         /// <summary>
         /// setOwner defaults to true.
         /// </summary>
         bool ShowEditConnectionString(string connectionString, bool setOwner = true);
         bool ShowEditConnectionStringForUsersUpgradingFromFormerAppManager(string connectionString, bool setOwner = true);
-        (bool success, string userName, string password, bool cancelled) AskForCredentials(bool showErrorMessage, bool showRolesError, string collectionName);
+        (bool ok, string userName, string pass, bool remember) AskForCredentials(bool showErrorMessage, bool showRolesError, string collectionName);
     }
 }

@@ -247,7 +247,7 @@ namespace SolbeTo.ViewModels
                 // shuts the application down, because no later call can succeed with that key.
                 if (ex.Message.ToUpper().Contains("APIKEY DOES NOT EXIST"))
                 {
-                    Settings.Default.Reset();
+                    RoamingSettings.Default.Reset();
                     _pageDialogService.ShowError(Resources.SetupIssueRestartApplication);
                     Application.Current.Shutdown();
                     return;

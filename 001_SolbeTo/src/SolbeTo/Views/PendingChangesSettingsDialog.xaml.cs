@@ -38,7 +38,7 @@ namespace SolbeTo.Views
         /// </summary>
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
-            using (Do.OnExitScope(() => OkButton.IsEnabled = true))
+            using (ScopeExit.OnExitScope(() => OkButton.IsEnabled = true))
             {
 
                 OkButton.IsEnabled = false;
@@ -64,7 +64,7 @@ namespace SolbeTo.Views
                 // anything.
                 Settings.Default.Save();
                 RoamingSettings.Default.Save();
-                Close();
+                DialogResult = true;
             }
         }
 

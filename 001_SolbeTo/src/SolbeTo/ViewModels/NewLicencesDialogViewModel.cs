@@ -1,7 +1,7 @@
 using Prism.Mvvm;
 using System;
 
-namespace IrisAppMan.ViewModels
+namespace SolbeTo.ViewModels
 {
     public class NewLicencesDialogViewModel : BindableBase
     {
