@@ -782,6 +782,15 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit Group.
+        /// </summary>
+        public static string EditGroupTitle {
+            get {
+                return ResourceManager.GetString("EditGroupTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rename Offline Map.
         /// </summary>
         public static string EditNameButton {
@@ -1361,6 +1370,15 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The login ID or password is not valid..
+        /// </summary>
+        public static string InvalidLoginMessage {
+            get {
+                return ResourceManager.GetString("InvalidLoginMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please enter your current PIN code..
         /// </summary>
         public static string InvalidPincode {
@@ -1547,6 +1565,15 @@ namespace SolbeTo.Properties {
         public static string LogonFailed {
             get {
                 return ResourceManager.GetString("LogonFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter your user name..
+        /// </summary>
+        public static string LogonUserRequired {
+            get {
+                return ResourceManager.GetString("LogonUserRequired", resourceCulture);
             }
         }
         
@@ -1745,6 +1772,15 @@ namespace SolbeTo.Properties {
         public static string NewMaterials {
             get {
                 return ResourceManager.GetString("NewMaterials", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new PIN code has been sent to your e-mail address..
+        /// </summary>
+        public static string NewPincodeSent {
+            get {
+                return ResourceManager.GetString("NewPincodeSent", resourceCulture);
             }
         }
         
