@@ -72,6 +72,12 @@ namespace SolbeTo
                 Application.Current.Shutdown();
                 return;
             }
+            if (e.Args.Any() && e.Args[0] == "PENDINGCHANGESFIXNEWEVENTENTRIES")
+            {
+                PendingChangesCleanupService.FixNewEventEntries(e.Args[1], e.Args[2], e.Args[3], e.Args[4], e.Args[5], e.Args[6], e.Args[7], e.Args[8]);
+                Application.Current.Shutdown();
+                return;
+            }
             if (e.Args.Any() && e.Args[0] == "PENDINGCHANGESNEWOBJECTID")
             {
                 PendingChangesCleanupService.GetNewObjectId(e.Args[1], e.Args[2], e.Args[3], e.Args[4]);

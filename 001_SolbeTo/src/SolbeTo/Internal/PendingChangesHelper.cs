@@ -325,6 +325,24 @@ namespace SolbeTo.Internal
         }
 
         /// <summary>
+        /// Moves the entries (table CollEventEntry or CollInsp) of one item of a new accession to the
+        /// ids Iris gave the accession and the item, with the item's accession number in Iris as their
+        /// name. The item is looked up under the new object id, so FixNewItems must have run.
+        /// </summary>
+        public static int ReplaceItemIdObjectIdInEventEntriesInConvertedSqliteFile(string workingFolder, string entryTable, int oldObjectId,
+            int objectId, int itemNo, int itemId, string convertedSqliteFileName)
+        {
+            using (var sqliteConnection = DbUtils.GetSqliteConnection(workingFolder.CombineExt(convertedSqliteFileName)))
+            {
+                var item = sqliteConnection.Single<CollItem>(p => p.ObjectID == objectId && p.ItemNo == itemNo);
+                if (item == null)
+                    return 0;
+                return sqliteConnection.ExecuteSql($"UPDATE {entryTable} SET ObjectID = @objectId, ItemID = @itemId, EntryName = @entryName WHERE ObjectID = @oldObjectId AND ItemID = @oldItemId",
+                    new { objectId, itemId, entryName = GetItemAccNoFull(itemId, ServerConnectionStringService.Get()), oldObjectId, oldItemId = item.ItemID });
+            }
+        }
+
+        /// <summary>
         /// Returns the error lines from an import log, or an empty array when no error block is
         /// found.
         /// </summary>

@@ -44,6 +44,7 @@ namespace SolbeTo.Services
             string changeUuId = null, bool ignoreUpdateKindNone = false,  bool newInspectionsOnly = false);
         int WriteEventsToCsvForPendingChanges(string dbPath, string csvFilePath, int collectionId, EventKind eventKind,
             string changeUuId);
+        int WriteTasksToCsv(string dbPath, string csvFilePath, int collectionId);
         List<string> WriteNewEventsToCsvForPendingChanges(string dbPath, string workFolder, string filePrefix, EventKind eventKind,
             string changeUuId, int collectionId);
         int WriteTasksEntriesToCsv(string dbPath, string csvPath, string csvFileName, int collectionId);
@@ -65,10 +66,10 @@ namespace SolbeTo.Services
             string changeUuId, bool newEntries, int collectionId);
 
         /// <summary>
-        /// Each tuple pairs an image path with a deleted flag, so removals are reported as well as
-        /// additions.
+        /// Each tuple pairs an image path with a new flag: the images of new items wait for the ids
+        /// of their item.
         /// </summary>
-        List<(string ImagePath, bool deleted)> WriteImagesToCsvForPendingChanges(string dbPath, string workFolder,
+        List<(string ImagePath, bool isNew)> WriteImagesToCsvForPendingChanges(string dbPath, string workFolder,
             string filePrefix, int collectionId, string changeUuId, int objectId = 0, int itemId = 0);
     }
 }

@@ -163,6 +163,31 @@ namespace SolbeTo.Services
         }
 
         /// <summary>
+        /// For new entries that refer to an item of a new accession: the entries of that item move to
+        /// the object and item ids from the two id files (and to the item's accession number in Iris),
+        /// and the entries of the CSV's event are written again under its name.
+        /// </summary>
+        public static void FixNewEventEntries(string workFolder, string identifier, string fileName, string itemNo, string oldObjectId, string objectIdFileName, string itemIdFileName, string sqliteDbPath)
+        {
+            Logger.Info($"{nameof(FixNewEventEntries)}: {oldObjectId} to {objectIdFileName}, and {itemNo} to {itemIdFileName} {identifier}");
+            var objectIdFromServer = File.ReadAllText(StringExtensions.CombineExt(workFolder, objectIdFileName));
+            var itemIdFromServer = File.ReadAllText(StringExtensions.CombineExt(workFolder, itemIdFileName));
+            var isInspectionEntry = new CsvFileToSubmit { FileName = fileName }.IsInspectionEntry;
+            var updateResult = PendingChangesHelper.ReplaceItemIdObjectIdInEventEntriesInConvertedSqliteFile(workFolder, isInspectionEntry ? "CollInsp" : "CollEventEntry", Convert.ToInt32(oldObjectId), Convert.ToInt32(objectIdFromServer), Convert.ToInt32(itemNo), Convert.ToInt32(itemIdFromServer), sqliteDbPath);
+            if (updateResult == 0) return;
+
+            var eventId = PendingChangesHelper.ExtractInspectionEntryDetails(StringExtensions.CombineExt(workFolder, fileName)).First().EventID;
+            var logger = new LoggingService();
+            var gs = new GlobalsService(logger);
+            Task.Run(async () => await gs.Initialize()).Wait();
+            var exportToCsvService = new ExportToCsvService(logger, gs);
+            if (isInspectionEntry)
+                exportToCsvService.WriteInspectionEntriesForSubmitChanges(sqliteDbPath, workFolder, fileName, identifier, true, 0, eventId);
+            else
+                exportToCsvService.WriteTasksEntriesForSubmitChanges(sqliteDbPath, workFolder, fileName, identifier, true, 0, eventId);
+        }
+
+        /// <summary>
         /// Takes the number between "_imageid" and the next underscore, so "acc_imageid42_x.csv"
         /// gives 42. The file name must contain "_imageid", then digits, then an underscore after
         /// them.
@@ -469,6 +494,46 @@ namespace SolbeTo.Services
         }
         #endregion
 
+        #region csv reader items
+
+        /// <summary>
+        /// Adds one record per item row with the full item accession number of the current item of
+        /// that number under the object in Iris, null when there is none. Every record gets the
+        /// ChangeUuId of the first row.
+        /// </summary>
+        private static void AppendItemLines(IDbConnection con, int collectionId, string csvPath, string csvFile, (int, int) jobInfo, List<SignalRecord> signalRecords, string srType)
+        {
+            using (var reader = new StreamReader(csvPath))
+            {
+                using (var csvReader = new CsvReader(reader))
+                {
+                    var records = csvReader.GetRecords<CsvReaderItems>().ToList();
+                    var changeUuId = records.First().ChangeUuId;
+                    var accNoFormat = con.Single<Collection>(c => c.CollID == collectionId)?.AccNoFormat;
+                    foreach (var record in records)
+                    {
+                        // The CSV holds ItemNo in the collection's accession format.
+                        var itemNo = AccNoFormatHelper.ConvertItemNoToInt(accNoFormat, record.ItemNo);
+                        var detail = con.Single<CollItemDetails>(c => c.ObjectId == record.ObjectId && c.ItemNo == itemNo && c.IsCurrent);
+                        var signalRecord = new SignalRecord
+                        {
+                            Type = srType,
+                            FileName = csvFile,
+                            JobId = jobInfo.Item1,
+                            JobStatus = jobInfo.Item2,
+                            ObjectId = record.ObjectId,
+                            ItemNo = record.ItemNo,
+                            ItemAccNoFull = detail?.ItemAccNoFull,
+                            ChangeUuid = changeUuId,
+                            Succeeded = true
+                        };
+                        signalRecords.Add(signalRecord);
+                    }
+                }
+            }
+        }
+        #endregion
+
         #region csv reader images
 
         [Alias("CollItem")]
@@ -579,6 +644,44 @@ namespace SolbeTo.Services
         {
             public int EventEntryID { get; set; }
             public int EventID { get; set; }
+            public string EntryName { get; set; }
+        }
+
+        /// <summary>
+        /// Adds one record per task entry row found in Iris. A negative EntryID marks a new entry: it
+        /// is the newest entry of its task with the same name, and the type then becomes
+        /// NEWTASKENTRY. Rows with no match are skipped.
+        /// </summary>
+        private static void AppendTaskEntryLines(IDbConnection con, string csvPath, string csvFile, (int, int) jobInfo, List<SignalRecord> signalRecords)
+        {
+            using (var reader = new StreamReader(csvPath))
+            {
+                using (var csvReader = new CsvReader(reader))
+                {
+                    var records = csvReader.GetRecords<CsvReaderTaskEntries>().ToList();
+                    var changeUuId = records.First().ChangeUuId;
+                    foreach (var record in records)
+                    {
+                        var tryget = record.EntryID < 0;
+                        var detail = tryget
+                            ? con.Select<CollEventEntryDetails>(c => c.EventID == record.EventID && (c.EntryName ?? string.Empty) == record.EntryName).OrderByDescending(c => c.EventEntryID).FirstOrDefault()
+                            : con.Single<CollEventEntryDetails>(c => c.EventEntryID == record.EntryID);
+                        if (detail == null) continue;
+                        var signalRecord = new SignalRecord
+                        {
+                            Type = tryget ? "NEWTASKENTRY" : "TASKENTRY",
+                            FileName = csvFile,
+                            JobId = jobInfo.Item1,
+                            JobStatus = jobInfo.Item2,
+                            EventId = detail.EventID,
+                            EventEntryID = detail.EventEntryID,
+                            ChangeUuid = changeUuId,
+                            Succeeded = true
+                        };
+                        signalRecords.Add(signalRecord);
+                    }
+                }
+            }
         }
         #endregion
 
@@ -589,6 +692,43 @@ namespace SolbeTo.Services
         {
             public int InspID { get; set; }
             public int EventID { get; set; }
+            public string EntryName { get; set; }
+        }
+
+        /// <summary>
+        /// Same as the task entry case for inspection entries, a new one matched on its item
+        /// accession number (InspItemAccNo); negative ids give NEWINSPECTIONENTRY.
+        /// </summary>
+        private static void AppendInspectionEntryLines(IDbConnection con, string csvPath, string csvFile, (int, int) jobInfo, List<SignalRecord> signalRecords)
+        {
+            using (var reader = new StreamReader(csvPath))
+            {
+                using (var csvReader = new CsvReader(reader))
+                {
+                    var records = csvReader.GetRecords<CsvReaderInspectionEntries>().ToList();
+                    var changeUuId = records.First().ChangeUuId;
+                    foreach (var record in records)
+                    {
+                        var tryget = record.InspID < 0;
+                        var detail = tryget
+                            ? con.Select<CollInspDetails>(c => c.EventID == record.EventID && (c.EntryName ?? string.Empty) == record.InspItemAccNo).OrderByDescending(c => c.InspID).FirstOrDefault()
+                            : con.Single<CollInspDetails>(c => c.InspID == record.InspID);
+                        if (detail == null) continue;
+                        var signalRecord = new SignalRecord
+                        {
+                            Type = tryget ? "NEWINSPECTIONENTRY" : "INSPECTIONENTRY",
+                            FileName = csvFile,
+                            JobId = jobInfo.Item1,
+                            JobStatus = jobInfo.Item2,
+                            EventId = detail.EventID,
+                            InspId = detail.InspID,
+                            ChangeUuid = changeUuId,
+                            Succeeded = true
+                        };
+                        signalRecords.Add(signalRecord);
+                    }
+                }
+            }
         }
 
         /// <summary>

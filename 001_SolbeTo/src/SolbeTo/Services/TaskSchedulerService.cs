@@ -92,7 +92,7 @@ namespace SolbeTo.Services
             _commands.Add("\"" + pa.AppPath + "\" " + pa.Args);
         }
 
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             // This applies Windows command-line quoting rules. Backslashes that precede a quote
             // are doubled, and the quote itself is escaped. For example, the value a\"b becomes

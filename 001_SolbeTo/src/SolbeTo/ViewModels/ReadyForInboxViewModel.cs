@@ -884,7 +884,7 @@ namespace SolbeTo.ViewModels
                                     _loggingService.Info("Export accessions for " + upload.RecordUuid);
                                     var exported = _exportToCsvService.WriteAccessionsToCsv(downloadedFile,
                                         System.IO.Path.Combine(folder,
-                                            $"Accessions_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv"));
+                                            $"Accessions_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv"), WhatToExport.All, upload.CollectionId);
                                     // A negative count means the export failed; the service's
                                     // LastError is collected only when it has text.
                                     if (exported < 0 && !string.IsNullOrEmpty(_exportToCsvService.LastError))
@@ -901,7 +901,7 @@ namespace SolbeTo.ViewModels
                                     _loggingService.Info("Export items for " + upload.RecordUuid);
                                     var exported = _exportToCsvService.WriteItemsToCsv(downloadedFile,
                                         System.IO.Path.Combine(folder,
-                                            $"Items_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv"));
+                                            $"Items_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv"), WhatToExport.All, upload.CollectionId);
                                     if (exported < 0 && !string.IsNullOrEmpty(_exportToCsvService.LastError))
                                     {
                                         errors.Add(_exportToCsvService.LastError);
@@ -943,8 +943,8 @@ namespace SolbeTo.ViewModels
 
                                     _loggingService.Info("Export tasks entries for " + upload.RecordUuid);
                                     var exportedEntries = _exportToCsvService.WriteTasksEntriesToCsv(downloadedFile,
-                                        System.IO.Path.Combine(folder,
-                                            $"TaskEntries_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv"),
+                                        folder,
+                                            $"TaskEntries_{upload.UploadedDateTime:yyyy-MM-dd-HH-mm}.csv",
                                         upload.CollectionId);
                                     if (exportedEntries < 0 && !string.IsNullOrEmpty(_exportToCsvService.LastError))
                                     {
