@@ -12,6 +12,7 @@ using LorreLio.BusinessLayer.Post;
 using LorreLio.BusinessLayer.Post.Pocos;
 using LorreLio.BusinessLayer.Services;
 using LorreLio.Repositories;
+using UpdateKindEnum = TellaZo.DataLayer2.UpdateKind;
 using ServiceStack;
 using ServiceStack.OrmLite;
 
@@ -104,7 +105,7 @@ namespace SolbeTo.Services
         {
             return Export(dbPath, new List<(string, bool)>(), (db, server) =>
             {
-                var newItems = db.Select<CollItemApp21>().Where(i => i.UpdateKind == (int) UpdateKind.Insert).Select(i => i.ItemID).ToList();
+                var newItems = db.Select<CollItemApp21>().Where(i => KindOf(i.UpdateKind) == ExUpdKindType.Add).Select(i => i.ItemID).ToList();
                 var images = db.Select<ImageApp>().Where(i => IsSelected(i.UpdateKind, WhatToExport.All, true) && (objectId == 0 || i.ObjectID == objectId) && (itemId == 0 || i.ItemID == itemId)).ToList();
                 return images.Select(i =>
                 {
@@ -210,18 +211,35 @@ namespace SolbeTo.Services
         }
 
         /// <summary>
-        /// New selects the rows the handheld added, Changes the others; ignoreUpdateKindNone leaves out
-        /// the rows it did not touch.
+        /// A row the handheld added (InsertSaved too, a new child saved on its own) is new, one it
+        /// updated or deleted is a change. The other kinds (None, ParentNone, Locked) mark rows it did
+        /// not touch, which ignoreUpdateKindNone leaves out.
         /// </summary>
         private static bool IsSelected(int? updateKind, WhatToExport what, bool ignoreUpdateKindNone)
         {
-            var kind = (UpdateKind) (updateKind ?? 0);
-            if (ignoreUpdateKindNone && kind == UpdateKind.None)
+            var action = KindOf(updateKind);
+            if (ignoreUpdateKindNone && action == ExUpdKindType.None)
                 return false;
-            return what == WhatToExport.All || (what == WhatToExport.New) == (kind == UpdateKind.Insert);
+            return what == WhatToExport.All || (what == WhatToExport.New) == (action == ExUpdKindType.Add);
         }
 
-        private static string ActionOf(int? updateKind) => ((ExUpdKindType) (updateKind ?? 0)).ToString();
+        private static ExUpdKindType KindOf(int? updateKind)
+        {
+            switch ((UpdateKindEnum) (updateKind ?? 0))
+            {
+                case UpdateKindEnum.Insert:
+                case UpdateKindEnum.InsertSaved:
+                    return ExUpdKindType.Add;
+                case UpdateKindEnum.Update:
+                    return ExUpdKindType.Update;
+                case UpdateKindEnum.Delete:
+                    return ExUpdKindType.Delete;
+                default:
+                    return ExUpdKindType.None;
+            }
+        }
+
+        private static string ActionOf(int? updateKind) => KindOf(updateKind).ToString();
 
         private static string FileName(string workFolder, string filePrefix, string suffix)
         {

@@ -522,7 +522,7 @@ namespace SolbeTo.Services
 			var imageFile = $"IMAGE_{selection.UploadedDateTime:yyyy-MM-dd-HH-mm-ss}_{discriminator}";
 			// Each result pairs a file path with its own new-or-changed flag, so images from one
 			// export can go to either processing path.
-			var imageFilePaths = await Task.Run(() => _exportToCsvService.WriteImagesToCsvForPendingChanges(convertedFile, folder, imageFile, selection.CollectionId, selection.RecordUuid, 0, 0));
+			var imageFilePaths = await Task.Run(() => _exportToCsvService.WriteImagesToCsvForPendingChanges(convertedFile, folder, imageFile, fileCollectionId, selection.RecordUuid, 0, 0));
 			if (imageFilePaths.Any())
 			{
 				_loggingService.Info($"Submitted changes {imageFilePaths.Count} images for {selection.RecordUuid}");
