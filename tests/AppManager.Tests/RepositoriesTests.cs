@@ -105,7 +105,7 @@ namespace AppManager.Tests
             var accession = data.CollectionData.CollObjects.Single();
             Assert.NotEqual("Jane Doe", accession.DetPerson);
             Assert.NotEqual("Wild origin", accession.Comment);
-            Assert.NotEqual("Riverside Nursery", accession.OriginName);
+            Assert.NotEqual("Old Mill Nursery", accession.OriginName);
             Assert.All(data.CollectionData.CollEvents, e => Assert.Contains(e.OwnerInit, people.Select(p => p.PersInit)));
             Assert.NotEqual("Jane Doe", data.CollectionData.CollImages.Single().Provider);
         }

@@ -72,7 +72,7 @@ namespace AppManager.Tests
             {
                 ObjectID = 201, CollID = 7, TaxonID = 81, AccYear = "1998", AccNo = 12, AccNoFull = "LIV1998.12",
                 CollDate = "19980512", DetDate = new StringDate("2001"), DetPerson = "Jane Doe", Comment = "Wild origin",
-                OriginName = "Riverside Nursery", Aspect = "N", SexTypeID = 1, RegInit = "JD", RegDate = now, ModInit = "JD", ModDate = now
+                OriginName = "Old Mill Nursery", Aspect = "N", SexTypeID = 1, RegInit = "JD", RegDate = now, ModInit = "JD", ModDate = now
             };
             accession.CollItems.Add(new CollItem
             {
