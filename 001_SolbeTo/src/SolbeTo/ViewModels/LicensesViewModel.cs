@@ -1,7 +1,7 @@
-using IrisAppMan.Internal;
-using IrisAppMan.Messages;
-using IrisAppMan.Properties;
-using IrisAppMan.Services;
+using SolbeTo.Internal;
+using SolbeTo.Messages;
+using SolbeTo.Properties;
+using SolbeTo.Services;
 using LorreLio.AppServer.ServiceModel.Services;
 using Prism.Commands;
 using Prism.Events;
@@ -12,9 +12,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
-using Corema.Data.Rules;
 
-namespace IrisAppMan.ViewModels
+namespace SolbeTo.ViewModels
 {
     public class LicensesViewModel : BaseViewModel, INavigationAware
     {
@@ -23,6 +22,7 @@ namespace IrisAppMan.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly IPageDialogService _pageDialogService;
         private readonly IActivationService _activationService;
+        private readonly IUsersService _usersService;
         private List<LicenseItemViewModel> _items;
         private List<StatusViewModel> _status;
         private StatusViewModel _licenceStatusFilter;
@@ -38,13 +38,14 @@ namespace IrisAppMan.ViewModels
 
         public LicensesViewModel(ILicenseService licenseService, IGlobalsService globalsService,
             IEventAggregator eventAggregator, IPageDialogService pageDialogService,
-            IActivationService activationService)
+            IActivationService activationService, IUsersService usersService)
         {
             _licenseService = licenseService;
             _globalsService = globalsService;
             _eventAggregator = eventAggregator;
             _pageDialogService = pageDialogService;
             _activationService = activationService;
+            _usersService = usersService;
 
             Status = new List<StatusViewModel>
             {
@@ -154,7 +155,7 @@ namespace IrisAppMan.ViewModels
                 {
                     var result = await _licenseService.GetListOfLicensesAsync(
                         _globalsService.InstitutionGuid.ToString(),
-                        _globalsService.WebServer.AbsoluteUri, _globalsService.ApiKey,
+                        _globalsService.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey,
                         LicenceStatusFilter.Status == 1);
                     // Without a licence, Items and AvailableLicenses stay as they were. An empty
                     // AvailableLicenses makes OnNavigatedTo try again on the next visit.
@@ -295,7 +296,7 @@ namespace IrisAppMan.ViewModels
                 using (StartWaiting(Resources.ProcessingPleaseWait))
                 {
                     await _licenseService.DeactivateDevicesAsync(_globalsService.InstitutionGuid.ToString(), _globalsService.PersInit,
-                        selectedItems.Select(d => d.DeviceId), _globalsService.WebServer.AbsoluteUri, _globalsService.ApiKey);
+                        selectedItems.Select(d => d.DeviceId), _globalsService.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey);
                     // RefreshCommand runs its own waiting scope and returns at its first await, so
                     // this outer scope can close before the reload ends.
                     RefreshCommand.Execute();
@@ -359,7 +360,7 @@ namespace IrisAppMan.ViewModels
                     // The service reports success as a bool instead of throwing, so a false result
                     // gets its own error message.
                     if (await _licenseService.RequestLicense(noOfLicences, _globalsService.CustomerId,
-                        _globalsService.PersInit, _globalsService.WebServer.AbsoluteUri, _globalsService.ApiKey))
+                        _globalsService.PersInit, _globalsService.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey))
                     {
                         _pageDialogService.Show(Resources.LicenceRequestSuccessMessage, Resources.LicenceRequestSuccessTitle);
                     }
@@ -400,7 +401,7 @@ namespace IrisAppMan.ViewModels
                 {
                     await _licenseService.SaveAssetName(_globalsService.InstitutionGuid.ToString(),
                         selectedItems.OrderBy(d => d.DeviceId).Select(d => d.DeviceId), assetName,
-                        _globalsService.WebServer.AbsoluteUri, _globalsService.ApiKey);
+                        _globalsService.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey);
                     RefreshCommand.Execute();
                 }
             }
@@ -440,7 +441,7 @@ namespace IrisAppMan.ViewModels
                 {
                     await _licenseService.SaveNote(_globalsService.InstitutionGuid.ToString(),
                         selectedItems.OrderBy(d => d.DeviceId).Select(d => d.DeviceId), note,
-                        _globalsService.WebServer.AbsoluteUri, _globalsService.ApiKey);
+                        _globalsService.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey);
                     RefreshCommand.Execute();
                 }
             }
@@ -451,13 +452,12 @@ namespace IrisAppMan.ViewModels
         }
 
         /// <summary>
-        /// Access is granted to administrators or to users with read-write rights on the named
-        /// role. Callers return without any message when this is false.
+        /// Access is granted to administrators or to users with write rights on the App Manager.
+        /// Callers return without any message when this is false.
         /// </summary>
-        private static bool HasAccess()
+        private bool HasAccess()
         {
-            return GlobalsService.CredRules.IsUserAdmin() ||
-                   GlobalsService.CredRules.IsUserInRole("WinApp.Forms.InboxForm", AccessLevel.RW);
+            return _usersService.IsUserAllowed();
         }
 
         public class LicenseItemViewModel : BindableBase
