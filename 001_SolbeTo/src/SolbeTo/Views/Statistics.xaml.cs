@@ -28,6 +28,7 @@ namespace SolbeTo.Views
             InitializeComponent();
 
             StatisticsDetail.Children.Add(dataChangesStatisticsControl);
+            Grid.DataContext = dataChangesStatisticsControl.DataContext;
 
             if (dataChangesStatisticsControl.DataContext is IStatisticsPanelEvents events)
             {
@@ -112,13 +113,13 @@ namespace SolbeTo.Views
                 // Marking the event handled stops the grid's default text sort, which would order
                 // "10" before "9".
                 e.Handled = true;
-                view.CustomSort = new IntComparer();
+                view.CustomSort = new IntComparer(column.SortMemberPath, column.SortDirection);
             }
 
             if (column.Header.ToString() == Properties.Resources.Average)
             {
                 e.Handled = true;
-                view.CustomSort = new DoubleComparer();
+                view.CustomSort = new DoubleComparer(column.SortMemberPath, column.SortDirection);
             }
         }
     }
