@@ -910,10 +910,8 @@ namespace SolbeTo.ViewModels
             _exportToCsvService.WriteAccessionsToCsv(convertedFile, Path.Combine(exportFolder, $"Accessions_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), WhatToExport.All, collectionId);
             _exportToCsvService.WriteItemsToCsv(convertedFile, Path.Combine(exportFolder, $"Materials_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), WhatToExport.All, collectionId);
             _exportToCsvService.WriteImagesToCsv(convertedFile, Path.Combine(exportFolder, $"Images_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), collectionId);
-            // Ticket and Inspection events are both written to Checklists-named files. Within the
-            // same second the second name is the same as the first.
             _exportToCsvService.WriteEventsToCsv(convertedFile, Path.Combine(exportFolder, $"Checklists_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), collectionId, EventKind.Ticket);
-            _exportToCsvService.WriteEventsToCsv(convertedFile, Path.Combine(exportFolder, $"Checklists_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), collectionId, EventKind.Inspection);
+            _exportToCsvService.WriteEventsToCsv(convertedFile, Path.Combine(exportFolder, $"Assessments_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv"), collectionId, EventKind.Inspection);
             _exportToCsvService.WriteTasksEntriesToCsv(convertedFile, exportFolder, $"TaskEntries_{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv", collectionId);
             _exportToCsvService.WriteInspectionEntriesToCsv(convertedFile, exportFolder, $"{DateTime.Now:yyyy-MM-dd-HH-mm-ss}.csv", collectionId);
 
