@@ -31,7 +31,7 @@ namespace SolbeTo
         public void Initialize()
         {
             // Register views (Dry style for views)
-            DryIocExtensions.RegisterTypeForNavigation<CloudDataset>(_container);
+            DryIocExtensions.RegisterTypeForNavigation<Views.CloudDataset>(_container);
             DryIocExtensions.RegisterTypeForNavigation<PendingChanges>(_container);
             DryIocExtensions.RegisterTypeForNavigation<OfflineMaps>(_container);
             DryIocExtensions.RegisterTypeForNavigation<Licenses>(_container);
