@@ -35,7 +35,6 @@ namespace SolbeTo.ViewModels
         private List<OfflineMapItemViewModel> _allMaps = new List<OfflineMapItemViewModel>();
         private ObservableCollection<OfflineMapItemViewModel> _maps = new ObservableCollection<OfflineMapItemViewModel>();
         private ObservableCollection<Collection> _collections;
-        private OfflineMapItemViewModel _selectedMap;
         private bool _isAllItemsSelected;
         private DelegateCommand _refreshCommand;
         private DelegateCommand _uploadMapCommand;
@@ -61,12 +60,6 @@ namespace SolbeTo.ViewModels
         {
             get => _collections;
             set => SetProperty(ref _collections, value);
-        }
-
-        public OfflineMapItemViewModel SelectedMap
-        {
-            get => _selectedMap;
-            set => SetProperty(ref _selectedMap, value);
         }
 
         /// <summary>
