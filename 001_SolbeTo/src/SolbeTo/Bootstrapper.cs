@@ -61,6 +61,7 @@ namespace SolbeTo
             Container.Register<IPendingChangesService, PendingChangesService>();
             Container.Register<IPendingChangesCompareService, PendingChangesCompareService>();
             Container.Register<ISettingsService, SettingsService>();
+            Container.Register<ISyncService, SyncService>();
             // Singleton so the view model bound to the shell is the same one later resolves
             // receive.
             Container.Register<MainWindowViewModel>(Reuse.Singleton);

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -128,7 +127,7 @@ namespace SolbeTo.Batch
         /// </summary>
         private static IDisposable ReportProgress(BaseViewModel viewModel)
         {
-            void Write(object sender, PropertyChangedEventArgs e)
+            void Write(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 var text = e.PropertyName == nameof(BaseViewModel.WaitMessage) ? viewModel.WaitMessage
                     : e.PropertyName == nameof(BaseViewModel.ErrorMessage) ? viewModel.ErrorMessage : null;
