@@ -15,7 +15,7 @@ namespace SolbeTo.Internal
         }
 
         public static readonly DependencyProperty SyncedByProperty =
-            DependencyProperty.Register("ShowProcessedList", typeof(bool), typeof(BindingProxy), new UIPropertyMetadata(null));
+            DependencyProperty.Register("ShowProcessedList", typeof(bool), typeof(BindingProxy), new UIPropertyMetadata(false));
 
         /// <summary>
         /// Freezable requires this override to create fresh instances when it clones itself.

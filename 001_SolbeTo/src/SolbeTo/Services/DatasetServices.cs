@@ -86,10 +86,11 @@ namespace SolbeTo.Services
                         // V5 call below relies on the default false.
                         return SetDatabaseVersion(sqliteDbPath, token, targetSchema, serverVersion, true);
                     }
+
+                    return false;
                 }
 
-                // Reached for V5 and also when the V4 build returned false, so a failed or
-                // cancelled V4 request falls through and builds a V5 file at the same path.
+                // Reached for V5 only: a failed or cancelled V4 build has returned above.
                 _loggingService.Info($"CreateDataset, V5, Server version: {serverVersion}");
 
                 //create schema v5

@@ -125,7 +125,7 @@ namespace SolbeTo.Services
                 // Clearing first makes LoadRoles query for this person rather than reuse roles of
                 // whoever is logged in.
                 _roles.Clear();
-                LoadRoles(pers.PersInit);
+                LoadRoles(pers.PersInit, collectionId);
                 var result = IsUserAdmin() ||
                     IsInRole(collectionId, _roles, SysModule.Module82ExcelAndCsv, AccessLevel.Level03Write);
 
@@ -214,7 +214,8 @@ namespace SolbeTo.Services
         /// Load roles only if collId has changed or roles are empty
         /// </summary>
         /// <param name="persInit">For data import</param>
-        private void LoadRoles(string persInit = null)
+        /// <param name="collectionId">For data import: the collection imported into, else the last selected one</param>
+        private void LoadRoles(string persInit = null, int collectionId = 0)
         {
             // The cache counts as fresh if any role has the current collection ID; wildcard roles
             // (CollID 0) alone never satisfy this, so a user holding only those is re-queried on
@@ -230,7 +231,8 @@ namespace SolbeTo.Services
             using (var dbConnection = factory.Open())
             {
                 if (_globalsService.LastSelectedCollectionId == 0) _globalsService.LastSelectedCollectionId = 1;
-                var userRoles = dbConnection.Select<UserRole01>(u => (u.CollID == 0 || u.CollID == _globalsService.LastSelectedCollectionId) && u.PersInit == persInit);
+                var collId = collectionId == 0 ? _globalsService.LastSelectedCollectionId : collectionId;
+                var userRoles = dbConnection.Select<UserRole01>(u => (u.CollID == 0 || u.CollID == collId) && u.PersInit == persInit);
                 _roles.AddRange(userRoles);
 
                 // System-level roles are added from every collection, so they can appear twice
