@@ -3,6 +3,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using SolbeTo.Batch;
 using Xunit;
 
 namespace AppManager.Tests
@@ -60,6 +61,15 @@ namespace AppManager.Tests
 
             Assert.Equal(0, exitCode);
             Assert.False(Directory.Exists(Path.Combine(folder, "inbox")) && Directory.EnumerateFiles(Path.Combine(folder, "inbox")).Any());
+        }
+
+        [Fact]
+        public void BatchArgumentsAreTheOperationAndTheCollectionInAnyOrder()
+        {
+            Assert.Equal(("SYNC", 42), BatchEntryPoint.Parse(new[] { "OP:SYNC", "C:42" }));
+            Assert.Equal(("CLOUDDATASETS", 7), BatchEntryPoint.Parse(new[] { "C:7", "OP:CLOUDDATASETS" }));
+            Assert.Throws<ArgumentException>(() => BatchEntryPoint.Parse(new[] { "OP:DELETE", "C:7" }));
+            Assert.Throws<ArgumentException>(() => BatchEntryPoint.Parse(new[] { "OP:SYNC" }));
         }
     }
 }
