@@ -29,6 +29,8 @@ namespace SolbeTo.Batch
         /// <summary>
         /// Runs on a pool thread beside the start-up of the shell: it waits until the start-up has
         /// signed the user on, runs the licence checks of the main window and then the operation.
+        /// The sign-on comes before the start-up's version check, so the batch checks the version
+        /// itself.
         /// </summary>
         public static void Run(IContainer container, string[] args)
         {
@@ -42,12 +44,19 @@ namespace SolbeTo.Batch
                     Thread.Sleep(500);
                 }
 
-                var mainWindowViewModel = container.Resolve<MainWindowViewModel>();
-                Application.Current.Dispatcher.Invoke(() => mainWindowViewModel.Init()).Wait();
+                if (container.Resolve<ISolrivoVersionService>().CanRunThisVersion().Result.StopAppWithCriticalError)
+                {
+                    throw new InvalidOperationException(Properties.Resources.VersionCheckCriticalMessage);
+                }
 
-                jobId = operation == Sync
-                    ? SyncUploads(container, collectionId).Result
-                    : UploadDataset(container, globalsService, collectionId).Result;
+                var mainWindowViewModel = container.Resolve<MainWindowViewModel>();
+                // A refused licence check has already been told and ends the app.
+                if (Application.Current.Dispatcher.Invoke(() => mainWindowViewModel.Init()).Result)
+                {
+                    jobId = operation == Sync
+                        ? SyncUploads(container, collectionId).Result
+                        : UploadDataset(container, globalsService, collectionId).Result;
+                }
             }
             catch (Exception e)
             {

@@ -12,7 +12,7 @@ namespace SolbeTo.Services
 {
     /// <summary>
     /// Opens each dialog modally over the main window, once that window is on screen (before, as
-    /// during the start-up steps, a dialog has no owner).
+    /// during the start-up steps, or off the UI thread, as in batch mode, a dialog has no owner).
     /// </summary>
     public class PageDialogService : IPageDialogService
     {
@@ -27,7 +27,8 @@ namespace SolbeTo.Services
         {
             get
             {
-                var mainWindow = Application.Current?.MainWindow;
+                // The main window may only be read on its own thread.
+                var mainWindow = Application.Current?.Dispatcher.CheckAccess() == true ? Application.Current.MainWindow : null;
                 return mainWindow != null && mainWindow.IsVisible ? mainWindow : null;
             }
         }

@@ -81,9 +81,9 @@ namespace SolbeTo.ViewModels
         /// This device must hold an active licence of the institution, first as the server has it
         /// and else by binding the device to the institution's licences, and the Iris database must
         /// be the one the server knows for the institution. A refusal, or a check that cannot be
-        /// made, is told and ends the app.
+        /// made, is told and ends the app; false then.
         /// </summary>
-        public async Task Init()
+        public async Task<bool> Init()
         {
             _loggingService.Info("mwvm:Init");
             using (StartWaiting(Resources.LoadingPleaseWait))
@@ -99,7 +99,7 @@ namespace SolbeTo.ViewModels
                     if (state != LicenseState.Active)
                     {
                         Refuse(Resources.LicenceCheckFailedMessage);
-                        return;
+                        return false;
                     }
 
                     if (!await _licenseService.CheckServerIdentity(_globalsService.GetDbServerIdentity(),
@@ -107,14 +107,14 @@ namespace SolbeTo.ViewModels
                             RoamingSettings.Default.ApiKey))
                     {
                         Refuse(Resources.InvalidServerIdentity);
-                        return;
+                        return false;
                     }
                 }
                 catch (Exception ex)
                 {
                     _loggingService.Error(ex, "mwvm:Init");
                     Refuse(ex.Message);
-                    return;
+                    return false;
                 }
 
                 // The licence answer saved the customer id; the binding of a new device set it on
@@ -124,6 +124,8 @@ namespace SolbeTo.ViewModels
                     _globalsService.CustomerId = RoamingSettings.Default.CustomerId;
                 }
             }
+
+            return true;
         }
 
         private void Refuse(string message)
