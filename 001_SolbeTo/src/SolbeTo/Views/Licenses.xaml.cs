@@ -34,6 +34,19 @@ namespace SolbeTo.Views
             }
         }
 
+        /// <summary>
+        /// The view model sorts its items and keeps the column, so a reloaded list is sorted the
+        /// same way; the grid's own sort is stopped.
+        /// </summary>
+        private void ActiveGrid_OnSorting(object sender, DataGridSortingEventArgs e)
+        {
+            if (DataContext is LicensesViewModel vm)
+            {
+                e.Column.SortDirection = vm.SortItems(e.Column.SortMemberPath, e.Column.SortDirection, true);
+                e.Handled = true;
+            }
+        }
+
         private void SelectAll_OnChecked(object sender, RoutedEventArgs e)
         {
             if (DataContext is LicensesViewModel viewModel)
