@@ -64,8 +64,8 @@ namespace Prism.Regions
 
     /// <summary>
     /// Navigates the regions that views name with the RegionName attached property. The regions are
-    /// those of the application, so every instance sees the same ones; a navigation asked for before
-    /// its region exists is done when the region registers.
+    /// those of the application, so every instance sees the same ones; a region registers when its
+    /// control is loaded (shown), and a navigation asked for before is done then.
     /// </summary>
     public class RegionManager : IRegionManager
     {
@@ -118,6 +118,18 @@ namespace Prism.Regions
         {
             if (!(e.NewValue is string name) || !(d is ContentControl || d is Selector))
             {
+                return;
+            }
+
+            if (d is FrameworkElement element && !element.IsLoaded)
+            {
+                RoutedEventHandler loaded = null;
+                loaded = (sender, args) =>
+                {
+                    element.Loaded -= loaded;
+                    RegionNameChanged(d, e);
+                };
+                element.Loaded += loaded;
                 return;
             }
 
