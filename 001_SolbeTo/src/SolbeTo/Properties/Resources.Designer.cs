@@ -123,7 +123,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} Day(s)....
+        ///   Looks up a localized string similar to Time left: {0}:{1}.
         /// </summary>
         public static string ActivateDeviceCountdownFormat {
             get {
@@ -132,9 +132,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This device is not currently activated, please wait while the application verifies whether this device is in the list of approved devices. If it is not, please contact your administrator for a manual activation.
-        ///
-        ///Proceeding with this device activation will automatically deactivate any other active devices..
+        ///   Looks up a localized string similar to Scan this activation code with the handheld to activate it.{0}The code is valid for {1} minutes..
         /// </summary>
         public static string ActivateDeviceMessage {
             get {
@@ -530,7 +528,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating new Dataset in SQL Server....
+        ///   Looks up a localized string similar to Uploading {0}: {1}%.
         /// </summary>
         public static string CreateDataset2Format {
             get {
@@ -728,7 +726,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Download an Inbox file.
+        ///   Looks up a localized string similar to Downloading an Inbox file ({0}).
         /// </summary>
         public static string DownloadInboxFile {
             get {
@@ -1100,7 +1098,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to about a year ago.
+        ///   Looks up a localized string similar to {0} minutes ago.
         /// </summary>
         public static string FriendlyDateTimeConverter1 {
             get {
@@ -1109,7 +1107,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} months ago.
+        ///   Looks up a localized string similar to {0} seconds ago.
         /// </summary>
         public static string FriendlyDateTimeConverter2 {
             get {
@@ -1118,7 +1116,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to about a month ago.
+        ///   Looks up a localized string similar to {0} hours and {1} minutes ago.
         /// </summary>
         public static string FriendlyDateTimeConverter3 {
             get {
@@ -1127,7 +1125,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} days ago.
+        ///   Looks up a localized string similar to {0} hours ago.
         /// </summary>
         public static string FriendlyDateTimeConverter4 {
             get {
@@ -1136,7 +1134,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to about a day ago.
+        ///   Looks up a localized string similar to {0} days ago.
         /// </summary>
         public static string FriendlyDateTimeConverter5 {
             get {
@@ -1145,7 +1143,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} hours ago.
+        ///   Looks up a localized string similar to {0} hour ago.
         /// </summary>
         public static string FriendlyDateTimeConverter6 {
             get {
@@ -1154,7 +1152,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to about an hour ago.
+        ///   Looks up a localized string similar to {0} minute ago.
         /// </summary>
         public static string FriendlyDateTimeConverter7 {
             get {
@@ -1163,7 +1161,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} minutes ago.
+        ///   Looks up a localized string similar to {0} day ago.
         /// </summary>
         public static string FriendlyDateTimeConverter8 {
             get {
@@ -1172,7 +1170,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to about a minute ago.
+        ///   Looks up a localized string similar to {0} hour and {1} minute ago.
         /// </summary>
         public static string FriendlyDateTimeConverter9 {
             get {
@@ -1181,7 +1179,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ....
+        ///   Looks up a localized string similar to just now.
         /// </summary>
         public static string FriendlyDateTimeConverterJustNow {
             get {
@@ -1515,7 +1513,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Purpose: No Licenses.
+        ///   Looks up a localized string similar to No active licenses, {0} available.
         /// </summary>
         public static string LicensesNoLicensesFormat {
             get {
@@ -3046,7 +3044,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Syncing Inspection (batch size: {0})....
+        ///   Looks up a localized string similar to Syncing Inspection ({0} of {1})....
         /// </summary>
         public static string SyncingInspectionFormat {
             get {
@@ -3496,7 +3494,7 @@ namespace SolbeTo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to We are processing your order. Your order confirmation number is {0}..
+        ///   Looks up a localized string similar to We are processing your order. We will contact you when it is ready..
         /// </summary>
         public static string WeAreProcessingYourOrder {
             get {
