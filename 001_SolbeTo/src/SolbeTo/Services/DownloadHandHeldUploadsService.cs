@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SolbeTo.Internal;
-using SolbeTo.WebClients;
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using LorreLio.AppServer.ServiceModel.Services;
 using LorreLio.AppServer.ServiceModel.Transfer;
@@ -30,20 +29,12 @@ namespace SolbeTo.Services
             _loggingService = loggingService;
         }
 
-        private PolicyServiceClient CreateClient()
-        {
-            var client = new PolicyServiceClient(_globalsService.WebServer.AbsoluteUri);
-            ServicesProcedures.SetupProxy(client);
-            ServicesProcedures.SetupCredentials(client, _globalsService);
-            return client;
-        }
-
         /// <summary>
         /// A null or empty user lists the uploads of all users.
         /// </summary>
         public async Task<List<UploadRecord>> GetAvailableFileList(string user, bool processedFiles = false, bool partial = false, bool processing = false)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new DataChangesListV4
                 {
@@ -128,7 +119,7 @@ namespace SolbeTo.Services
                 : FileStorageCredentialsTypeEnum.Download;
 
             FileStorageCredentialsResponse credentials;
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 credentials = await client.SendAsync(new FileStorageCredentials
                 {
@@ -158,7 +149,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> DeleteFile(int collectionId, string uploadUuId)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new DeleteDataChange
                 {
@@ -177,7 +168,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> SendProcessingResult(UploadRecord selection, int collectionId, string jobDetails, bool changeStatusToSynced)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new InboxProcessedV2
                 {
@@ -200,7 +191,7 @@ namespace SolbeTo.Services
 
         public async Task SetUploadsStatusToProcessing(List<UploadRecord> uploadRecords)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new DataChangeProcessing
                 {
@@ -218,7 +209,7 @@ namespace SolbeTo.Services
 
         public async Task<UploadSummary> GetSummary(string recordUuid)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new GetDataChangeSummary
                 {
@@ -232,7 +223,7 @@ namespace SolbeTo.Services
 
         public async Task<UploadSummary> UpdateSummary(string recordUuid, string job)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new UpdateDataChangeSummary
                 {

@@ -4,7 +4,6 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using SolbeTo.Properties;
-using SolbeTo.WebClients;
 using LorreLio.AppServer.ServiceModel.Services;
 using LorreLio.BusinessLayer.Services;
 using ServiceStack;
@@ -30,14 +29,6 @@ namespace SolbeTo.Services
 
         public string ErrorMessage { get; private set; }
 
-        private PolicyServiceClient CreateClient()
-        {
-            var client = new PolicyServiceClient(_globalsService.WebServer.AbsoluteUri);
-            ServicesProcedures.SetupProxy(client);
-            ServicesProcedures.SetupCredentials(client, _globalsService);
-            return client;
-        }
-
         public async Task<bool> Login(string userId, string pinCode, string deviceId)
         {
             ErrorMessage = string.Empty;
@@ -46,7 +37,7 @@ namespace SolbeTo.Services
             LoginResponseV2 response;
             try
             {
-                using (var client = CreateClient())
+                using (var client = ServicesProcedures.CreateClient(_globalsService))
                 {
                     response = await client.SendAsync(new LoginV2
                     {
@@ -84,7 +75,7 @@ namespace SolbeTo.Services
         {
             ErrorMessage = string.Empty;
 
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new ResetPinCode
                 {
@@ -111,7 +102,7 @@ namespace SolbeTo.Services
         /// </summary>
         public async Task<bool> ChangePincode(string oldPincode, string newPincode)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new ChangePinCode
                 {

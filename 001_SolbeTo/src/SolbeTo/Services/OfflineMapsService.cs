@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using SolbeTo.WebClients;
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using LorreLio.AppServer.ServiceModel.Services;
 using LorreLio.BusinessLayer.Services;
@@ -24,17 +23,9 @@ namespace SolbeTo.Services
             _loggingService = loggingService;
         }
 
-        private PolicyServiceClient CreateClient()
-        {
-            var client = new PolicyServiceClient(_globalsService.WebServer.AbsoluteUri);
-            ServicesProcedures.SetupProxy(client);
-            ServicesProcedures.SetupCredentials(client, _globalsService);
-            return client;
-        }
-
         public async Task<List<OfflineMap>> GetOffLineMapsAsync()
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new OfflineMapList
                 {
@@ -69,7 +60,7 @@ namespace SolbeTo.Services
         public async Task<bool> RegisterNewMapWithTheCloud(string originalFileName, string cloudFileName, int collectionId,
             string description, long fileSize, string attr, string attrExt, string attrUrl, bool isPublic)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new OfflineMapRegister
                 {
@@ -92,7 +83,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> DeleteMap(string mapUuid)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new OfflineMapDelete
                 {
@@ -107,7 +98,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> RenameMap(OfflineMap selectedMap, string newName)
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new OfflineMapRename
                 {

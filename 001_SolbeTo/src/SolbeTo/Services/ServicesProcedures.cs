@@ -66,6 +66,17 @@ namespace SolbeTo.Services
             client.SetCredentialsOnInternalClient = true;
         }
 
+        /// <summary>
+        /// A client for the web server of the globals, with the system proxy and the API key.
+        /// </summary>
+        public static PolicyServiceClient CreateClient(IGlobalsService globalsService)
+        {
+            var client = new PolicyServiceClient(globalsService.WebServer.AbsoluteUri);
+            SetupProxy(client);
+            SetupCredentials(client, globalsService);
+            return client;
+        }
+
         public static AsyncRetryPolicy GetAsyncRetryPolicy()
         {
             // Retries only web, service, network-not-ready and serialization failures; any other

@@ -4,7 +4,6 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using SolbeTo.Properties;
-using SolbeTo.WebClients;
 using LorreLio.AppServer.ServiceModel.DataLayer;
 using LorreLio.AppServer.ServiceModel.Services;
 using LorreLio.BusinessLayer.Services;
@@ -28,14 +27,6 @@ namespace SolbeTo.Services
             _loggingService = loggingService;
         }
 
-        private PolicyServiceClient CreateClient()
-        {
-            var client = new PolicyServiceClient(_globalsService.WebServer.AbsoluteUri);
-            ServicesProcedures.SetupProxy(client);
-            ServicesProcedures.SetupCredentials(client, _globalsService);
-            return client;
-        }
-
         private static string AppManagerVersion()
         {
             return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
@@ -43,7 +34,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> SetToVersion2Async()
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new SetSolrivoVersion
                 {
@@ -58,7 +49,7 @@ namespace SolbeTo.Services
 
         public async Task<bool> IsVersion2Async()
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 var response = await client.SendAsync(new SolrivoVersion
                 {
@@ -71,7 +62,7 @@ namespace SolbeTo.Services
 
         public async Task<VersionCheckResponse> CanRunThisVersion()
         {
-            using (var client = CreateClient())
+            using (var client = ServicesProcedures.CreateClient(_globalsService))
             {
                 return await client.SendAsync(new VersionCheck
                 {
@@ -92,7 +83,7 @@ namespace SolbeTo.Services
             AppInfo appInfo;
             try
             {
-                using (var client = CreateClient())
+                using (var client = ServicesProcedures.CreateClient(_globalsService))
                 {
                     appInfo = (await client.SendAsync(new GetAppInfo { AppId = AppInfo.IrisBGAppMan }))?.AppInfo;
                 }
