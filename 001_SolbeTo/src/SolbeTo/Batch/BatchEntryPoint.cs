@@ -114,6 +114,17 @@ namespace SolbeTo.Batch
         {
             var collection = (await container.Resolve<ICollectionService>().GetAllCollectionsAsync())
                 .First(c => c.CollID == collectionId);
+
+            // Handheld users must be in the cloud before private datasets are uploaded.
+            var users = container.Resolve<IUsersService>().GetHandheldUserList(globalsService.CustomerId);
+            if (!users.Any())
+            {
+                Console.WriteLine(Properties.Resources.NoValidCustomerUsersError);
+                return 0;
+            }
+
+            await container.Resolve<IDatasetServices>().SendUsersToCloudDatabase(users);
+
             var options = new UploadDatasetDialogViewModel();
             var viewModel = container.Resolve<CloudDatasetViewModel>();
             using (ReportProgress(viewModel))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using DryIoc;
+using LorreLio.AppServer.ServiceModel.Services;
 using SolbeTo.Properties;
 using SolbeTo.ViewModels;
 using SolbeTo.Views;
@@ -58,7 +59,8 @@ namespace SolbeTo.Services
             };
             // Devices that all run the older app take only Solrivo 4; devices of which none needs
             // an app licence take Solrivo 5; a mix takes both. The dataset's own version wins.
-            viewModel.DatasetVersion = viewModel.DatasetVersions.Contains(dsVersion) ? dsVersion
+            viewModel.DatasetVersion = dsVersion == CloudDatasetVersions.Version4 ? Resources.DatasetVersionSolrivo4
+                : dsVersion == CloudDatasetVersions.Version5 ? Resources.DatasetVersionSolrivo5
                 : hasLegacyLicences ? Resources.DatasetVersionSolrivo4
                 : noLicences ? Resources.DatasetVersionSolrivo5
                 : Resources.DatasetVersionBoth;
