@@ -108,6 +108,13 @@ namespace IrisAppMan.ViewModels
             {
                 _loggingService.Info("Try Single sign-on returned true");
                 GlobalsService.CredRules.LogonOk(UserCredDataSetRules.UserInit);
+                GlobalsService.CredRules.SetCollID(1);
+                if (!GlobalsService.CredRules.IsUserInRole("WinApp.Forms.InboxForm", AccessLevel.ReadWrite))
+                {
+                    _loggingService.Info("User without access: " + Environment.UserName);
+                    _pageDialogService.ShowError(Resources.UserWithoutAccessToAppMessage);
+                    return false;
+                }
             }
             else
             {
