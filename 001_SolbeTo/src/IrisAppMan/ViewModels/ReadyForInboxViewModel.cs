@@ -318,8 +318,7 @@ namespace IrisAppMan.ViewModels
                         {
                             PostSession session = new PostSession(conn, _loggingService);
                             DatabaseVersion dbVer = new DatabaseVersion() { VersionId = 1, AppManagerVersion = "1.0", SchemaVersion = "1.0" };
-                            // When Load returns false, Post is skipped. The job id and collection
-                            // id are still read from the session and returned.
+                            // When Load returns false, Post is skipped and 0 is returned.
                             if (session.Load(path, setWaitMessage, dbVer, _cancellationTokenSource.Token))
                             {
                                 setWaitMessage(Resources.SendingToInbox);
@@ -328,6 +327,10 @@ namespace IrisAppMan.ViewModels
                                 {
                                     return 0;
                                 }
+                            }
+                            else
+                            {
+                                return 0;
                             }
                             // Exceptions thrown inside this worker surface when the returned task
                             // is awaited, not in this method's catch block.
@@ -479,6 +482,10 @@ namespace IrisAppMan.ViewModels
         private void ExecuteLoadFromFileCommand()
         {
             string path = _pageDialogService.SelectInboxFile();
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
             // The returned task is not awaited here, so the post runs on its own after the dialog
             // closes.
             SyncUpload(path);
@@ -538,12 +545,12 @@ namespace IrisAppMan.ViewModels
             {
                 if (string.IsNullOrEmpty(SearchString))
                 {
-                    UploadedRecords = new ObservableCollection<UploadRecord>(_allRecords);
+                    UploadedRecords = new ObservableCollection<UploadRecord>(_allRecords ?? new List<UploadRecord>());
                 }
                 else
                 {
                     var searchStringUpper = SearchString.ToUpper();
-                    var items = _allRecords
+                    var items = (_allRecords ?? new List<UploadRecord>())
                         .Where(u => StringContains(u.ModInitFullName, searchStringUpper)
                             || u.ModInit.ToUpper() == searchStringUpper
                             || StringContains(u.CollectionName, searchStringUpper)
