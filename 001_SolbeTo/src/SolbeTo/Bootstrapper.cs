@@ -158,6 +158,11 @@ namespace SolbeTo
                                     gs.InstitutionGuid.ToString(), ServerConnectionStringService.Get(),
                                     gs.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey);
                             }
+                            else
+                            {
+                                Application.Current.Shutdown();
+                                return;
+                            }
                         }
                         else
                         {
@@ -184,6 +189,11 @@ namespace SolbeTo
                             await Container.Resolve<ISettingsService>().UpdateConnectionStringInTheCloud(
                                 gs.InstitutionGuid.ToString(), ServerConnectionStringService.Get(),
                                 gs.WebServer.AbsoluteUri, RoamingSettings.Default.ApiKey);
+                        }
+                        else
+                        {
+                            Application.Current.Shutdown();
+                            return;
                         }
                     }
 
