@@ -122,9 +122,9 @@ namespace SolbeTo.Internal
                 // 10th, anything last written before the 7th at 00:00 is deleted.
                 if (File.GetLastWriteTime(item) < DateTime.Today.AddDays(-3))
                 {
-                    // A file that is locked or read-only throws here and stops the loop, leaving
-                    // later files undeleted.
-                    File.Delete(item);
+                    // A file that is locked or read-only is skipped, and the loop goes on to later
+                    // files.
+                    SafeDelete(item);
                 }
             }
         }
