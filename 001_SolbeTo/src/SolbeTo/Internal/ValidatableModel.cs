@@ -36,6 +36,8 @@ namespace SolbeTo.Internal
 		{
 			List<string> errorsForName;
 			// Returns null for a property with no errors, as well as for a null name.
+			if (propertyName == null)
+				return null;
 			_errors.TryGetValue(propertyName, out errorsForName);
 			return errorsForName;
 		}
