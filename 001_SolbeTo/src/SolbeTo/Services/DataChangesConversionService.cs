@@ -502,10 +502,10 @@ namespace SolbeTo.Services
             var autoNumber = dbTarget.Count<Image>(c => c.ImageID < 0) * -1L - 1;
             foreach (var source in dbSource.Select<Multimedia>())
             {
-                // .Value throws if the multimedia row has no accession or material UUID. A parent
-                // that is missing from the target is passed on as null.
-                var parentAccession = dbTarget.Select<CollObjectApp>(c => c.AccUuId == source.accessionUuid.Value.ToString()).FirstOrDefault();
-                var parentAccessionMaterial = dbTarget.Select<CollItemApp>(c => c.ItemUuid == source.materialUuid.Value.ToString()).FirstOrDefault();
+                // A missing accession or material UUID finds no parent. A parent that is missing
+                // from the target is passed on as null.
+                var parentAccession = dbTarget.Select<CollObjectApp>(c => c.AccUuId == source.accessionUuid.ToString()).FirstOrDefault();
+                var parentAccessionMaterial = dbTarget.Select<CollItemApp>(c => c.ItemUuid == source.materialUuid.ToString()).FirstOrDefault();
 
                 var convertToIrisObjects = new ConvertToIrisObjects(_loggingService);
                 var (success, message, target) = convertToIrisObjects.ConvertMultimedia(source, parentAccession?.ObjectID, parentAccessionMaterial?.ItemID);
@@ -916,10 +916,8 @@ namespace SolbeTo.Services
         {
             using (var dbSource = DbUtils.GetSqliteConnection(restpath))
             {
-                // Multimedia whose accession is not in AccessionApp at all, including rows with a
-                // null accessionUuid, are removed as well, because NOT IN over them does not
-                // match.
-                dbSource.ExecuteSql($"DELETE FROM Multimedia WHERE accessionUuid NOT IN (SELECT accessionUuid FROM AccessionApp WHERE updateKind <> {(int) UpdateKindEnum.ObjectAdded})");
+                // Only multimedia that belong to newly added accessions are removed.
+                dbSource.ExecuteSql($"DELETE FROM Multimedia WHERE accessionUuid IN (SELECT accessionUuid FROM AccessionApp WHERE updateKind = {(int) UpdateKindEnum.ObjectAdded})");
             }
         }
         public List<CollObject> GetJobAccessions(int jobId)
