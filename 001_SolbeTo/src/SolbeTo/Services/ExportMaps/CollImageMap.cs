@@ -20,7 +20,7 @@ namespace SolbeTo.Services.ExportMaps
         Map(m => m.StatusType).Name("ImageRank");
         Map(m => m.ChangeUuId).Name("ChangeUuId");
         // ImageID is mapped twice, so the same value appears under both ImageID and ExImageId.
-        Map(m => m.ImageID).Name("ExImageId");
+        Map(m => m.ImageID, false).Name("ExImageId");
         }
     }
 }
