@@ -1011,7 +1011,7 @@ namespace SolbeTo.Services
                 {
                     AppPath = FileHelpers.GetAppManPath(),
                     Identifier = taskIdentifier.ToString(),
-                    RecordUuIds = string.Join("|", processingUnit.Select(a => a.UploadRecord.RecordUuid)),
+                    RecordUuIds = string.Join("|", processingUnit.Where(a => a.UploadRecord != null).Select(a => a.UploadRecord.RecordUuid)),
                     WorkingFolder = workingFolder
                 }, pa =>
                 {
@@ -1034,7 +1034,7 @@ namespace SolbeTo.Services
                 {
                     AppPath = FileHelpers.GetAppManPath(),
                     Identifier = taskIdentifier.ToString(),
-                    RecordUuIds = string.Join("|", processingUnit.Select(a => a.UploadRecord.RecordUuid)),
+                    RecordUuIds = string.Join("|", processingUnit.Where(a => a.UploadRecord != null).Select(a => a.UploadRecord.RecordUuid)),
                     WorkingFolder = workingFolder
                 }, pa =>
                 {
@@ -1047,7 +1047,7 @@ namespace SolbeTo.Services
             {
                 AppPath = FileHelpers.GetAppManPath(),
                 Identifier = taskIdentifier.ToString(),
-                RecordUuIds = string.Join("|", processingUnit.Select(a => a.UploadRecord.RecordUuid)),
+                RecordUuIds = string.Join("|", processingUnit.Where(a => a.UploadRecord != null).Select(a => a.UploadRecord.RecordUuid)),
                 WorkingFolder = workingFolder
             }, pa =>
             {
@@ -1138,7 +1138,7 @@ namespace SolbeTo.Services
 
 				if (errors.Any())
 				{
-					errorList.Add(fileName, errors);
+					errorList[fileName] = errorList.ContainsKey(fileName) ? errorList[fileName].Concat(errors).ToArray() : errors;
 				}
 			}
 
@@ -1387,7 +1387,7 @@ namespace SolbeTo.Services
 				// new entry files that name that event are then sent.
 				foreach (var sourceInspection in assessments.DistinctBy(p => p.EventID))
 				{
-					foreach (var workUnit in fileWithNewEntities.Where(f => f.IsInspectionEntry && f.IsNew && f.FileName.Contains($"_eventid{sourceInspection.EventID}.")))
+					foreach (var workUnit in fileWithNewEntities.Where(f => f.IsInspectionEntry && f.IsNew && !f.IsProcessed && f.FileName.Contains($"_eventid{sourceInspection.EventID}.")))
 					{
 						var message = StringExtensions.FormatExt(Properties.Resources.SubmitChangesOngoingFormat, new object[] { $"{Properties.Resources.Assessment} {sourceInspection.EventID}, {Properties.Resources.Entry} {entryCounter}" });
 						_loggingService.Info(message);
@@ -1404,6 +1404,7 @@ namespace SolbeTo.Services
 							return false;
 						}
 
+						workUnit.IsProcessed = true;
 						entryCounter++;
 					}
 				}
@@ -1467,7 +1468,7 @@ namespace SolbeTo.Services
 
 			var taskEntryCounter = 1;
 			// This handles new task entries whose parent task already existed. Here the file is
-			// only imported and analysed; no log result is read and the loop does not stop.
+			// imported and analysed, and the loop stops at the first failed log.
 			foreach (var unitEntry in fileWithNewEntities.Where(f => f.IsTaskEntry && f.IsNew && !f.IsProcessed))
 			{
 				// Only the first row's event id is used, and only for the progress message. An
@@ -1482,6 +1483,13 @@ namespace SolbeTo.Services
 				RunImportTaskOutOfProcess(user, workingFolder, commitInIris, taskIdentifier, encryptedPassword, taskEntryLog, unitEntry);
 				_loggingService.Info("End IrisTask processing...");
 				AnalyzeTaskOutOfProcess(workingFolder, taskIdentifier, unitEntry, taskEntryLog, partialSubmission);
+
+				var success = PendingChangesHelper.ExtractLogResult(Path.Combine(workingFolder, taskEntryLog));
+				if (!success)
+				{
+					_loggingService.Info($"Failed while processing a checklist entry ({taskEntryCounter}) of the checklist {primeEntry.EventID} of the upload {unitEntry.UploadRecord.RecordUuid}");
+					return false;
+				}
 
 				taskEntryCounter++;
 
@@ -1605,6 +1613,7 @@ namespace SolbeTo.Services
             p.StartInfo.WorkingDirectory = pa.WorkingFolder;
 			_loggingService.Info("Running the task for " + taskIdentifier + ", " + fileName);
 			p.Start();
+			p.BeginOutputReadLine();
 			// There is no timeout here. A step that never exits holds the whole submission, and
 			// the cancellation token is not checked until the step returns.
 			p.WaitForExit();
