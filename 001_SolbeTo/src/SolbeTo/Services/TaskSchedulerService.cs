@@ -1006,6 +1006,7 @@ namespace SolbeTo.Services
                 // The loop polls every 500 ms. If the log has not appeared by the 20th check,
                 // about 10 seconds, it deletes the task and gives up.
                 var i = 0;
+                var deadline = DateTime.UtcNow + td.Triggers[0].ExecutionTimeLimit;
                 while (true)
                 {
                     loggingService.Info(@"Password encryption, waiting for result: " + i);
@@ -1013,7 +1014,8 @@ namespace SolbeTo.Services
                     var exists = File.Exists(logFile);
                     i++;
                     // Once the log exists, this check no longer ends the loop, and the polling
-                    // continues until the success or failure text appears.
+                    // continues until the success or failure text appears or the task's execution
+                    // time limit has passed.
                     if (!exists && i < 20)
                     {
                         continue;
@@ -1053,6 +1055,12 @@ namespace SolbeTo.Services
                     catch (IOException)
                     {
 
+                    }
+                    if (DateTime.UtcNow > deadline)
+                    {
+                        task.RootFolder.DeleteTask(EncryptionTaskName, false);
+                        loggingService.Info("Password encryption, no result");
+                        return string.Empty;
                     }
                 }
             }
