@@ -639,17 +639,25 @@ namespace SolbeTo.ViewModels
                 return;
             }
 
-            using (StartWaiting())
+            try
             {
-                foreach (var dataset in Datasets.Where(c => c.IsSelected))
+                using (StartWaiting())
                 {
-                    WaitMessage = string.Format(Resources.CloudDatasetDeleteFormat, dataset.CollectionSite);
-                    var collection = Collections.FirstOrDefault(c => c.CollID == dataset.CollectionId);
-                    if (collection != null)
+                    foreach (var dataset in Datasets.Where(c => c.IsSelected))
                     {
-                        await _datasetServices.DeleteDatasetAsync(_globalsService.CustomerId, collection.CollID, dataset.FileName, _globalsService.PersInit);
+                        WaitMessage = string.Format(Resources.CloudDatasetDeleteFormat, dataset.CollectionSite);
+                        var collection = Collections.FirstOrDefault(c => c.CollID == dataset.CollectionId);
+                        if (collection != null)
+                        {
+                            await _datasetServices.DeleteDatasetAsync(_globalsService.CustomerId, collection.CollID, dataset.FileName, _globalsService.PersInit);
+                        }
                     }
                 }
+            }
+            catch (Exception ex) when (ex is WebServiceException || ex is WebException || ex is NetworkNotReadyException || ex is HttpRequestException)
+            {
+                _loggingService.Error(ex, $"bdvm:{nameof(ExecuteDeleteDataSetCommand)} failed");
+                ShowError(Resources.NetworkError);
             }
 
             RefreshDatasetsCommand.Execute();
