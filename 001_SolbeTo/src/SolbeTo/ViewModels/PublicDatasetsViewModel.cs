@@ -36,15 +36,22 @@ namespace SolbeTo.ViewModels
             // collections or refreshes datasets.
             if (Collections == null)
             {
-                var colls = await _collectionService.GetAllCollectionsAsync();
-                Collections = new System.Collections.ObjectModel.ObservableCollection<Collection>(colls);
-
-                // The refresh command runs on a thread-pool thread, so navigation returns without
-                // waiting for it.
-                await Task.Run(() =>
+                try
                 {
-                    RefreshDatasetsCommand.Execute();
-                });
+                    var colls = await _collectionService.GetAllCollectionsAsync();
+                    Collections = new System.Collections.ObjectModel.ObservableCollection<Collection>(colls);
+
+                    // The refresh command runs on a thread-pool thread, so navigation returns without
+                    // waiting for it.
+                    await Task.Run(() =>
+                    {
+                        RefreshDatasetsCommand.Execute();
+                    });
+                }
+                catch (System.Exception ex)
+                {
+                    ShowError(ex.Message);
+                }
             }
         }
 
