@@ -206,43 +206,51 @@ namespace SolbeTo.ViewModels
             DismissError();
             HideJobsList();
 
-            using (StartWaiting(Properties.Resources.DownloadingChangeList))
+            try
             {
-                var getUploadRecords = _downloadHandHeldUploadsService.GetAvailableFileList(null, ShowProcessedList);
-                var getUsersTask = _usersService.GetAllUsersAsync();
-
-                await Task.WhenAll(getUploadRecords, getUsersTask);
-
-                _allRecords = getUploadRecords.Result
-                    .OrderByDescending(r => r.UploadedDateTime)
-                    .ToList();
-
-                var users = getUsersTask.Result;
-
-                var collections = (await GetAllCollections()).ToList();
-
-                foreach (var record in _allRecords)
+                using (StartWaiting(Properties.Resources.DownloadingChangeList))
                 {
-                    var user = users
-                        .FirstOrDefault(u => u.PersInit == record.ModInit);
+                    var getUploadRecords = _downloadHandHeldUploadsService.GetAvailableFileList(null, ShowProcessedList);
+                    var getUsersTask = _usersService.GetAllUsersAsync();
 
-                    record.ModInitFullName = user == null ? record.ModInit : user.FullName;
+                    await Task.WhenAll(getUploadRecords, getUsersTask);
 
-                    var collection = collections
-                        .FirstOrDefault(c => c.CollID == record.CollectionId);
+                    _allRecords = getUploadRecords.Result
+                        .OrderByDescending(r => r.UploadedDateTime)
+                        .ToList();
 
-                    if (collection != null)
+                    var users = getUsersTask.Result;
+
+                    var collections = (await GetAllCollections()).ToList();
+
+                    foreach (var record in _allRecords)
                     {
-                        record.CollectionName = collection.CollName;
+                        var user = users
+                            .FirstOrDefault(u => u.PersInit == record.ModInit);
+
+                        record.ModInitFullName = user == null ? record.ModInit : user.FullName;
+
+                        var collection = collections
+                            .FirstOrDefault(c => c.CollID == record.CollectionId);
+
+                        if (collection != null)
+                        {
+                            record.CollectionName = collection.CollName;
+                        }
                     }
+
+                    // Re-applying the current search rebuilds UploadedRecords from the fresh
+                    // _allRecords, and clearing SelectAll unticks every row.
+                    SearchCommand.Execute();
+                    SelectAll = false;
+
+                    _loggingService.Info("ExecuteRefreshUploadsListCommand done");
                 }
-
-                // Re-applying the current search rebuilds UploadedRecords from the fresh
-                // _allRecords, and clearing SelectAll unticks every row.
-                SearchCommand.Execute();
-                SelectAll = false;
-
-                _loggingService.Info("ExecuteRefreshUploadsListCommand done");
+            }
+            catch (Exception ex)
+            {
+                _loggingService.Error(ex, "ExecuteRefreshUploadsListCommand failed");
+                ShowError(ex.Message);
             }
         }
 
@@ -458,8 +466,7 @@ namespace SolbeTo.ViewModels
                             var postSession = new PostSession(db, _loggingService);
 
                             var version = _datasetServices.GetDatabaseVersion(path);
-                            // When Load returns false, Post is skipped and the method still
-                            // returns the session's collection id and job id.
+                            // When Load returns false, Post is skipped and the method returns 0.
                             if (postSession.Load(path, UpdateMessage, version, _cancellationTokenSource.Token))
                             {
                                 UpdateMessage(Resources.SendingToInbox);
@@ -468,6 +475,10 @@ namespace SolbeTo.ViewModels
                                 {
                                     return 0;
                                 }
+                            }
+                            else
+                            {
+                                return 0;
                             }
 
                             JobId = postSession.GetLastJobId();
@@ -632,10 +643,23 @@ namespace SolbeTo.ViewModels
         public DelegateCommand LoadFromFileCommand =>
             _loadFromFileCommand ?? (_loadFromFileCommand = new DelegateCommand(ExecuteLoadFromFileCommand));
 
-        private void ExecuteLoadFromFileCommand()
+        private async void ExecuteLoadFromFileCommand()
         {
             var selection = this._pageDialogService.SelectInboxFile();
-            SyncUpload(selection);
+            if (string.IsNullOrEmpty(selection))
+            {
+                return;
+            }
+
+            try
+            {
+                await SyncUpload(selection);
+            }
+            catch (Exception ex)
+            {
+                _loggingService.Error(ex, "ExecuteLoadFromFileCommand failed");
+                ShowError(ex.Message);
+            }
         }
 
         #endregion
@@ -697,13 +721,13 @@ namespace SolbeTo.ViewModels
             {
                 if (string.IsNullOrEmpty(SearchString))
                 {
-                    UploadedRecords = new ObservableCollection<UploadRecord>(_allRecords);
+                    UploadedRecords = new ObservableCollection<UploadRecord>(_allRecords ?? new List<UploadRecord>());
                     return;
                 }
 
                 var searchStringUpper = SearchString.ToUpper();
 
-                var filtered = _allRecords.Where(u =>
+                var filtered = (_allRecords ?? new List<UploadRecord>()).Where(u =>
                     (IsContaining(u.ModInitFullName, searchStringUpper)) ||
                     (u.ModInit.ToUpper() == searchStringUpper) ||
                     (IsContaining(u.CollectionName, searchStringUpper)));
