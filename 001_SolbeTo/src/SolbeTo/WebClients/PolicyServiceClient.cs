@@ -73,31 +73,30 @@ namespace SolbeTo.WebClients
         }
 
         /// <summary>
-        /// This overload and the IReturnVoid one create a client only to dispose it, and send the
-        /// request through this instance instead.
+        /// This overload and the IReturnVoid one send the request through the configured client.
         /// </summary>
         public override Task<TResponse> GetAsync<TResponse>(string relativeOrAbsoluteUrl)
         {
             return ServicesProcedures.GetAsyncRetryPolicy().ExecuteAsync(async () =>
             {
                 Logger.Info($"Calling GetAsync {relativeOrAbsoluteUrl}");
-                using (GetClient())
+                using (var client = GetClient())
                 {
-                    return await base.GetAsync<TResponse>(relativeOrAbsoluteUrl);
+                    return await client.GetAsync<TResponse>(relativeOrAbsoluteUrl);
                 }
             });
         }
 
         public override Task GetAsync(IReturnVoid requestDto)
         {
-            // The lambda returns the base task unawaited, so the using block disposes the client
-            // before that task finishes.
-            return ServicesProcedures.GetAsyncRetryPolicy().ExecuteAsync(() =>
+            // The lambda awaits the call, so the using block disposes the client only after that
+            // task finishes.
+            return ServicesProcedures.GetAsyncRetryPolicy().ExecuteAsync(async () =>
             {
                 Logger.Info($"Calling GetAsync {requestDto.GetType().Name}");
-                using (GetClient())
+                using (var client = GetClient())
                 {
-                    return base.GetAsync(requestDto);
+                    await client.GetAsync(requestDto);
                 }
             });
         }
