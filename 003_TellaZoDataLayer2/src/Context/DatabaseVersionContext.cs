@@ -82,8 +82,9 @@ namespace TellaZo.DataLayer2.Context
         }
 
         /// <summary>
-        /// Copies the four version fields from version onto the first stored row and saves. That
-        /// row is loaded through this context, so its changes are tracked and SaveChangesAsync
+        /// Copies the four version fields from version onto the first stored row and saves. When the
+        /// table is empty, or the id differs, that row is replaced by a new row with version's id.
+        /// That row is tracked by this context, so its changes are tracked and SaveChangesAsync
         /// writes them; the object passed in is never attached. Returns the updated stored row.
         /// </summary>
         public static async Task<DatabaseVersion> UpdateAsync(DatabaseVersion version, string path)
@@ -94,6 +95,14 @@ namespace TellaZo.DataLayer2.Context
             using (var dbContext = new DatabaseVersionContext(optionsBuilder.Options))
             {
                 DatabaseVersion dbVersion = await dbContext.DatabaseVersion.FirstOrDefaultAsync();
+
+                if (dbVersion == null || dbVersion.VersionId != version.VersionId)
+                {
+                    if (dbVersion != null)
+                        dbContext.DatabaseVersion.Remove(dbVersion);
+                    dbVersion = new DatabaseVersion { VersionId = version.VersionId };
+                    dbContext.DatabaseVersion.Add(dbVersion);
+                }
 
                 dbVersion.VersionId = version.VersionId;
                 dbVersion.AppManagerVersion = version.AppManagerVersion;
