@@ -79,7 +79,7 @@ namespace TellaZo.DataLayer2.Context
                     else
                     {
                         var names = await context.AccessionAppChildlessView01.Where(c =>
-                            (c.updateKind == 1 || c.updateKind == 50) && c.scientificName.ToUpper() == taxon)
+                            (c.updateKind == 1 || c.updateKind == 50) && c.scientificName.ToUpper() == taxon.ToUpper())
                             .AsNoTracking()
                             .ToListAsync();
                         return names;
@@ -103,7 +103,7 @@ namespace TellaZo.DataLayer2.Context
                 else
                 {
                     var names = await context.AccessionAppChildlessView01.Where(c => c.scientificName.ToUpper() ==
-                        taxon)
+                        taxon.ToUpper())
                         .AsNoTracking()
                         .ToListAsync();
                     return names;
