@@ -16,14 +16,14 @@ namespace TellaZo.DataLayer.Model
         /// applied on save.
         /// </summary>
         [NotMapped]
-        public List<CollEventEntry> DeletedEventEntries { get; } = new List<CollEventEntry>();
+        public List<CollEventEntry> DeletedEventEntries { get; private set; } = new List<CollEventEntry>();
 
         /// <summary>
         /// Not stored. Holds removed inspections that existed in the store, so their deletion can
         /// be applied on save.
         /// </summary>
         [NotMapped]
-        public List<CollInsp> DeletedInspectionEntries { get; } = new List<CollInsp>();
+        public List<CollInsp> DeletedInspectionEntries { get; private set; } = new List<CollInsp>();
 
         /// <summary>
         /// Details(0) is the event entries and Details(1) the inspections; this count has to match
@@ -441,6 +441,9 @@ namespace TellaZo.DataLayer.Model
 
             // Runs after the child lists are rebuilt, so the helper acts on the copy's own lists.
             CloneAssignHelper<CollEvent>.CloneObjectProperties(this, cc);
+
+            cc.DeletedEventEntries = new List<CollEventEntry>(DeletedEventEntries);
+            cc.DeletedInspectionEntries = new List<CollInsp>(DeletedInspectionEntries);
 
             return cc;
         }
