@@ -309,15 +309,14 @@ namespace LorreLio.Repositories
                     var c = _rnd.Next(0, _personnelCount);
                     collEvent.OwnerInit = _psource[c].Init;
 
+                    c = _rnd.Next(0, _csource.Count - 1);
                     if (!string.IsNullOrWhiteSpace(collEvent.Comment))
                     {
-                        c = _rnd.Next(0, _csource.Count - 1);
                         collEvent.Comment = _csource[c].Comment;
                     }
 
-                    // Every entry receives the comment at the current index c. If the event
-                    // comment was blank, c is still the personnel index from above, which is then
-                    // used against the comment list.
+                    // Every entry receives the comment at the current index c, which is always
+                    // an index into the comment list.
                     foreach (var collEventEntry in collEvent.EventEntries)
                     {
                         collEventEntry.Comment = _csource[c].Comment;
@@ -326,7 +325,8 @@ namespace LorreLio.Repositories
             }
             catch
             {
-                // ignored: an export must not fail because of anonymizing
+                // an incomplete pass must not go out silently
+                throw;
             }
         }
 
