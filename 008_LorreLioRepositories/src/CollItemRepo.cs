@@ -13,7 +13,7 @@ namespace LorreLio.Repositories
         /// <summary>
         /// {0} is filled with the registered table name by FormatWithTableNames.
         /// </summary>
-        private const string sqlSelect = "SELECT ItemID, ItemIDMain, ObjectID, ItemNo, ItemAccNoFull, PlaceID, PlaceRef, PlaceSubRef, ItemConsNo, ExternalRef, StorageNo, StatusID, StatusDate, StatusPerson, SpecimenCount, LabelTypeID, LabelCount, LabelStatusID, LabelTypeID2, LabelCount2, LabelStatusID2, MapCoordX, MapCoordY, CoordLatDD, CoordLongDD, Altitude, CoordPrecision, RestrictID, Comment, Height, Trunks, StemDiam, StemGirth, CrownN, CrownS, CrownE, CrownW, Condition, PropEnvironment, PropTreatment, PropMedium, PropQuantity, PropFailure, PropComment, RegInit, RegDate, ModInit, ModDate" +
+        private const string sqlSelect = "SELECT ItemID, ItemIDMain, ItemTypeID, ObjectID, ItemNo, ItemAccNoFull, PlaceID, PlaceRef, PlaceSubRef, ItemConsNo, ExternalRef, StorageNo, StatusID, StatusDate, StatusPerson, SpecimenCount, LabelTypeID, LabelCount, LabelStatusID, LabelTypeID2, LabelCount2, LabelStatusID2, MapCoordX, MapCoordY, CoordLatDD, CoordLongDD, Altitude, CoordPrecision, RestrictID, Comment, Height, Trunks, StemDiam, StemGirth, CrownN, CrownS, CrownE, CrownW, Condition, PropEnvironment, PropTreatment, PropMedium, PropContainer, PropDuration, PropMaterial, PropQuantity, PropFailure, PropComment, RegInit, RegDate, ModInit, ModDate" +
                                           " FROM {0} WHERE ObjectID = @ObjectID ";
 
         /// <summary>
@@ -28,12 +28,12 @@ namespace LorreLio.Repositories
                                         "MapCoordX = @MapCoordX,MapCoordY = @MapCoordY,CoordLatDD = @CoordLatDD,CoordLongDD = @CoordLongDD, Altitude = @Altitude,CoordPrecision = @CoordPrecision,RestrictID = @RestrictID, Comment = @Comment," +
                                         "Height = @Height,Trunks = @Trunks,StemDiam = @StemDiam, StemGirth = @StemGirth,CrownN = @CrownN,CrownS = @CrownS,CrownE = @CrownE,CrownW = @CrownW,Condition = @Condition, " +
                                         "PropEnvironment = @PropEnvironment,PropTreatment = @PropTreatment,PropMedium = @PropMedium,PropContainer = @PropContainer, PropDuration = @PropDuration,PropMaterial = @PropMaterial,PropQuantity = @PropQuantity,PropFailure = @PropFailure,PropComment = @PropComment, " +
-                                        "RegInit = @RegInit,RegDate = @RegDate,ModInit = @ModInit,ModDate = @ModDate" +
+                                        "RegInit = @RegInit,RegDate = @RegDate,ModInit = @ModInit,ModDate = @ModDate, CosLat = @CosLat, SinLat = @SinLat, CosLong = @CosLong, SinLong = @SinLong" +
                                         " WHERE ItemId = @ItemId";
 
         /// <summary>
-        /// The insert also writes CosLat, SinLat, CosLong and SinLong, which the update never sets.
-        /// The values given at insert stay in place across later updates.
+        /// The insert also writes CosLat, SinLat, CosLong and SinLong, which the update sets as well.
+        /// Later updates write these values again from the current item.
         /// </summary>
         private const string sqlInsert = "INSERT INTO CollItem(ItemId,ItemIdMain,ItemTypeID,ObjectId,ItemNo,ItemAccNoFull,PlaceId, " +
                                         "PlaceRef,PlaceSubRef,ItemConsNo,ExternalRef,StorageNo,StatusId,StatusDate, " +
