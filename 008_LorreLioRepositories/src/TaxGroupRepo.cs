@@ -11,7 +11,7 @@ namespace LorreLio.Repositories
     {
         private const string sqlSelectFmt = "SELECT GroupID, GroupIDParent, GroupName, SortName,RankID FROM {0} ORDER BY RankID, SortName";
         private const string sqlSelectService = "SELECT GroupID, GroupIDParent, GroupName, SortName,RankID FROM TaxGroupPda ORDER BY RankID, SortName";
-        private const string sqlSelectLocal = "SELECT GroupID, GroupIDParent, GroupName, SortName,RankID FROM TaxonGroup ORDER BY RankID, SortName";
+        private const string sqlSelectLocal = "SELECT GroupID, GroupIDParent, GroupName, SortName,RankID FROM TaxGroup ORDER BY RankID, SortName";
         private const string sqlInsert = "INSERT INTO TaxGroup(GroupID,GroupIDParent,GroupName,SortName,RankID) VALUES(@GroupID,@GroupIDParent,@GroupName,@SortName,@RankID) ";
         private const string sqlUpdate = "UPDATE TaxGroup SET GroupIDParent = @GroupIDParent,GroupName = @GroupName,SortName = @SortName,RankID = @RankID WHERE GroupID = @GroupID ";
         #region Constructor
