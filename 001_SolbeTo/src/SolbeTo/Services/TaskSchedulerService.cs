@@ -174,7 +174,7 @@ namespace SolbeTo.Services
             {
                 AppPath = appManPath,
                 Identifier = taskIdentifier.ToString(),
-                RecordUuIds = "\"" + string.Join("|", processingUnits.Select(a => a.UploadRecord.RecordUuid)) + "\"",
+                RecordUuIds = "\"" + string.Join("|", processingUnits.Where(a => a.UploadRecord != null).Select(a => a.UploadRecord.RecordUuid)) + "\"",
                 WorkingFolder = workingFolder,
             }, AddAction);
             _loggingService.Info(@"Create AddCleanupRegistration, DONE");
@@ -904,6 +904,7 @@ namespace SolbeTo.Services
             };
 
             process.Start();
+            process.BeginOutputReadLine();
             process.WaitForExit();
         }
 
@@ -943,6 +944,7 @@ namespace SolbeTo.Services
             };
 
             process.Start();
+            process.BeginOutputReadLine();
             process.WaitForExit();
 
             try
