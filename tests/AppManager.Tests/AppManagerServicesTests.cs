@@ -230,6 +230,46 @@ namespace AppManager.Tests
         }
 
         [Fact]
+        public void PhotoOfTheAccessionAloneBecomesAnImageWithoutItem()
+        {
+            using (var db = DbUtils.GetSqliteConnection(_upload))
+            {
+                db.Execute("UPDATE Multimedia SET materialUuid = NULL");
+            }
+
+            Convert();
+
+            using (var db = DbUtils.GetSqliteConnection(_target))
+            {
+                Assert.Equal((-1L, 201L, (long?) null), db.Query<(long, long, long?)>("SELECT ImageID, ObjectID, ItemID FROM Image").Single());
+            }
+        }
+
+        /// <summary>
+        /// The split before new accessions are submitted: the rest file loses only the media of the
+        /// new accessions.
+        /// </summary>
+        [Fact]
+        public void RestFileKeepsTheMediaOfAccessionsThatAreNotNew()
+        {
+            // The photo is of an accession that the upload has no row of.
+            using (var db = DbUtils.GetSqliteConnection(_upload))
+            {
+                db.Execute("UPDATE Multimedia SET accessionUuid = @accession", new { accession = Guid.NewGuid() });
+            }
+
+            var split = _service.SplitNewAcessionsOut(_upload);
+
+            using (var db = DbUtils.GetSqliteConnection(split.restPath))
+            {
+                Assert.Equal(1, SampleBriefcase.Count(db, "Multimedia"));
+            }
+
+            File.Delete(split.newAccessionsPath);
+            File.Delete(split.restPath);
+        }
+
+        [Fact]
         public void AccessionDeletedInIrisStopsTheConversion()
         {
             _server.Execute("DELETE FROM CollObject");

@@ -195,6 +195,9 @@ namespace AppManager.Tests
             Assert.Equal(("201", "3"), (unit.GetObjectId(), unit.GetItemNo()));
             Assert.Contains("_imageid-1_", unit.FileName);
             Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(_folder, "IMAGE_x_imageid-1_objectid201_itemno3_-1.png")));
+            // The image id goes out both as ImageID and as ExImageId.
+            var header = File.ReadLines(images.Single(i => i.isNew).ImagePath).First().Split(',');
+            Assert.Equal(new[] { "ImageID", "ExImageId" }, header.Where(h => h.EndsWith("ImageID") || h.EndsWith("ImageId")));
             File.Delete(upload);
         }
 
