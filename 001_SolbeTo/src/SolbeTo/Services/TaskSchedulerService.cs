@@ -174,7 +174,7 @@ namespace SolbeTo.Services
             {
                 AppPath = appManPath,
                 Identifier = taskIdentifier.ToString(),
-                RecordUuIds = "\"" + string.Join("|", processingUnits.Select(a => a.UploadRecord.RecordUuid)) + "\"",
+                RecordUuIds = "\"" + string.Join("|", processingUnits.Where(a => a.UploadRecord != null).Select(a => a.UploadRecord.RecordUuid)) + "\"",
                 WorkingFolder = workingFolder,
             }, AddAction);
             _loggingService.Info(@"Create AddCleanupRegistration, DONE");
@@ -904,6 +904,7 @@ namespace SolbeTo.Services
             };
 
             process.Start();
+            process.BeginOutputReadLine();
             process.WaitForExit();
         }
 
@@ -943,6 +944,7 @@ namespace SolbeTo.Services
             };
 
             process.Start();
+            process.BeginOutputReadLine();
             process.WaitForExit();
 
             try
@@ -1006,6 +1008,7 @@ namespace SolbeTo.Services
                 // The loop polls every 500 ms. If the log has not appeared by the 20th check,
                 // about 10 seconds, it deletes the task and gives up.
                 var i = 0;
+                var deadline = DateTime.UtcNow + td.Triggers[0].ExecutionTimeLimit;
                 while (true)
                 {
                     loggingService.Info(@"Password encryption, waiting for result: " + i);
@@ -1013,7 +1016,8 @@ namespace SolbeTo.Services
                     var exists = File.Exists(logFile);
                     i++;
                     // Once the log exists, this check no longer ends the loop, and the polling
-                    // continues until the success or failure text appears.
+                    // continues until the success or failure text appears or the task's execution
+                    // time limit has passed.
                     if (!exists && i < 20)
                     {
                         continue;
@@ -1053,6 +1057,12 @@ namespace SolbeTo.Services
                     catch (IOException)
                     {
 
+                    }
+                    if (DateTime.UtcNow > deadline)
+                    {
+                        task.RootFolder.DeleteTask(EncryptionTaskName, false);
+                        loggingService.Info("Password encryption, no result");
+                        return string.Empty;
                     }
                 }
             }
