@@ -32,11 +32,11 @@ namespace IrisAppManTerm
             Corema.Data.Rules.DbConfig.InitDbConn();
             var credRules = new Corema.Data.Rules.UserCredDataSetRules();
             
-            _loggingService.Info($"Try Single sign-on");
+            _loggingService.Info("Try Single sign-on");
             // Single sign-on is tried first, and args[2] and args[3] are read only if it fails.
             if (GlobalsService.CredRules.Logon(Environment.UserName, string.Empty, AppConfig.GlobalOptions.SingleSignOn))
             {
-                _loggingService.Info($"Try Single sign-on returned true");
+                _loggingService.Info("Try Single sign-on returned true");
             }
             else if (!credRules.Logon(args[2], args[3]))
             {
@@ -45,11 +45,11 @@ namespace IrisAppManTerm
             }
             // This runs after either sign-on path succeeds.
             GlobalsService.CredRules.LogonOk(Corema.Data.Rules.UserCredDataSetRules.UserInit);
-            var _sync = new SyncService(new LoggingService());
-            await _sync.SendToInbox(args[1], new Progress<string>(s => { _loggingService.Info($"IrisAppManTerm: {s}");}));
+            var syncService = new SyncService(new LoggingService());
+            await syncService.SendToInbox(args[1], new Progress<string>(s => { _loggingService.Info($"IrisAppManTerm: {s}");}));
             // The exit code carries the job number only when SendToInbox completes; a failed login
             // or an exception leaves it unset.
-            Environment.ExitCode = _sync.JobId;
+            Environment.ExitCode = syncService.JobId;
         }
     }
 }

@@ -9,9 +9,9 @@ namespace Iris.Synchronizer
         public bool Synchronize(IWin32Window parentWindow, string userInit, int collectionID, out int inboxJobID)
         {
             // ShowDialog does not dispose the form, so the using block releases it.
-            using (SynchronizeDlg sych = new SynchronizeDlg())
+            using (SynchronizeDlg dialog = new SynchronizeDlg())
             {
-                return sych.Synchronize(parentWindow, userInit, collectionID, out inboxJobID);
+                return dialog.Synchronize(parentWindow, userInit, collectionID, out inboxJobID);
             }
         }
 

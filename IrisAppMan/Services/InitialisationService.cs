@@ -17,12 +17,12 @@ namespace IrisAppMan.Services
         public async Task<int> InitialiseCustomer(string institutionUuId, string persInit, string baseUrl)
         {
             //get institution name using uuid
-            LorreLio.DataLayer.Model.Institution instituion;
+            LorreLio.DataLayer.Model.Institution institution;
             using (var irepo = new InstitutionRepo("SERVER", SqlServerOrmLiteDialectProviderEx.Instance.GetConnection()))
             {
                 // Match ignores case; First throws if no institution has this uuid, so nothing is
                 // sent.
-                instituion = irepo.FetchAll().First(i => i.InstUuid.ToUpper() == institutionUuId.ToUpper());
+                institution = irepo.FetchAll().First(i => i.InstUuid.ToUpper() == institutionUuId.ToUpper());
             }
 
             // get the person responsible using their person initials
@@ -43,7 +43,7 @@ namespace IrisAppMan.Services
                     PersInit = persInit,
                     ContactName = contact.FullName,
                     CustomerEmail = contact.EMail ?? ConfigurationManager.AppSettings["DefaultContactEmail"],
-                    CustomerName = instituion.Instname
+                    CustomerName = institution.Instname
                 };
 
                 var response = await client.SendAsync<InitClientResponse>(request);

@@ -311,7 +311,7 @@ namespace IrisAppMan.ViewModels
             var tempFolder = CreateTempFolder();
             var fileName = Guid.NewGuid().ToString();
 
-            var path = Path.Combine(tempFolder, $"{fileName}");
+            var path = Path.Combine(tempFolder, fileName);
 
             this.WaitMessage = string.Format(Resources.CreateDataset1Format, collection.CollName);
             var result = await Task.Run(() => this._datasetServices.Create(path, collection.CollID
@@ -394,7 +394,7 @@ namespace IrisAppMan.ViewModels
             var tempFolder = CreateTempFolder();
             var fileName = Guid.NewGuid().ToString();
 
-            var path = Path.Combine(tempFolder, $"{fileName}");
+            var path = Path.Combine(tempFolder, fileName);
 
             this.WaitMessage = string.Format(Resources.CreateDataset1Format, collection.CollName);
             var result = this._datasetServices.Create(path, collection.CollID
@@ -496,20 +496,20 @@ namespace IrisAppMan.ViewModels
         }
 
         /// <summary>
-        /// Despite the variable name, this is a folder under local application data, created when
-        /// missing; dataset files are built there.
+        /// A folder under local application data, created when missing; dataset files are built
+        /// there.
         /// </summary>
         private static string CreateTempFolder()
         {
-            var desktopDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            desktopDirectory = Path.Combine(desktopDirectory, "IrisBGAppMan");
+            var appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            appDataFolder = Path.Combine(appDataFolder, "IrisBGAppMan");
 
-            if (!Directory.Exists(desktopDirectory))
+            if (!Directory.Exists(appDataFolder))
             {
-                Directory.CreateDirectory(desktopDirectory);
+                Directory.CreateDirectory(appDataFolder);
             }
 
-            return desktopDirectory;
+            return appDataFolder;
         }
 
         protected override void CancelProcess()
@@ -671,9 +671,9 @@ namespace IrisAppMan.ViewModels
 
             if (localFileList.None()) return;
 
-            var desktopDirectory = this._pageDialogService.SelectExportFolder(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+            var exportFolder = this._pageDialogService.SelectExportFolder(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 
-            if (string.IsNullOrEmpty(desktopDirectory)) return;
+            if (string.IsNullOrEmpty(exportFolder)) return;
 
             foreach (var tempPath in localFileList)
             {
@@ -682,7 +682,7 @@ namespace IrisAppMan.ViewModels
                     var fileName = Path.GetFileName(tempPath);
                     if (!string.IsNullOrEmpty(fileName))
                     {
-                        var path = Path.Combine(desktopDirectory, fileName);
+                        var path = Path.Combine(exportFolder, fileName);
 
                         // An existing file is kept; the new one gets a timestamp suffix, e.g.
                         // "Oak-2024-05-3-14-02-09.db3" style.
@@ -691,7 +691,7 @@ namespace IrisAppMan.ViewModels
                             var baseName = Path.GetFileNameWithoutExtension(path);
                             baseName += $"-{DateTime.Now:yyyy-dd-M-HH-mm-ss}";
 
-                            path = Path.Combine(desktopDirectory, baseName + Path.GetExtension(path));
+                            path = Path.Combine(exportFolder, baseName + Path.GetExtension(path));
                         }
 
                         File.Move(tempPath, path);
@@ -721,7 +721,7 @@ namespace IrisAppMan.ViewModels
                 fileName = fileName.Replace(c, '-');
             }
  
-            var path = Path.Combine(tempFolder, $"{fileName}");
+            var path = Path.Combine(tempFolder, fileName);
 
             this.WaitMessage = string.Format(Resources.CreateDataset1Format, collection.CollName);
             var result = await Task.Run(() => this._datasetServices.Create(path, collection.CollID
