@@ -165,14 +165,14 @@ namespace AppManager.Tests
             _server.Execute("INSERT INTO Collection VALUES (7, 'LIV', 'coll-7', 'Living collection', 1, '{0}{1}.{2}', NULL, NULL)");
             _server.Execute("UPDATE CollItem SET ItemAccNoFull = 'LIV1998.12*1'");
             _server.Insert(new CollItem { ItemID = 302, ObjectID = 201, ItemAccNoFull = "LIV1998.12*2", IsCurrent = true, ItemUuid = "item-302", RegDate = DateTime.Now, ModDate = DateTime.Now });
-            _server.Insert(new CollEventEntry { EventEntryID = 601, EventID = 501, EntryKind = 3, ObjectId = 201, ItemID = 301 });
+            _server.Insert(new CollEventEntry { EventEntryID = 601, EventID = 501, EntryKind = (int) EventEntryKind.Item, ObjectId = 201, ItemID = 301 });
         }
 
         public void Dispose()
         {
-            var server = _server.FileName;
+            var serverPath = _server.FileName;
             _server.Dispose();
-            File.Delete(server);
+            File.Delete(serverPath);
             File.Delete(_upload);
             File.Delete(_target);
         }

@@ -70,13 +70,13 @@ namespace AppManager.Tests
                 db.Insert(new TableNextId { TabKey = counter, NextId = 40 });
             }
 
-            db.Insert(new Pocos.CodeList { CodeID = 1, CodeListTypeID = 1, CodeValue = "M" });
-            db.Insert(new Pocos.CodeList { CodeID = 9, CodeListTypeID = 10, CodeValue = "cf." });
+            db.Insert(new Pocos.CodeList { CodeID = 1, CodeListTypeID = (int) CodeListType.Sex, CodeValue = "M" });
+            db.Insert(new Pocos.CodeList { CodeID = 9, CodeListTypeID = (int) CodeListType.DetType, CodeValue = "cf." });
             db.Insert(new ExtContact { ContactID = 3, ContactCode = "RIV" });
             db.Insert(new Pocos.CollObject { ObjectID = 201, CollID = 7, TaxonID = 81, AccNoFull = "LIV1998.12", AccUuid = "acc-201", ContactID = 3, PopNo = "P7", RegDate = now, ModDate = now });
             db.Insert(new Pocos.CollItem { ItemID = 301, ObjectID = 201, IsCurrent = true, ItemUuid = "item-301", PrepQuality = "good", RegDate = now, ModDate = now });
-            db.Insert(new Pocos.CollEvent { EventID = 501, CollID = 7, EventKind = 1, Note = "server note", EventIDRel = 0, RegDate = now, ModDate = now });
-            db.Insert(new Pocos.CollEvent { EventID = 502, CollID = 7, EventKind = 4, RegDate = now, ModDate = now });
+            db.Insert(new Pocos.CollEvent { EventID = 501, CollID = 7, EventKind = (int) EventKind.Task, Note = "server note", EventIDRel = 0, RegDate = now, ModDate = now });
+            db.Insert(new Pocos.CollEvent { EventID = 502, CollID = 7, EventKind = (int) EventKind.Inspection, RegDate = now, ModDate = now });
             db.Insert(new Pocos.CollInsp { InspID = 701, EventID = 502, DamageRisk = 2, OccupancyRisk = 4, RegDate = now, ModDate = now });
             db.Insert(new Pocos.Image { ImageID = 401, ObjectID = 201, TaxonID = 81, ImageUuid = "img-401", OrigFilename = "rose.png", RegDate = now, ModDate = now });
             db.Insert(new Pocos.ItemType { ItemTypeID = 31, ItemTypeCode = "P" });

@@ -39,9 +39,9 @@ namespace AppManager.Tests
 
         public void Dispose()
         {
-            var iris = _iris.FileName;
+            var irisPath = _iris.FileName;
             _iris.Dispose();
-            File.Delete(iris);
+            File.Delete(irisPath);
             Directory.Delete(_folder, true);
         }
 
