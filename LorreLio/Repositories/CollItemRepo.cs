@@ -98,10 +98,10 @@ namespace LorreLio.Repositories
                 if (ConnectionType == ConnectionType.OrmLite)
                 {
                     return Db.Query<CollItem>(FormatWithTableNames(sqlSelect) + sqlCurrentFilter,
-                                          new r<int>(objectID)).ToList();
+                                          new ObjectIdParameter<int>(objectID)).ToList();
                 }
 
-                return Db.Query<CollItem>(FormatWithTableNames(sqlSelect), new r<int>(objectID)).ToList();
+                return Db.Query<CollItem>(FormatWithTableNames(sqlSelect), new ObjectIdParameter<int>(objectID)).ToList();
             }
         }
 

@@ -19,7 +19,7 @@ namespace LorreLio.Repositories
             "SELECT CollMapID, MapType, CenterX, CenterY, CenterLatDD, CenterLongDD, DefaultZoom, MarkerTypeItem, MarkerTypeLoc, GeoDatum, CoordFormat, CoordPrefix, UseAzimDist " +
             "FROM {0} ";
 
-        private const string WhereCollID = "WHERE CollMapID = @CollMapID";
+        private const string WhereCollMapID = "WHERE CollMapID = @CollMapID";
 
         /// <summary>
         /// The join goes through Collection, so a collection with no CollMapID, or one that points
@@ -96,8 +96,7 @@ namespace LorreLio.Repositories
 
         public CollMap GetByID(int collMapID)
         {
-            // WhereCollID filters on CollMapID, not CollID, so the argument is a map ID.
-            return Db.Query<CollMap>(FormatWithTableNames(sqlSelectFmt) + WhereCollID, new { CollMapID = collMapID }).FirstOrDefault();
+            return Db.Query<CollMap>(FormatWithTableNames(sqlSelectFmt) + WhereCollMapID, new { CollMapID = collMapID }).FirstOrDefault();
         }
 
         public List<CollMap> FetchAll()

@@ -28,7 +28,7 @@ namespace LorreLio.Repositories
         /// on "ObjectID,ItemID" relies on this column order, so new item columns must stay after
         /// i.ItemID.
         /// </summary>
-        private const string SqlSelectFtm = "SELECT o.ObjectID, o.CollID, o.AccYear, o.AccNo, o.AccTypeID, o.AccNoFull, o.TaxonID, o.DetTypeID, o.DetLevelID, o.DetDate, o.DetPerson, o.DetComment, o.LocID, o.Habitat, o.Aspect, o.Slope, o.OriginName, o.OriginRef, o.Collector, o.CollDate, o.CollNo, o.CollDescr, o.ProvenanceID, o.PropHistID, o.SpecCount, o.MatTypeID, o.SexTypeID, o.RestrictID, o.Comment, o.RegInit, o.RegDate, o.ModInit, o.ModDate {0}, i.ItemID, i.ItemIDMain, i.ItemTypeID, i.ObjectID, i.ItemNo, i.ItemAccNoFull, i.PlaceID, i.PlaceRef, i.PlaceSubRef, i.ItemConsNo, i.ExternalRef, i.StorageNo, i.StatusID, i.StatusDate, i.StatusPerson, i.SpecimenCount, i.LabelTypeID, i.LabelCount, i.LabelStatusID, i.LabelTypeID2, i.LabelCount2, i.LabelStatusID2, i.MapCoordX, i.MapCoordY, i.CoordLatDD, i.CoordLongDD, i.Altitude, i.CoordPrecision, i.RestrictID,  i.Comment, i.Height, i.Trunks, i.StemDiam, i.StemGirth, i.CrownN, i.CrownS, i.CrownE, i.CrownW, i.Condition, i.PropEnvironment, i.PropTreatment, i.PropMedium, i.PropQuantity, i.PropFailure, i.PropComment, i.PropContainer, i.PropMaterial, i.RegInit, i.RegDate, i.ModInit, i.ModDate {1} FROM CollObject o LEFT JOIN CollItem i ON o.ObjectID = i.ObjectID AND i.IsCurrent <> 0 {2} {3} {4}";
+        private const string SqlSelectObjectWithItemFmt = "SELECT o.ObjectID, o.CollID, o.AccYear, o.AccNo, o.AccTypeID, o.AccNoFull, o.TaxonID, o.DetTypeID, o.DetLevelID, o.DetDate, o.DetPerson, o.DetComment, o.LocID, o.Habitat, o.Aspect, o.Slope, o.OriginName, o.OriginRef, o.Collector, o.CollDate, o.CollNo, o.CollDescr, o.ProvenanceID, o.PropHistID, o.SpecCount, o.MatTypeID, o.SexTypeID, o.RestrictID, o.Comment, o.RegInit, o.RegDate, o.ModInit, o.ModDate {0}, i.ItemID, i.ItemIDMain, i.ItemTypeID, i.ObjectID, i.ItemNo, i.ItemAccNoFull, i.PlaceID, i.PlaceRef, i.PlaceSubRef, i.ItemConsNo, i.ExternalRef, i.StorageNo, i.StatusID, i.StatusDate, i.StatusPerson, i.SpecimenCount, i.LabelTypeID, i.LabelCount, i.LabelStatusID, i.LabelTypeID2, i.LabelCount2, i.LabelStatusID2, i.MapCoordX, i.MapCoordY, i.CoordLatDD, i.CoordLongDD, i.Altitude, i.CoordPrecision, i.RestrictID,  i.Comment, i.Height, i.Trunks, i.StemDiam, i.StemGirth, i.CrownN, i.CrownS, i.CrownE, i.CrownW, i.Condition, i.PropEnvironment, i.PropTreatment, i.PropMedium, i.PropQuantity, i.PropFailure, i.PropComment, i.PropContainer, i.PropMaterial, i.RegInit, i.RegDate, i.ModInit, i.ModDate {1} FROM CollObject o LEFT JOIN CollItem i ON o.ObjectID = i.ObjectID AND i.IsCurrent <> 0 {2} {3} {4}";
 
         #region Restrictions
 
@@ -81,7 +81,7 @@ namespace LorreLio.Repositories
             switch (restriction)
             {
                 case PublishRestriction.LocationOnly:
-                    return string.Format(SqlSelectFtm,
+                    return string.Format(SqlSelectObjectWithItemFmt,
                                         SqlObjectNoRestrictionFields,
                                         SqlItemRestrictionFields,
                                         string.Empty,
@@ -89,21 +89,21 @@ namespace LorreLio.Repositories
                                         " WHERE " + SqlItemLocationFilter);
 
                 case PublishRestriction.SpeciesAndCoordinates:
-                    return string.Format(SqlSelectFtm,
+                    return string.Format(SqlSelectObjectWithItemFmt,
                                         SqlObjectRestrictionFields,
                                         SqlItemRestrictionFields,
                                         SqlObjectRestrictionJoin,
                                         SqlItemRestrictionJoin,
                                         SqlObjectRestrictionFilter + " AND " + SqlItemRestrictionFilter);
                 case PublishRestriction.SpeciesAndLocation:
-                    return string.Format(SqlSelectFtm,
+                    return string.Format(SqlSelectObjectWithItemFmt,
                                         SqlObjectRestrictionFields,
                                         SqlItemRestrictionFields,
                                         SqlObjectRestrictionJoin,
                                         SqlItemRestrictionJoin,
                                         SqlObjectRestrictionFilter + " AND " + SqlItemRestrictionFilter + " AND " + SqlItemLocationFilter);
                 default:
-                    return string.Format(SqlSelectFtm,
+                    return string.Format(SqlSelectObjectWithItemFmt,
                                         SqlObjectNoRestrictionFields,
                                         SqlItemNoRestrictionFields,
                                         string.Empty,
@@ -178,7 +178,7 @@ namespace LorreLio.Repositories
                     // Returns the first row only. ObjectID is assumed unique, so any later rows
                     // are ignored.
                     foreach (var objItem in Db.Query<CollObject>(SqlSelectObj(PublishRestriction.None) + WhereObjectIDparam,
-                           new r<int>(objectID)))
+                           new ObjectIdParameter<int>(objectID)))
                     {
                         return objItem;
                     }
@@ -214,7 +214,7 @@ namespace LorreLio.Repositories
 
                                                 return curO;
 
-                                            }, new r<int>(objectID), null, true, "ObjectID,ItemID");
+                                            }, new ObjectIdParameter<int>(objectID), null, true, "ObjectID,ItemID");
 
                 // Empty when no object row matched. Otherwise the entry is keyed by the requested
                 // objectID.

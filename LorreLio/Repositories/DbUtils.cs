@@ -16,12 +16,12 @@ namespace LorreLio.Repositories
         {
             // CreateFile makes a new empty file at this path before the schema script runs.
             SQLiteConnection.CreateFile(filename);
-            using (var m_dbConnection = new SQLiteConnection("Data Source=" + filename + ";Version=3;"))
+            using (var connection = new SQLiteConnection("Data Source=" + filename + ";Version=3;"))
             {
                 var assembly = System.Reflection.Assembly.GetExecutingAssembly();
                 var resourceName = model == DataSetModelEnum.IRIS ? "LorreLio.Repositories.CreateDatabase.sql" : "LorreLio.Repositories.CreateSolrivoDatabase.sql";
-				m_dbConnection.Open();
-				using (var command = m_dbConnection.CreateCommand())
+				connection.Open();
+				using (var command = connection.CreateCommand())
 				{
 					using (Stream stream = assembly.GetManifestResourceStream(resourceName))
 					using (StreamReader reader = new StreamReader(stream ?? throw new InvalidOperationException()))
@@ -48,10 +48,10 @@ namespace LorreLio.Repositories
 
         public static object ExecuteSqlSqliteCommand(string filename, string sql)
         {
-            using (var m_dbConnection = new SQLiteConnection("Data Source=" + filename + ";Version=3;"))
+            using (var connection = new SQLiteConnection("Data Source=" + filename + ";Version=3;"))
             {
-                m_dbConnection.Open();
-                using (var command = m_dbConnection.CreateCommand())
+                connection.Open();
+                using (var command = connection.CreateCommand())
                 {
                     command.CommandText = sql;
                     return command.ExecuteScalar(CommandBehavior.CloseConnection);

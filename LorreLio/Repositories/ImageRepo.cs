@@ -64,7 +64,7 @@ namespace LorreLio.Repositories
 		{
 			// Change tracking is suspended while Dapper fills the objects, so loading does not
 			// mark them as changed.
-			using (var noCP = new SuspendChangeTracking())
+			using (new SuspendChangeTracking())
 			{
 				var sqlStmt = new StringBuilder();
 				var p_dbparams = new DynamicParameters();
@@ -95,7 +95,7 @@ namespace LorreLio.Repositories
 
         public Image GetByID(int ImageID, bool includeFullImage = false)
         {
-            using (var noCP = new SuspendChangeTracking())
+            using (new SuspendChangeTracking())
             {
                 if (includeFullImage)
                 {
@@ -111,7 +111,7 @@ namespace LorreLio.Repositories
 
         public List<Image> FetchForBreifcase(BriefcaseFilter filter)
         {
-            using (var noCP = new SuspendChangeTracking())
+            using (new SuspendChangeTracking())
             {
                 var sqlStmt = new StringBuilder();
                 var p_dbparams = new DynamicParameters();

@@ -10,7 +10,7 @@ namespace LorreLio.Repositories
     public class SelfPopListRepo : RepositoryBase
     {
         private const string SqlSelectFmt = "SELECT ColumnName, DropdownValue FROM {0} ";
-        private const string WhereCollId = "WHERE SelfPopID = @SelfPopID";
+        private const string WhereSelfPopId = "WHERE SelfPopID = @SelfPopID";
         private const string SqlInsert = "INSERT INTO SelfPopList(ColumnName,DropdownValue) VALUES(@ColumnName,@DropdownValue) ";
         private const string SqlUpdate = "UPDATE SelfPopList SET ColumnName = @ColumnName, DropdownValue = @DropdownValue WHERE SelfPopID = @SelfPopID ";
         public override string SQLStatement(SQLUpdateType updateType)
@@ -35,7 +35,7 @@ namespace LorreLio.Repositories
         }
         public SelfPopList GetById(int selfPopID)
         {
-            return Db.Query<SelfPopList>(FormatWithTableNames(SqlSelectFmt) + WhereCollId, new { SelfPopID = selfPopID }).FirstOrDefault();
+            return Db.Query<SelfPopList>(FormatWithTableNames(SqlSelectFmt) + WhereSelfPopId, new { SelfPopID = selfPopID }).FirstOrDefault();
         }
         public List<CollMap> FetchAll()
         {

@@ -36,9 +36,9 @@ namespace LorreLio.Repositories
     /// <summary>
     /// Parameter object of a query by object id: its value binds to @ObjectID.
     /// </summary>
-    public class r<T>
+    public class ObjectIdParameter<T>
     {
-        public r(T objectID)
+        public ObjectIdParameter(T objectID)
         {
             ObjectID = objectID;
         }

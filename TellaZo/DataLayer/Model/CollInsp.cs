@@ -440,8 +440,8 @@ namespace TellaZo.DataLayer.Model
                     // Diameter to girth uses 3.14 for pi and rounds to two places. For example, a
                     // diameter of 20 gives a girth of 62.80. Clearing the diameter also clears the
                     // girth.
-                    var caclGirth = Math.Round(value.Value * (decimal)3.14, 2);
-                    SetProperty(ref _stemGirth, caclGirth);
+                    var girth = Math.Round(value.Value * (decimal)3.14, 2);
+                    SetProperty(ref _stemGirth, girth);
                 }
                 _calculatingGirthOrDiam = false;
             }

@@ -135,9 +135,9 @@ namespace TellaZo.DataLayer2.Context
             {
                 // updateKind values 1, 2 and 50 count as pending changes, and assessments and
                 // entries are added together.
-                var asms = await ct.Assessment.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-                var aticles = await ct.AssessmentEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-                return asms + aticles;
+                var assessmentChanges = await ct.Assessment.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+                var entryChanges = await ct.AssessmentEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+                return assessmentChanges + entryChanges;
             }
         }
 

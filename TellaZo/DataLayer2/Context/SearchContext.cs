@@ -488,8 +488,7 @@ namespace TellaZo.DataLayer2.Context
                     return resultsFiltered;
                 }
 
-                var resultsBurger = entriesQuery.OrderBy(r => r.materialNumber).ToList();
-                return resultsBurger;
+                return entriesQuery.OrderBy(r => r.materialNumber).ToList();
             }
             else
             {

@@ -82,9 +82,9 @@ namespace TellaZo.DataLayer2.Context {
 		/// </summary>
 		public static async Task<int> GetChangedCount(string path) {
 			using TicketContext ct = GetContext(path);
-			var chkedits = await ct.Ticket.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-			var chkitemedits = await ct.TicketEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-			int changes = chkedits + chkitemedits;
+			var ticketChanges = await ct.Ticket.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+			var entryChanges = await ct.TicketEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+			int changes = ticketChanges + entryChanges;
 			return changes;
 		}
 
