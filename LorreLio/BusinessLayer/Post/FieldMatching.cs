@@ -160,16 +160,16 @@ namespace LorreLio.BusinessLayer.Post
                             switch (System.Convert.ToInt32(clientRow["Condition"]))
                             {
                                 case 1:
-                                    serverRow["Condition"] = System.Convert.ToInt32(2);
+                                    serverRow["Condition"] = 2;
                                     break;
                                 case 2:
-                                    serverRow["Condition"] = System.Convert.ToInt32(3);
+                                    serverRow["Condition"] = 3;
                                     break;
                                 case 3:
-                                    serverRow["Condition"] = System.Convert.ToInt32(5);
+                                    serverRow["Condition"] = 5;
                                     break;
                                 case 4:
-                                    serverRow["Condition"] = System.Convert.ToInt32(6);
+                                    serverRow["Condition"] = 6;
                                     break;
                             }
                         }

@@ -853,7 +853,7 @@ namespace LorreLio.BusinessLayer.Post
                 task.CollID = CollectionId;
                 // EventIDRel keeps the handheld's EventID; for events that exist on the server the
                 // copy of server values below overwrites it.
-                task.EventIDRel = new Nullable<int>(task.EventID);
+                task.EventIDRel = task.EventID;
 
                 if (task.EventTypeID.HasValue)
                 {
@@ -900,7 +900,7 @@ namespace LorreLio.BusinessLayer.Post
             item.ContactPerson = current.ContactPerson;
             item.CorrEndDate = current.CorrEndDate;
             item.CorrStartDate = current.CorrStartDate;
-            item.EventIDRel = new Nullable<int>(current.EventIDRel);
+            item.EventIDRel = current.EventIDRel;
             item.EventType = current.EventType;
             item.InAction1Date = current.InAction1Date;
             item.InAction2Date = current.InAction2Date;

@@ -614,11 +614,11 @@ namespace LorreLio.Repositories.SolrivoV2
 						physicalConditionUuid = IntUuIdConverter.ToUuId((int?)i.PhysCond),
 						assessedAsScientificName = i.EntryInfo1,
 						assessedInCollectionLocation = i.EntryInfo2.ReplacePathDivider(),
-						retentionCategoryUuid = IntUuIdConverter.ToUuId((int?)i.OverallCondID),
-						amenityClassUuid = IntUuIdConverter.ToUuId((int?)i.OverallValueID),
+						retentionCategoryUuid = IntUuIdConverter.ToUuId(i.OverallCondID),
+						amenityClassUuid = IntUuIdConverter.ToUuId(i.OverallValueID),
 						structuralConditionUuid = IntUuIdConverter.ToUuId((int?)i.StructCond),
-						ageClassUuid = IntUuIdConverter.ToUuId((int?)i.AgeClassID),
-						safeUsefulLifeExpectancyUuid = IntUuIdConverter.ToUuId((int?)i.LifeTimeID),
+						ageClassUuid = IntUuIdConverter.ToUuId(i.AgeClassID),
+						safeUsefulLifeExpectancyUuid = IntUuIdConverter.ToUuId(i.LifeTimeID),
 						workRecommendationUuids = ConvertWorkTypes(i.WorkTypeIDs),
 						workPriority = (int?)i.WorkPriority,
 						workDescription = i.Management,
@@ -854,10 +854,10 @@ namespace LorreLio.Repositories.SolrivoV2
 			{
 				switch (taxGroupRankId)
 				{
-					case 1:
-						return "2500"; // Phylum
-					case 2:
-						return "3500"; // Class
+					case Constants.TaxGroupGenusRankID:
+						return TaxonomicGroup.Genus;
+					case Constants.TaxGroupFamilyRankID:
+						return TaxonomicGroup.Family;
 					default:
 						return null;
 				}
