@@ -104,8 +104,8 @@ namespace TellaZo.DataLayer
 
 
     /// <summary>
-    /// Members without a number carry on from the one before, so Sex is 1 and RegRedListType is 26;
-    /// PublType then jumps to 28. Inserting a member in the unnumbered run shifts every value after
+    /// Members without a number carry on from the one before, so Sex is 1 and RegRedListType is 27;
+    /// PublType is numbered 28 from there. Inserting a member in the unnumbered run shifts every value after
     /// it.
     /// </summary>
     public enum CodeListType

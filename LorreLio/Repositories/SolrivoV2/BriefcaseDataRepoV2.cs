@@ -334,7 +334,7 @@ namespace LorreLio.Repositories.SolrivoV2
 		private void CreateAssessmentLists()
 		{
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(c => c.CodeListTypeID == 22))
+				.Where(c => c.CodeListTypeID == (int) CodeListType.InspCond))
 			{
 				var rc = new RetentionCategory
 				{
@@ -346,7 +346,7 @@ namespace LorreLio.Repositories.SolrivoV2
 			}
 
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(c => c.CodeListTypeID == 23))
+				.Where(c => c.CodeListTypeID == (int) CodeListType.InspValue))
 			{
 				var ac = new AmenityClass
 				{
@@ -358,7 +358,7 @@ namespace LorreLio.Repositories.SolrivoV2
 			}
 
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(c => c.CodeListTypeID == 24))
+				.Where(c => c.CodeListTypeID == (int) CodeListType.InspAgeClass))
 			{
 				var ac = new AgeClass
 				{
@@ -371,7 +371,7 @@ namespace LorreLio.Repositories.SolrivoV2
 
 
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(c => c.CodeListTypeID == 25))
+				.Where(c => c.CodeListTypeID == (int) CodeListType.InspLifeExp))
 			{
 				var ac = new UsefulLifeExpectancy
 				{
@@ -383,7 +383,7 @@ namespace LorreLio.Repositories.SolrivoV2
 			}
 
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(c => c.CodeListTypeID == 26))
+				.Where(c => c.CodeListTypeID == (int) CodeListType.InspWorkType))
 			{
 				var ac = new AssessmentWorkType
 				{
@@ -760,7 +760,7 @@ namespace LorreLio.Repositories.SolrivoV2
 		{
 			// Code list type ids pick one server list per table. Ordering by SortSeq fixes the
 			// insert order for the lists that have no uuid key.
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 14).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.Provenance).OrderBy(c => c.SortSeq))
 			{
 				var pc = new ProvenanceCategory
 				{
@@ -771,7 +771,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(pc);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 1).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.Sex).OrderBy(c => c.SortSeq))
 			{
 				var s = new Sex
 				{
@@ -781,7 +781,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(s);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 10).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.DetType).OrderBy(c => c.SortSeq))
 			{
 				var iq = new IdentificationQualifier
 				{
@@ -791,7 +791,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(iq);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 9).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.DetLevel).OrderBy(c => c.SortSeq))
 			{
 				var ivs = new IdentificationVerificationStatus
 				{
@@ -801,7 +801,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(ivs);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 3).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.LifeStage).OrderBy(c => c.SortSeq))
 			{
 				var ls = new LifeStage
 				{
@@ -812,7 +812,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(ls);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 15).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.PropHist).OrderBy(c => c.SortSeq))
 			{
 				var ph = new PropagationHistory
 				{
@@ -823,7 +823,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(ph);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 2).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.MaterialType).OrderBy(c => c.SortSeq))
 			{
 				var ct = new AccessionMaterialType
 				{
@@ -834,7 +834,7 @@ namespace LorreLio.Repositories.SolrivoV2
 				_db.Insert(ct);
 			}
 
-			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == 6).OrderBy(c => c.SortSeq))
+			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists.Where(c => c.CodeListTypeID == (int) CodeListType.TaskType).OrderBy(c => c.SortSeq))
 			{
 				var t = new TicketType
 				{
@@ -880,7 +880,7 @@ namespace LorreLio.Repositories.SolrivoV2
 		private void CreateStaffTeams()
 		{
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(v => v.CodeListTypeID == 17))
+				.Where(v => v.CodeListTypeID == (int) CodeListType.AccessionType))
 			{
 				var t = new StaffTeam
 				{
@@ -926,7 +926,7 @@ namespace LorreLio.Repositories.SolrivoV2
 		private void CreateMaterialLabelStatus()
 		{
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(v => v.CodeListTypeID == 35))
+				.Where(v => v.CodeListTypeID == (int) CodeListType.LabelType))
 			{
 				var s = new MaterialLabelStatus
 				{
