@@ -41,11 +41,11 @@ namespace SolbeTo.Services
         /// The backing field is static, so every GlobalsService instance shares one institution
         /// GUID and setting it on one instance changes it for all.
         /// </summary>
-        private static Guid _intitutionGuid;
+        private static Guid _institutionGuid;
         public Guid InstitutionGuid
         {
-            get => _intitutionGuid;
-            set => _intitutionGuid = value;
+            get => _institutionGuid;
+            set => _institutionGuid = value;
         }
 
         public string InstitutionName { get; private set; }

@@ -148,9 +148,9 @@ namespace SolbeTo.Services
         {
             Logger.Info($"{nameof(FixNewImages)}: {oldObjectId} to {newObjectIdFileName}, and {itemNo} to {itemIdFileName} {identifier}");
             var objectIdFromServer = File.ReadAllText(StringExtensions.CombineExt(workFolder, newObjectIdFileName));
-            var itemNoFromServer = File.ReadAllText(StringExtensions.CombineExt(workFolder, itemIdFileName));
+            var itemIdFromServer = File.ReadAllText(StringExtensions.CombineExt(workFolder, itemIdFileName));
             var imageId = ExtractImageId(fileName);
-            var updateResult = PendingChangesHelper.ReplaceItemIdInImagesInConvertedSqliteFile(workFolder, Convert.ToInt32(oldObjectId), Convert.ToInt32(objectIdFromServer), Convert.ToInt32(itemNo), Convert.ToInt32(itemNoFromServer), imageId, sqliteDbPath);
+            var updateResult = PendingChangesHelper.ReplaceItemIdInImagesInConvertedSqliteFile(workFolder, Convert.ToInt32(oldObjectId), Convert.ToInt32(objectIdFromServer), Convert.ToInt32(itemNo), Convert.ToInt32(itemIdFromServer), imageId, sqliteDbPath);
             if (updateResult == 0) return;
 
             var logger = new LoggingService();
@@ -159,7 +159,7 @@ namespace SolbeTo.Services
             var exportToCsvService = new ExportToCsvService(logger, gs);
 
             // exporting db to csv files
-            exportToCsvService.WriteImagesToCsv(sqliteDbPath, StringExtensions.CombineExt(workFolder, fileName), Convert.ToInt32(collectionId), null, Convert.ToInt32(objectIdFromServer), Convert.ToInt32(itemNoFromServer), imageId);
+            exportToCsvService.WriteImagesToCsv(sqliteDbPath, StringExtensions.CombineExt(workFolder, fileName), Convert.ToInt32(collectionId), null, Convert.ToInt32(objectIdFromServer), Convert.ToInt32(itemIdFromServer), imageId);
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace SolbeTo.Services
                         // calls in the Append methods.
                         GlobalsService.RegisterServiceStack(con, ServerConnectionStringService.Get());
 
-                        var extractJobIdResult = AppendJobIdToLine(con, collectionIdInt, csvFile);
+                        var extractJobIdResult = GetJobIdAndStatus(con, collectionIdInt, csvFile);
 
                         // The record type comes from the CSV file name and picks which reader
                         // turns rows into signal records. A type not listed here adds no records.
@@ -786,7 +786,7 @@ namespace SolbeTo.Services
         /// Returns (JobID, ExJobStatus) for the job whose SourceName is this CSV, or (0, 0) when
         /// there is none, so the records then carry zero job info.
         /// </summary>
-        private static (int, int) AppendJobIdToLine(SqlConnection con, int collId, string csvFile)
+        private static (int, int) GetJobIdAndStatus(SqlConnection con, int collId, string csvFile)
         {
             var job = con.Single<ExJob>(j => j.CollID == collId && j.SourceName == csvFile);
             if (job == null) return (0, 0);

@@ -1227,7 +1227,7 @@ namespace SolbeTo.Services
 					// This records the new item id. ProcessNewImages passes the item file name
 					// plus ".itemid" to the image fix step, so this call has to come before the
 					// images are processed.
-					GetNewItemIdIdOutOfProcess(workingFolder, taskIdentifier, unitItem);
+					GetNewItemIdOutOfProcess(workingFolder, taskIdentifier, unitItem);
 					success = ProcessNewImages(user, workingFolder, commitInIris, taskIdentifier, fileWithNewEntities, encryptedPassword, partialSubmission, unitItem, sourceAccession.ObjectId.ToString(), item.FileName + ".objectid", updateWaitMessage);
 
 					if (!success)
@@ -1268,7 +1268,7 @@ namespace SolbeTo.Services
 				// The parent accession already exists here, so no new object id is looked up.
 				// Instead, its existing id is written to a ".existingobjectid" file, which gives
 				// the image fix step the same kind of file input it gets for new accessions.
-				GetNewItemIdIdOutOfProcess(workingFolder, taskIdentifier, unitItem);
+				GetNewItemIdOutOfProcess(workingFolder, taskIdentifier, unitItem);
 				var objectId = unitItem.GetObjectId();
 				var objectIdFileName = unitItem.FileName + ".existingobjectid";
 				
@@ -1582,7 +1582,7 @@ namespace SolbeTo.Services
             // The script name comes from the per-instance counter, padded to ten digits. A counter
             // of 7 gives "script0000000007.bat" in the working folder. The counter only grows when
             // a script is written, so each script written in a run gets its own name.
-            var scriptFolder = FileHelpers.Combine(pa.WorkingFolder, $"script{_scriptCounter:D10}.bat");
+            var scriptPath = FileHelpers.Combine(pa.WorkingFolder, $"script{_scriptCounter:D10}.bat");
 
             var arguments = "\"" + pa.AppPath + "\" " + pa.Args;
 
@@ -1593,7 +1593,7 @@ namespace SolbeTo.Services
             }
             else if (isIrisTask)
 			{
-				File.WriteAllText(scriptFolder, arguments);
+				File.WriteAllText(scriptPath, arguments);
 				_scriptCounter++;
 			}
 
@@ -1608,7 +1608,7 @@ namespace SolbeTo.Services
 				}
 			};
 
-            p.StartInfo.FileName = isIrisTask ? scriptFolder : pa.AppPath;
+            p.StartInfo.FileName = isIrisTask ? scriptPath : pa.AppPath;
             p.StartInfo.Arguments = isIrisTask ? string.Empty : pa.Args;
             p.StartInfo.WorkingDirectory = pa.WorkingFolder;
 			_loggingService.Info("Running the task for " + taskIdentifier + ", " + fileName);
@@ -1742,7 +1742,7 @@ namespace SolbeTo.Services
 	        });
         }
 
-		private void GetNewItemIdIdOutOfProcess(string workingFolder, Guid taskIdentifier, CsvFileToSubmit unit)
+		private void GetNewItemIdOutOfProcess(string workingFolder, Guid taskIdentifier, CsvFileToSubmit unit)
 		{
 	        _externalTaskService.GetNewItemId(new GetNewIdArgs
 			{

@@ -473,13 +473,13 @@ namespace SolbeTo.Services
             DataTable collEventServerTable = inboxData.Tables["ExCollEvent"];
 
             var progressCounter = 1;
-            var totalImagesCount = collEventHandheld.Rows.Count;
+            var totalEventsCount = collEventHandheld.Rows.Count;
 
             foreach (DataRow collEventRowHandheld in collEventHandheld.Rows)
             {
                 if (progress != null)
                 {
-                    progress.Report(String.Format(Properties.Resources.SyncingTaskFormat, progressCounter, totalImagesCount));
+                    progress.Report(String.Format(Properties.Resources.SyncingTaskFormat, progressCounter, totalEventsCount));
                 }
                 int eventId = Convert.ToInt32(collEventRowHandheld["EventID"]);
 
@@ -516,13 +516,13 @@ namespace SolbeTo.Services
             DataTable collEventEntryTable = inboxData.Tables["ExCollEventEntry"];
 
             var progressCounter = 1;
-            var totalImagesCount = collEventEntriesHandheld.Rows.Count;
+            var totalEventEntriesCount = collEventEntriesHandheld.Rows.Count;
 
             foreach (DataRow collEventEntryRowHandheld in collEventEntriesHandheld.Rows)
             {
                 if (progress != null)
                 {
-                    progress.Report(String.Format(Properties.Resources.SyncingTaskEntryFormat, progressCounter, totalImagesCount));
+                    progress.Report(String.Format(Properties.Resources.SyncingTaskEntryFormat, progressCounter, totalEventEntriesCount));
                 }
 
                 var eventEntryId = Convert.ToInt32(collEventEntryRowHandheld["EventEntryID"]);

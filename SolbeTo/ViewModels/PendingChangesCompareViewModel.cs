@@ -1212,9 +1212,9 @@ namespace SolbeTo.ViewModels
 		private DelegateCommand<PendingChangeValue> _revertRecordCommand;
 
 		public DelegateCommand<PendingChangeValue> RevertRecordCommand => _revertRecordCommand
-			?? (_revertRecordCommand = new DelegateCommand<PendingChangeValue>(ExecuteResetRecordCommand));
+			?? (_revertRecordCommand = new DelegateCommand<PendingChangeValue>(ExecuteRevertRecordCommand));
 
-		private async void ExecuteResetRecordCommand(PendingChangeValue value)
+		private async void ExecuteRevertRecordCommand(PendingChangeValue value)
 		{
 			// This matches on FieldName. When there is no current value, null is passed to the
 			// revert.

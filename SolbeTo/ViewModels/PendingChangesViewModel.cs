@@ -524,20 +524,20 @@ namespace SolbeTo.ViewModels
                                     // The output name carries the upload time down to the second.
                                     // For example, an upload at 14:05:09 on 3 March 2021 gives
                                     // Accessions_2021-03-03-14-05-09.csv.
-                                    var itemsCount = _exportToCsvService.WriteAccessionsToCsv(convertedFile, Path.Combine(folder, $"Accessions_{selection.UploadedDateTime:yyyy-MM-dd-HH-mm-ss}.csv"),
+                                    var accessionsCount = _exportToCsvService.WriteAccessionsToCsv(convertedFile, Path.Combine(folder, $"Accessions_{selection.UploadedDateTime:yyyy-MM-dd-HH-mm-ss}.csv"),
                                         WhatToExport.All,
                                         collectionId);
 
                                     // A negative count marks a failed write, but it is listed as
                                     // an error only when the service also set LastError.
-                                    if (itemsCount < 0 && !string.IsNullOrEmpty(_exportToCsvService.LastError))
+                                    if (accessionsCount < 0 && !string.IsNullOrEmpty(_exportToCsvService.LastError))
                                     {
                                         errors.Add(_exportToCsvService.LastError);
                                     }
 
-                                    _loggingService.Info($"Exported {itemsCount} accessions for {selection.RecordUuid}");
+                                    _loggingService.Info($"Exported {accessionsCount} accessions for {selection.RecordUuid}");
 
-                                    summary.AppendLine(string.Format(Resources.ExportToCsvSummaryFormat02, itemsCount));
+                                    summary.AppendLine(string.Format(Resources.ExportToCsvSummaryFormat02, accessionsCount));
                                 }
 
                                 if (items)

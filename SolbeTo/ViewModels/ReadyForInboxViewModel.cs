@@ -377,17 +377,17 @@ namespace SolbeTo.ViewModels
                                 return;
                             }
 
-                            var success = await SyncUpload(downloadedFile);
+                            var collectionId = await SyncUpload(downloadedFile);
 
                             // 0 means the post failed or was cancelled, so the upload is not
                             // marked as synced.
-                            if (success == 0)
+                            if (collectionId == 0)
                             {
                                 return;
                             }
 
                             // mark as synched
-                            await _downloadHandHeldUploadsService.SetStatusToSynced(upload, success);
+                            await _downloadHandHeldUploadsService.SetStatusToSynced(upload, collectionId);
                         }
                         catch (StorageException)
                         {

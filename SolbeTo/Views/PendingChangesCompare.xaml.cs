@@ -37,14 +37,14 @@ namespace SolbeTo.Views
         {
             if (e.HorizontalChange != 0)
             {
-                var internalScrollHost = CurrentValues.GetType();
+                var dataGridType = CurrentValues.GetType();
 
                 // InternalScrollHost is a non-public DataGrid property read through reflection. If
                 // it is missing or throws, the copy is skipped and the grids simply scroll on
                 // their own.
                 try
                 {
-                    (internalScrollHost
+                    (dataGridType
                         .InvokeMember("InternalScrollHost",
                             BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetProperty, null,
                             NewValues, null) as
@@ -58,11 +58,11 @@ namespace SolbeTo.Views
 
             if (e.VerticalChange != 0)
             {
-                var internalScrollHost = CurrentValues.GetType();
+                var dataGridType = CurrentValues.GetType();
 
                 try
                 {
-                    (internalScrollHost
+                    (dataGridType
                         .InvokeMember("InternalScrollHost",
                             BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetProperty, null,
                             NewValues, null) as
@@ -83,10 +83,10 @@ namespace SolbeTo.Views
         {
             if (e.HorizontalChange != 0)
             {
-                var internalScrollHost = CurrentValues.GetType();
+                var dataGridType = CurrentValues.GetType();
                 try
                 {
-                    (internalScrollHost
+                    (dataGridType
                         .InvokeMember("InternalScrollHost",
                             BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetProperty, null,
                             CurrentValues, null) as
@@ -100,10 +100,10 @@ namespace SolbeTo.Views
 
             if (e.VerticalChange != 0)
             {
-                var internalScrollHost = CurrentValues.GetType();
+                var dataGridType = CurrentValues.GetType();
                 try
                 {
-                    (internalScrollHost
+                    (dataGridType
                         .InvokeMember("InternalScrollHost",
                             BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetProperty, null,
                             CurrentValues, null) as
