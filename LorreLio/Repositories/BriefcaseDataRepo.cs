@@ -248,7 +248,7 @@ namespace LorreLio.Repositories
                 var col = repo.GetByID(collectionId);
                 // Only code list type 35 supplies the label statuses, and both status slots share
                 // the resulting list.
-                var codelist = col.CodeLists.Where(v => v.CodeListTypeID == (int) CodeListType.LabelType);
+                var codelist = col.CodeLists.Where(v => v.CodeListTypeID == 35);
 
                 barcodes.ItemLabelStatus1 = codelist.Select(l => l.CodeName).ToList();
                 barcodes.ItemLabelStatus2 = barcodes.ItemLabelStatus1;

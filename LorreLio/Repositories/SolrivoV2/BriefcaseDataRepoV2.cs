@@ -926,7 +926,7 @@ namespace LorreLio.Repositories.SolrivoV2
 		private void CreateMaterialLabelStatus()
 		{
 			foreach (var list in _serverData.CoreData.CodeTablesData.CodeLists
-				.Where(v => v.CodeListTypeID == (int) CodeListType.LabelType))
+				.Where(v => v.CodeListTypeID == 35))
 			{
 				var s = new MaterialLabelStatus
 				{
