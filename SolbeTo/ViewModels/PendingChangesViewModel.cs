@@ -79,10 +79,10 @@ namespace SolbeTo.ViewModels
             // index.
             Status = new List<ChangeStatusViewModel>
             {
-                new ChangeStatusViewModel { Status = 0, Name = Resources.Ready },
-                new ChangeStatusViewModel { Status = 3, Name = Resources.Processing },
-                new ChangeStatusViewModel { Status = 1, Name = Resources.Processed },
-                new ChangeStatusViewModel { Status = 2, Name = Resources.PartialSubmissions },
+                new ChangeStatusViewModel { Status = ChangeStatusViewModel.Ready, Name = Resources.Ready },
+                new ChangeStatusViewModel { Status = ChangeStatusViewModel.Processing, Name = Resources.Processing },
+                new ChangeStatusViewModel { Status = ChangeStatusViewModel.Processed, Name = Resources.Processed },
+                new ChangeStatusViewModel { Status = ChangeStatusViewModel.PartialSubmissions, Name = Resources.PartialSubmissions },
             };
             // The filter starts on Ready (code 0). The field is set directly so the setter does
             // not run its refresh during construction.
@@ -149,7 +149,7 @@ namespace SolbeTo.ViewModels
                 SetProperty(ref _statusFilter, value);
                 // A code outside 0 to 3 changes the stored filter but leaves the flags and the
                 // list unchanged.
-                if (_statusFilter.Status == 0)
+                if (_statusFilter.Status == ChangeStatusViewModel.Ready)
                 {
                     ShowReadyList = true;
                     ShowProcessedList = false;
@@ -160,7 +160,7 @@ namespace SolbeTo.ViewModels
                         RefreshUploadsListCommand.Execute();
                     }
                 }
-                else if (_statusFilter.Status == 1)
+                else if (_statusFilter.Status == ChangeStatusViewModel.Processed)
                 {
                     ShowReadyList = false;
                     ShowProcessedList = true;
@@ -171,7 +171,7 @@ namespace SolbeTo.ViewModels
                         RefreshUploadsListCommand.Execute();
                     }
                 }
-                else if (_statusFilter.Status == 2)
+                else if (_statusFilter.Status == ChangeStatusViewModel.PartialSubmissions)
                 {
                     ShowReadyList = false;
                     ShowProcessedList = false;
@@ -182,7 +182,7 @@ namespace SolbeTo.ViewModels
                         RefreshUploadsListCommand.Execute();
                     }
                 }
-                else if (_statusFilter.Status == 3)
+                else if (_statusFilter.Status == ChangeStatusViewModel.Processing)
                 {
                     ShowReadyList = false;
                     ShowProcessedList = false;

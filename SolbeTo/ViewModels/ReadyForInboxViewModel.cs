@@ -74,8 +74,8 @@ namespace SolbeTo.ViewModels
             // The order matters: the first entry (Ready) is the starting filter.
             Status = new List<ChangeStatusViewModel>
             {
-                new ChangeStatusViewModel {Status = 0, Name = Properties.Resources.Ready},
-                new ChangeStatusViewModel {Status = 1, Name = Properties.Resources.Processed}
+                new ChangeStatusViewModel {Status = ChangeStatusViewModel.Ready, Name = Properties.Resources.Ready},
+                new ChangeStatusViewModel {Status = ChangeStatusViewModel.Processed, Name = Properties.Resources.Processed}
             };
 
             _statusFilter = Status.First();
@@ -145,7 +145,7 @@ namespace SolbeTo.ViewModels
                 // Status 0 shows the ready list and status 1 shows processed uploads; either
                 // choice reloads from the server, because ShowProcessedList decides which list
                 // GetAvailableFileList returns.
-                if (_statusFilter.Status == 0)
+                if (_statusFilter.Status == ChangeStatusViewModel.Ready)
                 {
                     ShowReadyList = true;
                     ShowProcessedList = false;
@@ -156,7 +156,7 @@ namespace SolbeTo.ViewModels
                         RefreshUploadsListCommand.Execute();
                     }
                 }
-                else if (_statusFilter.Status == 1)
+                else if (_statusFilter.Status == ChangeStatusViewModel.Processed)
                 {
                     ShowReadyList = false;
                     ShowProcessedList = true;

@@ -1,6 +1,7 @@
 using CsvHelper.Configuration;
 using LorreLio.BusinessLayer.Post.Pocos;
 using System.Linq;
+using TellaZo.DataLayer;
 
 namespace SolbeTo.Services.ExportMaps
 {
@@ -19,7 +20,7 @@ namespace SolbeTo.Services.ExportMaps
             // Event types come from CollObjectMap's shared code lists, limited to list type 6; an
             // unmatched id gives an empty code. Those lists must be loaded before events are
             // written.
-            Map(m => m.EventTypeID).ConvertUsing(arg => CollObjectMap.CodeLists.FirstOrDefault(c => c.CodeID == arg.EventTypeID && c.CodeListTypeID == 6)?.CodeValue ?? string.Empty).Name("EventType");
+            Map(m => m.EventTypeID).ConvertUsing(arg => CollObjectMap.CodeLists.FirstOrDefault(c => c.CodeID == arg.EventTypeID && c.CodeListTypeID == (int) CodeListType.TaskType)?.CodeValue ?? string.Empty).Name("EventType");
             Map(m => m.EventStatus).Name("EventStatus");
             Map(m => m.EventStatusDate).Name("EventStatusDate");
             Map(m => m.EventEntryKind).Name("EventEntryKind");

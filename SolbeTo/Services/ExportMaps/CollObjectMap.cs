@@ -4,6 +4,7 @@ using ServiceStack.OrmLite;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using TellaZo.DataLayer;
 
 namespace SolbeTo.Services.ExportMaps
 {
@@ -32,18 +33,18 @@ namespace SolbeTo.Services.ExportMaps
             // The number after CodeListTypeID picks the code list for that field; an ID missing
             // from that list, or a list that was never loaded, gives an empty string rather than
             // failing.
-            Map(m => m.AccTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.AccTypeId && c.CodeListTypeID == 17)?.CodeValue ?? string.Empty).Name("AccTypeCode");
-            Map(m => m.DetTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.DetTypeId && c.CodeListTypeID == 10)?.CodeValue ?? string.Empty).Name("DetType");
+            Map(m => m.AccTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.AccTypeId && c.CodeListTypeID == (int) CodeListType.AccessionType)?.CodeValue ?? string.Empty).Name("AccTypeCode");
+            Map(m => m.DetTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.DetTypeId && c.CodeListTypeID == (int) CodeListType.DetType)?.CodeValue ?? string.Empty).Name("DetType");
             
-            Map(m => m.DetLevelId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.DetLevelId && c.CodeListTypeID == 9)?.CodeValue ?? string.Empty).Name("DetLevelCode");
+            Map(m => m.DetLevelId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.DetLevelId && c.CodeListTypeID == (int) CodeListType.DetLevel)?.CodeValue ?? string.Empty).Name("DetLevelCode");
             Map(m => m.DetPerson).Name("DetPerson");
             Map(m => m.DetComment).Name("DetComment");
             Map(m => m.OriginName).Name("OriginName");
-            Map(m => m.ProvenanceId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.ProvenanceId && c.CodeListTypeID == 14)?.CodeValue ?? string.Empty).Name("ProvenanceCode");
-            Map(m => m.PropHistId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.PropHistId && c.CodeListTypeID == 15)?.CodeValue ?? string.Empty).Name("PropHistCode");
+            Map(m => m.ProvenanceId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.ProvenanceId && c.CodeListTypeID == (int) CodeListType.Provenance)?.CodeValue ?? string.Empty).Name("ProvenanceCode");
+            Map(m => m.PropHistId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.PropHistId && c.CodeListTypeID == (int) CodeListType.PropHist)?.CodeValue ?? string.Empty).Name("PropHistCode");
 
-            Map(m => m.MatTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.MatTypeId && c.CodeListTypeID == 2)?.CodeValue ?? string.Empty).Name("MaterialCode");
-            Map(m => m.SexTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.SexTypeId && c.CodeListTypeID == 1)?.CodeValue ?? string.Empty).Name("SexCodeAcc");
+            Map(m => m.MatTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.MatTypeId && c.CodeListTypeID == (int) CodeListType.MaterialType)?.CodeValue ?? string.Empty).Name("MaterialCode");
+            Map(m => m.SexTypeId).ConvertUsing(m => CodeLists.FirstOrDefault(c => c.CodeID == m.SexTypeId && c.CodeListTypeID == (int) CodeListType.Sex)?.CodeValue ?? string.Empty).Name("SexCodeAcc");
             Map(m => m.SpecCount).Name("SpecCount");
 
             // Restrictions stay null until LoadCodeLists runs, so writing a record before that
