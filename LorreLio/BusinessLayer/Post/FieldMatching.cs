@@ -1,3 +1,4 @@
+using TellaZo.DataLayer;
 using TellaZo.DataLayer2.Model;
 using ExCollEvent = TellaZo.DataLayer.Model.ExCollEvent;
 using ExCollItem = TellaZo.DataLayer.Model.ExCollItem;
@@ -53,22 +54,22 @@ namespace LorreLio.BusinessLayer.Post
                             switch(text)
                             {
                                 case "Critical":
-                                    i.Condition = 1;
+                                    i.Condition = (int) ItemConditionTypeNew.Critical;
                                     break;
                                 case "Poor":
-                                    i.Condition = 2;
+                                    i.Condition = (int) ItemConditionTypeNew.Poor;
                                     break;
                                 case "Fair":
-                                    i.Condition = 3;
+                                    i.Condition = (int) ItemConditionTypeNew.Fair;
                                     break;
                                 case "Normal":
-                                    i.Condition = 4;
+                                    i.Condition = (int) ItemConditionTypeNew.Normal;
                                     break;
                                 case "Good":
-                                    i.Condition = 5;
+                                    i.Condition = (int) ItemConditionTypeNew.Good;
                                     break;
                                 case "Excellent":
-                                    i.Condition = 6;
+                                    i.Condition = (int) ItemConditionTypeNew.Excellent;
                                     break;
                             }
                         }
@@ -86,17 +87,17 @@ namespace LorreLio.BusinessLayer.Post
                             // leaves Condition as it was.
                             switch (System.Convert.ToInt32(clientRow["Condition"]))
                             {
-                                case 1:
-                                    i.Condition = 2;
+                                case (int) ItemConditionTypeOld.Poor:
+                                    i.Condition = (int) ItemConditionTypeNew.Poor;
                                     break;
-                                case 2:
-                                    i.Condition = 3;
+                                case (int) ItemConditionTypeOld.Fair:
+                                    i.Condition = (int) ItemConditionTypeNew.Fair;
                                     break;
-                                case 3:
-                                    i.Condition = 5;
+                                case (int) ItemConditionTypeOld.Good:
+                                    i.Condition = (int) ItemConditionTypeNew.Good;
                                     break;
-                                case 4:
-                                    i.Condition = 6;
+                                case (int) ItemConditionTypeOld.Excellent:
+                                    i.Condition = (int) ItemConditionTypeNew.Excellent;
                                     break;
                             }
                         }
@@ -127,22 +128,22 @@ namespace LorreLio.BusinessLayer.Post
                             switch (text)
                             {
                                 case "Critical":
-                                    serverRow["Condition"] = 1;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Critical;
                                     break;
                                 case "Poor":
-                                    serverRow["Condition"] = 2;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Poor;
                                     break;
                                 case "Fair":
-                                    serverRow["Condition"] = 3;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Fair;
                                     break;
                                 case "Normal":
-                                    serverRow["Condition"] = 4;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Normal;
                                     break;
                                 case "Good":
-                                    serverRow["Condition"] = 5;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Good;
                                     break;
                                 case "Excellent":
-                                    serverRow["Condition"] = 6;
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Excellent;
                                     break;
                             }
                         }
@@ -159,17 +160,17 @@ namespace LorreLio.BusinessLayer.Post
                             // 3→5, 4→6.
                             switch (System.Convert.ToInt32(clientRow["Condition"]))
                             {
-                                case 1:
-                                    serverRow["Condition"] = 2;
+                                case (int) ItemConditionTypeOld.Poor:
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Poor;
                                     break;
-                                case 2:
-                                    serverRow["Condition"] = 3;
+                                case (int) ItemConditionTypeOld.Fair:
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Fair;
                                     break;
-                                case 3:
-                                    serverRow["Condition"] = 5;
+                                case (int) ItemConditionTypeOld.Good:
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Good;
                                     break;
-                                case 4:
-                                    serverRow["Condition"] = 6;
+                                case (int) ItemConditionTypeOld.Excellent:
+                                    serverRow["Condition"] = (int) ItemConditionTypeNew.Excellent;
                                     break;
                             }
                         }
