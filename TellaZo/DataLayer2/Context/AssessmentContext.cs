@@ -74,7 +74,7 @@ namespace TellaZo.DataLayer2.Context
             {
                 // updateKind 100 marks an assessment as locked; every other value counts as
                 // unlocked.
-                return c.Assessment.Where(e => e.updateKind != 100).ToList();
+                return c.Assessment.Where(e => e.updateKind != (int) UpdateKind.Locked).ToList();
             }
         }
 
@@ -84,7 +84,7 @@ namespace TellaZo.DataLayer2.Context
             {
                 // Builds the label that GetAssessmentByNameFullWithOwnerAndNumberAsync matches
                 // against; the two formats have to stay identical.
-                return c.Assessment.Where(e => e.updateKind != 100).Select(e => $"{e.number} - {e.title} ({e.assignedTo})").ToList();
+                return c.Assessment.Where(e => e.updateKind != (int) UpdateKind.Locked).Select(e => $"{e.number} - {e.title} ({e.assignedTo})").ToList();
             }
         }
 
@@ -135,8 +135,8 @@ namespace TellaZo.DataLayer2.Context
             {
                 // updateKind values 1, 2 and 50 count as pending changes, and assessments and
                 // entries are added together.
-                var assessmentChanges = await ct.Assessment.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-                var entryChanges = await ct.AssessmentEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+                var assessmentChanges = await ct.Assessment.CountAsync(a => a.updateKind == (int) UpdateKind.Insert || a.updateKind == (int) UpdateKind.Update || a.updateKind == (int) UpdateKind.InsertSaved);
+                var entryChanges = await ct.AssessmentEntry.CountAsync(a => a.updateKind == (int) UpdateKind.Insert || a.updateKind == (int) UpdateKind.Update || a.updateKind == (int) UpdateKind.InsertSaved);
                 return assessmentChanges + entryChanges;
             }
         }

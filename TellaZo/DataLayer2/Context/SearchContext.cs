@@ -62,7 +62,7 @@ namespace TellaZo.DataLayer2.Context
                     if (!string.IsNullOrEmpty(accessionNumber))
                     {
                         var names = await context.AccessionAppChildlessView01.Where(c =>
-                                (c.updateKind == 1 || c.updateKind == 50) &&
+                                (c.updateKind == (int) UpdateKind.Insert || c.updateKind == (int) UpdateKind.InsertSaved) &&
                                 c.accessionNumber.ToUpper().Contains(accessionNumber.ToUpper()))
                             .AsNoTracking()
                             .ToListAsync(); 
@@ -71,7 +71,7 @@ namespace TellaZo.DataLayer2.Context
                     if (string.IsNullOrEmpty(taxon))
                     {
                         var names = await context.AccessionAppChildlessView01.Where(c =>
-                                (c.updateKind == 1 || c.updateKind == 50))
+                                (c.updateKind == (int) UpdateKind.Insert || c.updateKind == (int) UpdateKind.InsertSaved))
                             .AsNoTracking()
                             .ToListAsync();
                         return names;
@@ -79,7 +79,7 @@ namespace TellaZo.DataLayer2.Context
                     else
                     {
                         var names = await context.AccessionAppChildlessView01.Where(c =>
-                            (c.updateKind == 1 || c.updateKind == 50) && c.scientificName.ToUpper() == taxon.ToUpper())
+                            (c.updateKind == (int) UpdateKind.Insert || c.updateKind == (int) UpdateKind.InsertSaved) && c.scientificName.ToUpper() == taxon.ToUpper())
                             .AsNoTracking()
                             .ToListAsync();
                         return names;

@@ -82,8 +82,8 @@ namespace TellaZo.DataLayer2.Context {
 		/// </summary>
 		public static async Task<int> GetChangedCount(string path) {
 			using TicketContext ct = GetContext(path);
-			var ticketChanges = await ct.Ticket.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
-			var entryChanges = await ct.TicketEntry.CountAsync(a => a.updateKind == 1 || a.updateKind == 2 || a.updateKind == 50);
+			var ticketChanges = await ct.Ticket.CountAsync(a => a.updateKind == (int) UpdateKind.Insert || a.updateKind == (int) UpdateKind.Update || a.updateKind == (int) UpdateKind.InsertSaved);
+			var entryChanges = await ct.TicketEntry.CountAsync(a => a.updateKind == (int) UpdateKind.Insert || a.updateKind == (int) UpdateKind.Update || a.updateKind == (int) UpdateKind.InsertSaved);
 			int changes = ticketChanges + entryChanges;
 			return changes;
 		}
