@@ -126,7 +126,10 @@ namespace SolbeTo.Services
                 // whoever is logged in.
                 _roles.Clear();
                 LoadRoles(pers.PersInit, collectionId);
-                var result = IsUserAdmin() ||
+                // The admin rule of IsUserAdmin, on this person's roles alone: IsUserAdmin would
+                // add the session user's roles when this person has none on the selected collection.
+                var result = IsInRole(_globalsService.LastSelectedCollectionId, _roles, SysModule.Module00General, AccessLevel.Level15System) ||
+                    IsInRole(_globalsService.LastSelectedCollectionId, _roles, SysModule.Module05AppManager, AccessLevel.Level15System) ||
                     IsInRole(collectionId, _roles, SysModule.Module82ExcelAndCsv, AccessLevel.Level03Write);
 
                 // The imported person's roles are dropped so the next check reloads roles for the
