@@ -33,12 +33,13 @@ namespace IrisAppManTerm
             var credRules = new Corema.Data.Rules.UserCredDataSetRules();
             
             _loggingService.Info("Try Single sign-on");
-            // Single sign-on is tried first, and args[2] and args[3] are read only if it fails.
+            // Single sign-on is tried first, and args[2] and the password are read only if it
+            // fails. The App Manager passes the password on standard input, not as args[3].
             if (GlobalsService.CredRules.Logon(Environment.UserName, string.Empty, AppConfig.GlobalOptions.SingleSignOn))
             {
                 _loggingService.Info("Try Single sign-on returned true");
             }
-            else if (!credRules.Logon(args[2], args[3]))
+            else if (!credRules.Logon(args[2], args.Length > 3 ? args[3] : Console.In.ReadLine()))
             {
                 _loggingService.Info("IrisAppManTerm: Login failed");
                 return;

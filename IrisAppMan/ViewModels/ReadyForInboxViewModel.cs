@@ -376,13 +376,18 @@ namespace IrisAppMan.ViewModels
                     UseShellExecute = false,
                     WindowStyle = ProcessWindowStyle.Hidden,
                     RedirectStandardOutput = true,
+                    RedirectStandardInput = true,
                     CreateNoWindow = true,
                     FileName = "IrisAppManTerm.exe",
-                    Arguments = "SYNCH " + QuoteArgument(path) + " " + QuoteArgument(GlobalsService.UserName) + " " + QuoteArgument(GlobalsService.Password)
+                    Arguments = "SYNCH " + QuoteArgument(path) + " " + QuoteArgument(GlobalsService.UserName)
                 }
             };
 
             process.Start();
+            // The password goes through standard input, where other processes cannot read it as
+            // they can the command line.
+            process.StandardInput.WriteLine(GlobalsService.Password);
+            process.StandardInput.Close();
             // Standard output is read to the end before WaitForExit. If the child fills the
             // redirected pipe while nobody reads it, both processes wait on each other.
             var output = process.StandardOutput.ReadToEnd();

@@ -521,14 +521,19 @@ namespace SolbeTo.ViewModels
                     UseShellExecute = false,
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
                     RedirectStandardOutput = true,
+                    RedirectStandardInput = true,
                     CreateNoWindow = true,
                     FileName = "IrisMobileSync.exe",
                     Arguments =
-                        $"SYNCH {QuoteArgument(path)} {QuoteArgument(GlobalsService.UserName)} {QuoteArgument(GlobalsService.Password)}"
+                        $"SYNCH {QuoteArgument(path)} {QuoteArgument(GlobalsService.UserName)}"
                 }
             };
 
             proc.Start();
+            // The password goes through standard input, where other processes cannot read it as
+            // they can the command line.
+            proc.StandardInput.WriteLine(GlobalsService.Password);
+            proc.StandardInput.Close();
 
             // Standard output is read to the end before waiting for exit; waiting first can stall
             // if the tool fills the output pipe.

@@ -9,25 +9,29 @@ using Xunit;
 namespace AppManager.Tests
 {
     /// <summary>
-    /// The console helper as the App Manager starts it: IrisMobileSync.exe SYNCH file user password,
-    /// with the Iris host stand-in's folder in a temp folder. Its users come from the exe's config.
+    /// The console helper as the App Manager starts it: IrisMobileSync.exe SYNCH file user, with the
+    /// password on standard input (or as the README's fourth argument), and the Iris host
+    /// stand-in's folder in a temp folder. Its users come from the exe's config.
     /// </summary>
     [Collection("LOCAL connection")]
     public class InboxSyncTests
     {
-        private static (int ExitCode, string Folder) Synch(string file, string user, string password)
+        private static (int ExitCode, string Folder) Synch(string file, string user, string password, bool passwordAsArgument = false)
         {
             var folder = Path.Combine(Path.GetTempPath(), "irishost-" + Guid.NewGuid().ToString("N"));
             var exe = Path.Combine(Path.GetDirectoryName(typeof(InboxSyncTests).Assembly.Location), "IrisMobileSync.exe");
             var onMono = Type.GetType("Mono.Runtime") != null;
-            var start = new ProcessStartInfo(onMono ? "mono" : exe, $"{(onMono ? "\"" + exe + "\" " : "")}SYNCH \"{file}\" {user} {password}")
+            var start = new ProcessStartInfo(onMono ? "mono" : exe, $"{(onMono ? "\"" + exe + "\" " : "")}SYNCH \"{file}\" {user}{(passwordAsArgument ? " " + password : "")}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardInput = true,
             };
             start.EnvironmentVariables["IRISHOST_FOLDER"] = folder;
             using (var process = Process.Start(start))
             {
+                process.StandardInput.WriteLine(password);
+                process.StandardInput.Close();
                 process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return (process.ExitCode, folder);
@@ -57,7 +61,7 @@ namespace AppManager.Tests
         [Fact]
         public void AWrongPasswordGivesExitCodeZeroAndNoJob()
         {
-            var (exitCode, folder) = Synch(PostSessionTests.MakeUpload("1.1"), "JD", "wrong");
+            var (exitCode, folder) = Synch(PostSessionTests.MakeUpload("1.1"), "JD", "wrong", true);
 
             Assert.Equal(0, exitCode);
             Assert.False(Directory.Exists(Path.Combine(folder, "inbox")) && Directory.EnumerateFiles(Path.Combine(folder, "inbox")).Any());
