@@ -43,14 +43,6 @@ namespace IrisAppMan
             // register global Mainwindow Viewmodel
             Container.Register<MainWindowViewModel>(Reuse.Singleton);
 
-            // Batch jobs run on a thread-pool thread and are not awaited. The main window is still
-            // created and registered as the shell, so the application keeps running, but
-            // InitializeShell never shows it.
-            if (App.BatchMode)
-            {
-                Task.Run(() => BatchEntryPoint.Run(Container, App.Args));
-            }
-
             // now create the Main Window with Regions and Manager
             var mainWindow = Container.Resolve<MainWindow>();
 
@@ -84,6 +76,14 @@ namespace IrisAppMan
                 _logger.Info("Logon failed");
                 Application.Current.Shutdown();
                 return;
+            }
+
+            // Batch jobs start only after the version check and logon, on a thread-pool thread,
+            // and are not awaited. The main window is still created and registered as the shell,
+            // so the application keeps running, but it is not shown.
+            if (App.BatchMode)
+            {
+                Task.Run(() => BatchEntryPoint.Run(Container, App.Args));
             }
 
             _logger.Info("Show main window");
