@@ -5,7 +5,7 @@ namespace LorreLio.AppServer.ServiceModel.Services
 	/// <summary>
 	/// Deletes one offline map, found by MapUuid under the customer.
 	/// </summary>
-	[Route("/offlinemaplist")]
+	[Route("/offlinemapdelete")]
 	public class OfflineMapDelete : IReturn<OfflineMapDeleteResponse>
 	{
 		public int CustomerId { get; set; }
