@@ -302,7 +302,7 @@ namespace SolbeTo.Internal
         }
 
         /// <summary>
-        /// Runs the same CollInsp update as the inspection variant.
+        /// The same update as the inspection variant, on the task entries (CollEventEntry).
         /// </summary>
         public static int ReplaceItemIdObjectIdInTaskEntriesInConvertedSqliteFile(string workingFolder,
             string convertedSqliteFileName, int newEventId)
@@ -310,13 +310,13 @@ namespace SolbeTo.Internal
             int numRows = 0;
             using (var sqliteConnection = DbUtils.GetSqliteConnection(workingFolder.CombineExt(convertedSqliteFileName)))
             {
-                foreach (var entry in sqliteConnection.Select<CollInspApp>(p => p.EventID == newEventId))
+                foreach (var entry in sqliteConnection.Select<CollEventEntryApp>(p => p.EventID == newEventId))
                 {
                     var newItemId = sqliteConnection.Single<CollItem>(p => p.ItemUuid == entry.MaterialUuid);
                     if (newItemId != null)
                     {
                         var newItemNo = GetItemAccNoFull(newItemId.ItemID, ServerConnectionStringService.Get());
-                        numRows = numRows + sqliteConnection.ExecuteSql("UPDATE CollInsp SET EntryName = @entryName WHERE MaterialUuId = @materialUuid",
+                        numRows = numRows + sqliteConnection.ExecuteSql("UPDATE CollEventEntry SET EntryName = @entryName WHERE MaterialUuId = @materialUuid",
                                                                           new { entryName = newItemNo, materialUuid = newItemId.ItemUuid });
                     }
                 }
