@@ -172,7 +172,9 @@ namespace SolbeTo.Services
                 // Single returns null when there are no rows, which is handled on the next line.
                 var version = dbSource.Single<DatabaseVersion>(x => true);
                 if (version == null) return;
-                if (string.IsNullOrEmpty(version.IrisDbVersion) &&
+                // A file that names its Iris version is read by its own schema; else the server's
+                // version picks the scale.
+                if (!string.IsNullOrEmpty(version.IrisDbVersion) &&
                     version.IrisDbVersion != "IrisDbVersion")
                 {
                     if (version.IsVersion11OrHigher())

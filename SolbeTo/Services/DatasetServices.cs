@@ -215,8 +215,8 @@ namespace SolbeTo.Services
                 // created file holds, or null when there is none.
                 var dbVer = db.Single<DatabaseVersion>(c => true);
                 var version = new DatabaseVersion { IrisDbVersion = irisDbVersion };
-                // Both branches set the same two fields; only a missing row also fixes VersionId
-                // at 1.
+                // Both branches set the same two fields; a missing row fixes VersionId at 1, an
+                // existing row keeps its own, so Save updates it.
                 if (dbVer == null)
                 {
                     version.VersionId = 1;
@@ -225,6 +225,7 @@ namespace SolbeTo.Services
                 }
                 else
                 {
+                    version.VersionId = dbVer.VersionId;
                     version.AppManagerVersion = fv.FileVersion;
                     version.SchemaVersion = schemaVersion;
                 }

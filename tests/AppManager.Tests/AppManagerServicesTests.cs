@@ -89,6 +89,14 @@ namespace AppManager.Tests
                 Assert.Equal(new[] { "Critical", "Poor" }, db.Query<string>("SELECT ItemConditionText FROM CollItem ORDER BY ItemID"));
             }
 
+            // The file names its Iris version, so its schema 1.1 picks the six-level scale, not the
+            // server's older version.
+            new DataChangesConversionService(new RecordingLog(), new GlobalsService(new RecordingLog()) { IrisDbVersion = "1.2.4" }).ConvertItemConditionValues(v4);
+            using (var db = DbUtils.GetSqliteConnection(v4))
+            {
+                Assert.Equal(new long[] { 1, 2 }, db.Query<long>("SELECT Condition FROM CollItem ORDER BY ItemID"));
+            }
+
             using (var db = DbUtils.GetSqliteConnection(v5))
             {
                 Assert.Equal(new long[] { 1, 2, 1 }, new[] { "AccessionApp", "AccessionMaterialApp", "Ticket" }.Select(t => SampleBriefcase.Count(db, t)));
@@ -112,12 +120,16 @@ namespace AppManager.Tests
         }
 
         [Fact]
-        public void CancelledBuildGetsNoStampAndVersionThreeFilesNoVersionTable()
+        public void CancelledBuildGetsNoStampARestampKeepsOneRowAndVersionThreeFilesNoVersionTable()
         {
             var path = SampleBriefcase.NewV4File();
 
             Assert.False((bool) Step("SetDatabaseVersion", path, new CancellationToken(true), "1.1", "1.3.5", true));
             Assert.Null(VersionRow(path));
+
+            Step("SetDatabaseVersion", path, CancellationToken.None, "1.0", "1.2.4", false);
+            Step("SetDatabaseVersion", path, CancellationToken.None, "1.1", "1.3.5", false);
+            Assert.Equal(("1.1", "1.3.5"), (VersionRow(path).SchemaVersion, VersionRow(path).IrisDbVersion));
 
             Assert.True((bool) Step("SetDatabaseVersion", path, CancellationToken.None, "0.0", "1.2.4", true));
             using (var db = DbUtils.GetSqliteConnection(path))
