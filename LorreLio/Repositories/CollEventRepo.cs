@@ -59,8 +59,8 @@ namespace LorreLio.Repositories
                 baseSQL = this.FormatWithTableNames("SELECT e.EventID, e.EventKind, e.EventNo, e.EventName, e.EventNameFull, e.EventTypeID, e.EventStatus, e.EventStatusDate, e.EventEntryKind, e.Descr, e.Priority, e.OwnerInit, e.ExpCost, e.ActCost, e.StartDate, e.EndDate, e.Comment, e.RegInit, e.RegDate, e.ModInit, e.ModDate, i.EventEntryID, i.EventID, i.EntryKind, i.EntryName, i.ObjectId, i.ItemID, i.TaxonID, i.PlaceID, i.EntryStatus, i.EntryStatusDate, i.EntryInfo1, i.EntryInfo2, i.Comment, i.SortSeq,  i.RegInit, i.RegDate, i.ModInit, i.ModDate FROM {0} e LEFT JOIN {1} i ON e.EventID = i.EventID ");
             }
 
-            // baseInspectionSQL is only built for the SERVER domain, so GetInspectionByID and
-            // FetchForBriefcase need that domain to have a query to run.
+            // Only the SERVER domain probes its CollInsp for the risk columns; a local file names
+            // them as the properties do.
             if (_domainID == "SERVER")
             {
                 // The sys.columns probe is SQL Server syntax; it decides whether the risk columns
@@ -79,6 +79,10 @@ namespace LorreLio.Repositories
                     // insert and update statements write.
                     baseInspectionSQL = this.FormatWithTableNames("SELECT e.EventID, e.EventKind, e.EventNo, e.EventName, e.EventNameFull, e.EventTypeID, e.EventStatus, e.EventStatusDate, e.EventEntryKind, e.Descr, e.Priority, e.OwnerInit, e.ExpCost, e.ActCost, e.StartDate, e.EndDate, e.Comment, e.RegInit, e.RegDate, e.ModInit, e.ModDate, i.InspID, i.EventID, i.EntryKind, i.EntryName, i.ObjectID, i.ItemID, i.EntryStatus, i.EntryStatusDate , i.EntryInfo1, i.EntryInfo2, i.InspDate, i.OverallCondID, i.OverallValueID, i.AgeClassID, i.LifeTimeID , i.PhysCond, i.StructCond, i.WorkTypeIDs, i.WorkPriority, i.SafetyRisk, i.Management, i.RootDamage, i.StemDamage , i.BranchDamage, i.DecayDamage, i.DiseaseDamage, i.PestDamage, i.Height, i.Trunks, i.StemDiam, i.StemGirth , i.CrownN, i.CrownS, i.CrownE, i.CrownW, i.Comment, i.RegInit, i.RegDate, i.ModInit, i.ModDate, i.Sortseq, i.DamageRisk AS RiskOfDamage, i.OccupancyRisk AS RiskTargetOccupancy, i.RiskScore, i.RiskComment FROM {0} e LEFT JOIN {2} i ON e.EventID = i.EventID ");
                 }
+            }
+            else
+            {
+                baseInspectionSQL = this.FormatWithTableNames("SELECT e.EventID, e.EventKind, e.EventNo, e.EventName, e.EventNameFull, e.EventTypeID, e.EventStatus, e.EventStatusDate, e.EventEntryKind, e.Descr, e.Priority, e.OwnerInit, e.ExpCost, e.ActCost, e.StartDate, e.EndDate, e.Comment, e.RegInit, e.RegDate, e.ModInit, e.ModDate, i.InspID, i.EventID, i.EntryKind, i.EntryName, i.ObjectID, i.ItemID, i.EntryStatus, i.EntryStatusDate , i.EntryInfo1, i.EntryInfo2, i.InspDate, i.OverallCondID, i.OverallValueID, i.AgeClassID, i.LifeTimeID , i.PhysCond, i.StructCond, i.WorkTypeIDs, i.WorkPriority, i.SafetyRisk, i.Management, i.RootDamage, i.StemDamage , i.BranchDamage, i.DecayDamage, i.DiseaseDamage, i.PestDamage, i.Height, i.Trunks, i.StemDiam, i.StemGirth , i.CrownN, i.CrownS, i.CrownE, i.CrownW, i.Comment, i.RegInit, i.RegDate, i.ModInit, i.ModDate, i.Sortseq, i.RiskOfDamage, i.RiskTargetOccupancy, i.RiskScore, i.RiskComment FROM {0} e LEFT JOIN {2} i ON e.EventID = i.EventID ");
             }
         }
         /// <summary>

@@ -49,6 +49,14 @@ namespace AppManager.Tests
                 Assert.Equal(new[] { "Critical", "Poor" }, versionRepo.Db.Query<string>("SELECT ItemConditionText FROM CollItem ORDER BY ItemID"));
                 versionRepo.FillItemConditionTextAccordingToVersion(new DatabaseVersion { SchemaVersion = "1.0" });
                 Assert.Equal(new[] { "Poor", "Fair" }, versionRepo.Db.Query<string>("SELECT ItemConditionText FROM CollItem ORDER BY ItemID"));
+                versionRepo.Db.Execute("UPDATE CollInsp SET RiskOfDamage = 2");
+            }
+
+            // A local file's inspections, with the risk columns it names as the properties do.
+            using (var eventRepo = new CollEventRepo("LOCAL"))
+            {
+                var inspection = eventRepo.GetInspectionByID(502).InspEntries.Single();
+                Assert.Equal((701, (int?) 2), (inspection.InspID, (int?) inspection.RiskOfDamage));
             }
 
             File.Delete(path);
