@@ -32,9 +32,9 @@ namespace LorreLio.Repositories
             return conn.Query<Restriction>(sqlSelect).ToList();
         }
         #region Data Access
-        public List<TaxGroup> FetchAll()
+        public List<Restriction> FetchAll()
         {
-            return Db.Query<TaxGroup>(sqlSelect).ToList();
+            return Db.Query<Restriction>(sqlSelect).ToList();
         }
         #endregion
     }

@@ -37,9 +37,9 @@ namespace LorreLio.Repositories
         {
             return Db.Query<SelfPopList>(FormatWithTableNames(SqlSelectFmt) + WhereSelfPopId, new { SelfPopID = selfPopID }).FirstOrDefault();
         }
-        public List<CollMap> FetchAll()
+        public List<SelfPopList> FetchAll()
         {
-            return Db.Query<CollMap>(FormatWithTableNames(SqlSelectFmt)).ToList();
+            return Db.Query<SelfPopList>(FormatWithTableNames(SqlSelectFmt)).ToList();
         }
     }
 }
