@@ -618,8 +618,9 @@ namespace SolbeTo.Services
                         var tryget = eventId < 0;
                         var newEventId = tryget ? GetLastEventIdFromDatabase(con, csvFile, collectionId) : eventId;
                         // The id is checked against CollEvent, and the record takes its EventId
-                        // from the row found.
+                        // from the row found; an event that Iris does not hold gets no record.
                         var detail = con.Single<CollEventDetails>(c => c.EventID == newEventId);
+                        if (detail == null) continue;
                         var signalRecord = new SignalRecord
                         {
                             Type = tryget ? "NEWTASK" : "TASK",
@@ -751,6 +752,7 @@ namespace SolbeTo.Services
                         var tryget = eventId < 0;
                         var newEventId = tryget ? GetLastEventIdFromDatabase(con, csvFile, collectionId) : eventId;
                         var detail = con.Single<CollEventDetails>(c => c.EventID == newEventId);
+                        if (detail == null) continue;
                         var signalRecord = new SignalRecord
                         {
                             Type = tryget ? "NEWINSPECTION" : "INSPECTION",

@@ -151,11 +151,17 @@ namespace AppManager.Tests
             Step("AppendItemLines", _iris, 7, itemFile, Path.GetFileName(itemFile), (40, 1), records, "NEWITEM");
             Step("AppendTaskEntryLines", _iris, PathOf(units, "NEWTASKENTRY_"), "t.csv", (41, 1), records);
             Step("AppendInspectionEntryLines", _iris, PathOf(units, "NEWINSPECTIONENTRY_"), "i.csv", (42, 1), records);
+            // A task or an inspection whose event Iris does not hold gets no record.
+            var eventFile = Path.Combine(_folder, "TASK_x.csv");
+            File.WriteAllText(eventFile, "EventID,ChangeUuId\r\n999,rec-1\r\n");
+            Step("AppendTaskLines", _iris, eventFile, "TASK_x.csv", (43, 1), records, 7);
+            Step("AppendInspectionLines", _iris, eventFile, "TASK_x.csv", (44, 1), records, 7);
 
             Assert.Equal(new object[] { "NEWITEM", 40, "LIV1998.12*A", "A", "rec-1" },
                 new object[] { records[0].Type, records[0].JobId, records[0].ItemAccNoFull, records[0].ItemNo, records[0].ChangeUuid });
             Assert.Equal(("NEWTASKENTRY", 602, -1), (records[1].Type, records[1].EventEntryID, records[1].EventId));
             Assert.Equal(("NEWINSPECTIONENTRY", 702, -2), (records[2].Type, records[2].InspId, records[2].EventId));
+            Assert.Equal(3, records.Count);
             File.Delete(upload);
         }
 
