@@ -121,6 +121,15 @@ namespace SolbeTo.Views
                 e.Handled = true;
                 view.CustomSort = new DoubleComparer(column.SortMemberPath, column.SortDirection);
             }
+
+            // The grid's own sort of the other columns flips the direction too, so the hand flip
+            // is undone for them.
+            if (!e.Handled)
+            {
+                column.SortDirection = column.SortDirection == ListSortDirection.Ascending
+                    ? ListSortDirection.Descending
+                    : ListSortDirection.Ascending;
+            }
         }
     }
 }
