@@ -562,8 +562,8 @@ namespace SolbeTo.ViewModels
 			}
 			catch (WebException webException)
 			{
-				// Only a 404 is handled here. Other web errors fall through and the files
-				// downloaded so far are still analyzed.
+				// A 404 gets its own message here. Other web errors go on to the caller, which
+				// tells of them and goes back, so an incomplete set of files is never analyzed.
 				if (webException.Message.Contains("(404)"))
 				{
 					UiHelpers.RunOnUi(() =>
@@ -572,6 +572,8 @@ namespace SolbeTo.ViewModels
 					});
 					return false;
 				}
+
+				throw;
 			}
 
 			UiHelpers.SendWaitMessageToUi(this, PendingChangesLoadingIndexes);
@@ -1141,6 +1143,7 @@ namespace SolbeTo.ViewModels
 			{
 				_loggingService.Error(e, JobListErrorExporting);
 				StopWaiting();
+				_pageDialogService.ShowError(SubmitErrorMessage);
 			}
 			// This is reached after success, handled errors and exceptions alike, but not after
 			// the early returns inside the try.
