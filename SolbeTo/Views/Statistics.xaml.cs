@@ -98,10 +98,9 @@ namespace SolbeTo.Views
         private void Grid_OnSorting(object sender, DataGridSortingEventArgs e)
         {
             var column = e.Column;
-            // The header's direction is flipped by hand before the custom sort is set, so the
-            // comparers can read the new direction from the column; a column with no direction yet
-            // starts ascending.
-            column.SortDirection = column.SortDirection == ListSortDirection.Ascending
+            // The custom sorts below flip the header's direction by hand, as the grid's own sort
+            // does for the other columns; a column with no direction yet starts ascending.
+            var direction = column.SortDirection == ListSortDirection.Ascending
                 ? ListSortDirection.Descending
                 : ListSortDirection.Ascending;
 
@@ -113,22 +112,15 @@ namespace SolbeTo.Views
                 // Marking the event handled stops the grid's default text sort, which would order
                 // "10" before "9".
                 e.Handled = true;
-                view.CustomSort = new IntComparer(column.SortMemberPath, column.SortDirection);
+                column.SortDirection = direction;
+                view.CustomSort = new IntComparer(column.SortMemberPath, direction);
             }
 
             if (column.Header.ToString() == Properties.Resources.Average)
             {
                 e.Handled = true;
-                view.CustomSort = new DoubleComparer(column.SortMemberPath, column.SortDirection);
-            }
-
-            // The grid's own sort of the other columns flips the direction too, so the hand flip
-            // is undone for them.
-            if (!e.Handled)
-            {
-                column.SortDirection = column.SortDirection == ListSortDirection.Ascending
-                    ? ListSortDirection.Descending
-                    : ListSortDirection.Ascending;
+                column.SortDirection = direction;
+                view.CustomSort = new DoubleComparer(column.SortMemberPath, direction);
             }
         }
     }

@@ -129,7 +129,8 @@ namespace AppManager.Tests
 
             Step("SetDatabaseVersion", path, CancellationToken.None, "1.0", "1.2.4", false);
             Step("SetDatabaseVersion", path, CancellationToken.None, "1.1", "1.3.5", false);
-            Assert.Equal(("1.1", "1.3.5"), (VersionRow(path).SchemaVersion, VersionRow(path).IrisDbVersion));
+            var restamped = VersionRow(path);
+            Assert.Equal(("1.1", "1.3.5"), (restamped.SchemaVersion, restamped.IrisDbVersion));
 
             Assert.True((bool) Step("SetDatabaseVersion", path, CancellationToken.None, "0.0", "1.2.4", true));
             using (var db = DbUtils.GetSqliteConnection(path))
